@@ -123,43 +123,43 @@ namespace AlveTra.Common
                             //TopRight
                             coords[0].X = TopLeftOffset.X;
                             coords[0].Y = TopLeftOffset.Y - (int)drawing.SizeHeight;
-                            g.FillPie(brush, new PseudoDrawing.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 90, 90);
+                            g.FillPie(brush, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 90, 90);
                             if (drawing.Line_Line > 0)
-                                g.DrawArc(pen, new PseudoDrawing.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 90, 90);
+                                g.DrawArc(pen, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 90, 90);
                             break;
 
                         case 1:
                             //BottomRight
                             coords[0].X = TopLeftOffset.X;
                             coords[0].Y = TopLeftOffset.Y;
-                            g.FillPie(brush, new PseudoDrawing.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 180, 90);
+                            g.FillPie(brush, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 180, 90);
                             if (drawing.Line_Line > 0)
-                                g.DrawArc(pen, new PseudoDrawing.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 180, 90);
+                                g.DrawArc(pen, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 180, 90);
                             break;
 
                         case 2:
                             //BottomLeft
                             coords[0].X = TopLeftOffset.X - (int)drawing.SizeWidth;
                             coords[0].Y = TopLeftOffset.Y;
-                            g.FillPie(brush, new PseudoDrawing.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 270, 90);
+                            g.FillPie(brush, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 270, 90);
                             if (drawing.Line_Line > 0)
-                                g.DrawArc(pen, new PseudoDrawing.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 270, 90);
+                                g.DrawArc(pen, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 270, 90);
                             break;
 
                         case 3:
                             //TopLeft
                             coords[0].X = TopLeftOffset.X - (int)drawing.SizeWidth;
                             coords[0].Y = TopLeftOffset.Y - (int)drawing.SizeHeight;
-                            g.FillPie(brush, new PseudoDrawing.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 0, 90);
+                            g.FillPie(brush, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 0, 90);
                             if (drawing.Line_Line > 0)
-                                g.DrawArc(pen, new PseudoDrawing.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 0, 90);
+                                g.DrawArc(pen, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 0, 90);
                             break;
                     }
 
                     break;
 
                 case Drawing.ShapeTypes.dtshpText:
-                    PseudoDrawing.RectangleF rect = new PseudoDrawing.RectangleF(TopLeftOffset.X, TopLeftOffset.Y,
+                    AlveTra.RectangleF rect = new AlveTra.RectangleF(TopLeftOffset.X, TopLeftOffset.Y,
                     			(float)(int)(drawing.SizeWidth * Zoom.X / 100.0),
                     			(float)(int)(drawing.SizeHeight * Zoom.Y / 100.0));
 

@@ -1,0 +1,7 @@
+namespace AlveTra.PseudoDrawing
+{
+    public enum Border3DStyle
+    {
+        RaisedInner = 4
+    }
+}

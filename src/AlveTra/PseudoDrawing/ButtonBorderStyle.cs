@@ -1,0 +1,7 @@
+namespace AlveTra.PseudoDrawing
+{
+    public enum ButtonBorderStyle
+    {
+        Solid = 4
+    }
+}

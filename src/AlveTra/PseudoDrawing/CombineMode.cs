@@ -1,0 +1,7 @@
+namespace AlveTra.PseudoDrawing
+{
+    public enum CombineMode
+    {
+        Replace = 0
+    }
+}

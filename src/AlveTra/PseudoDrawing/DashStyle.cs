@@ -1,0 +1,8 @@
+namespace AlveTra.PseudoDrawing
+{
+    public enum DashStyle
+    {
+        Solid = 0,
+        Dot = 2
+    }
+}

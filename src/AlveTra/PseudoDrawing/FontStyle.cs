@@ -1,0 +1,12 @@
+namespace AlveTra.PseudoDrawing
+{
+    [System.Flags]
+    public enum FontStyle
+    {
+        Regular = 0,
+        Bold = 1,
+        Italic = 2,
+        Underline = 4,
+        Strikeout = 8
+    }
+}

@@ -1,0 +1,8 @@
+namespace AlveTra.PseudoDrawing
+{
+    public enum GraphicsUnit
+    {
+        Pixel = 2,
+        Point = 3
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlveTra.PseudoDrawing
+{
+    public enum StringAlignment
+    {
+        Near = 0,
+        Center = 1,
+        Far = 2
+    }
+}

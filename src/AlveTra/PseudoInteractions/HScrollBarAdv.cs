@@ -1,0 +1,6 @@
+namespace AlveTra.PseudoInteractions
+{
+    public class HScrollBarAdv : ScrollBar
+    {
+    }
+}

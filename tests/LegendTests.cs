@@ -1,0 +1,44 @@
+using System;
+using System.Linq;
+using AlveTra.PMO.Legend;
+using AlveTra.PseudoDrawing;
+using SkiaSharp;
+using Xunit;
+
+namespace Tests
+{
+    public class LegendTests
+    {
+        [Fact]
+        public void LegendDrawsEachItemsColourWhereItsColumnPutsIt()
+        {
+            ViewLegendControl legend = new ViewLegendControl { Width = 400, Height = 100 };
+            string[] titles = { "Critical", "Task", "Milestone", "Summary task" };
+            Color[] colours = { Color.Red, Color.Blue, Color.Lime, Color.Navy };
+            for (int i = 0; i < titles.Length; i++)
+            {
+                legend.AddItem(titles[i], colours[i]);
+            }
+            Bitmap bitmap = new Bitmap(400, 100);
+            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                legend.Draw(g);
+            }
+
+            int columnWidth;
+            using (Graphics g = Measurement.Graphics)
+            {
+                columnWidth = (int)Math.Ceiling(titles.Max(t => g.MeasureString(t, new Font("Arial", 11)).Width)) + 26;
+            }
+            SKBitmap pixels = GraphicsTests.Pixels(bitmap);
+            for (int i = 0; i < titles.Length; i++)
+            {
+                // below the 32-pixel title two 22-pixel cells fit in 100 pixels, then a new column starts
+                int x = 16 + i / 2 * (columnWidth + 8), y = 32 + i % 2 * 26;
+                Assert.Equal(new SKColor(159, 159, 159), pixels.GetPixel(x, y));
+                Assert.Equal(new SKColor((uint)colours[i].ToArgb()), pixels.GetPixel(x + 10, y + 10));
+            }
+        }
+    }
+}
