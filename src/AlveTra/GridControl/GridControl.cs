@@ -6,11 +6,11 @@ using Velvario.MPPPCL;
 using Velvario.MPPPCL.Mpp;
 using AlveTra.PseudoDrawing;
 using AlveTra.Common;
-using AlveTra.Common.DrawShape;
+using static AlveTra.Common.DrawShape;
 using AlveTra.PseudoInteractions;
 
 using Velvario.MPPPCL.Support;
-using AlveTra.Common.DrawShape.ScreenGantt;
+using static AlveTra.Common.DrawShape.ScreenGantt;
 using AlveTra;
 using Velvario.MPPPCL.Support.Collections;
 using AlveTra.Interactions;

@@ -5,36 +5,13 @@ using System.Text;
 using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.Support;
 using Velvario.MPPPCL.Support.Collections;
-using Velvario.MPPPCL.Support.Dates;
-using Velvario.MPPPCL.Support.Drawing;
-using Velvario.MPPPCL.Support.Util;
-using Velvario.MPPPCL.Support.Win;
-using Velvario.MPPPCL.Support.Win.Threading;
-using Velvario.MPPPCL.Support.IO;
-using Velvario.MPPPCL.Support.Xml;
-using Velvario.MPPPCL.Support.Hyper;
-using Velvario.MPPPCL.support.util;
 using Velvario.MPPPCL.support.Fill;
-using Velvario.MPPPCL.Support.Serialize;
-using Velvario.MPPPCL.Support.Licensing;
-using Velvario.MPPPCL.Support.Licensing.Utils;
-using Velvario.MPPPCL.Support.Strings;
-using Velvario.MPPPCL.Support.Cloning;
-using Velvario.MPPPCL.Mpd;
-using Velvario.MPPPCL.src.mpd;
 using Velvario.MPPPCL.src.util;
-using Velvario.MPPPCL.src.Screens.RTF;
 using Velvario.TeamScheduling;
 
-using AlveTra.Win;
-using AlveTra.Win.Threading;
 using AlveTra.GridControl;
 using AlveTra.PseudoDrawing;
-using AlveTra.Legend;
 using System.Collections.Generic;
-using Velvario.MPPPCL.Support.Task_;
-using Velvario.MPPPCL.Mail;
-using Velvario.MPPPCL.Support.CollectionConvertions;
 
 namespace AlveTra.Screens
 {

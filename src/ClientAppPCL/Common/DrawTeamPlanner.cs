@@ -1,6 +1,5 @@
 using Velvario.MPPPCL.Mpp;
 using AlveTra.PseudoDrawing;
-using AlveTra.ElementsPCL;
 
 namespace AlveTra.Common
 {

@@ -11,7 +11,6 @@ using System.Linq;
 using Calendar = Velvario.MPPPCL.Mpp.Calendar;
 using Control = AlveTra.PseudoInteractions.Control;
 using Timer = AlveTra.PseudoInteractions.Timer;
-using AlveTra.PseudoInteractions.Utilitis;
 
 namespace AlveTra.GridControl
 {

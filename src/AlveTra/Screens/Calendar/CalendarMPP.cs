@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using AlveTra;
 using AlveTra.PseudoInteractions;
-using AlveTra.Common.DrawShape;
+using static AlveTra.Common.DrawShape;
 using AlveTra.PseudoDrawing;
 using Velvario.MPPPCL.Support.Collections;
 using Velvario.MPPPCL.Mpp;

@@ -2,7 +2,6 @@ using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.Support;
 using Velvario.MPPPCL.Support.Collections;
 using Velvario.MPPPCL.support.Fill;
-using Velvario.MPPPCL.Util;
 using AlveTra;
 using AlveTra.GridControl;
 using AlveTra.PseudoDrawing;

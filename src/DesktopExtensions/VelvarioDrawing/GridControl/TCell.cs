@@ -11,7 +11,7 @@ using Velvario.MPPPCL.src.util;
 using Velvario.MPPPCL.src.support;
 using AlveTra.PseudoInteractions;
 using AlveTra.PseudoDrawing;
-using AlveTra.Common.DrawShape;
+using static AlveTra.Common.DrawShape;
 using AlveTra.Collaborative_Gantt_Chart;
 
 

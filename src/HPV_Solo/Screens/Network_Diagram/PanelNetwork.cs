@@ -1,4 +1,3 @@
-using Velvario.HPV_Solo.Solution; 
 using AlveTra;
 using AlveTra.PseudoInteractions;
 using Velvario.TeamScheduling;

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using AlveTra.PseudoDrawing;
 using Velvario.MPPPCL;
 using Velvario.MPPPCL.Mpp;
-using AlveTra.GPUtility;
 using AlveTra.Screens;
 using Velvario.MPPPCL.Support;
 using Velvario.MPPPCL.Support.Collections;
-using Velvario.MPPPCL.Support.Diagnostics;
-using Velvario.MPPPCL.Support.Threading;
 
 namespace AlveTra.GridControl
 {

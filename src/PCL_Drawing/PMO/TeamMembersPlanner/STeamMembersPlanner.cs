@@ -7,7 +7,6 @@ using AlveTra.Gantt_Chart;
 using AlveTra.GridControl;
 using AlveTra.PMO.TeamMembersPlanner.Models;
 using AlveTra.Screens;
-using AlveTra.Team_Planner.TeamPlannerControl;
 using AlveTra.PseudoDrawing;
 
 namespace AlveTra.PMO.TeamMembersPlanner

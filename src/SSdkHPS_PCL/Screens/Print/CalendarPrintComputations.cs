@@ -2,7 +2,6 @@ using Velvario.MPPPCL;
 using Velvario.MPPPCL.Support;
 using Velvario.MPPPCL.Support.Collections;
 using AlveTra;
-using AlveTra.MppSpecific;
 using AlveTra.PseudoDrawing;
 using Velvario.HPV_Solo.Screens;
 using Velvario.HPV_Solo.Screens.Calendar;

@@ -10,7 +10,6 @@ using Task = Velvario.MPPPCL.Mpp.Task;
 using Velvario.HPV_Solo;
 using Velvario.HPV_Solo.Screens.Print;
 using AlveTra.Screens;
-using AlveTra.Properties;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
 using Point = AlveTra.PseudoDrawing.Point;
@@ -22,7 +21,6 @@ using Size = AlveTra.PseudoDrawing.Size;
 using Font = AlveTra.PseudoDrawing.Font;
 using Rectangle = AlveTra.Rectangle;
 using AlveTra;
-using AlveTra.Printing;
 
 namespace Velvario.HPV_Solo.Screens.Network_Diagram
 {

@@ -1,6 +1,5 @@
 using System;
 using AlveTra;
-using AlveTra.Controllers;
 using AlveTra.PseudoInteractions;
 using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.Support.Collections;
@@ -8,7 +7,6 @@ using AlveTra.PseudoDrawing;
 using System.Collections.Generic;
 using AlveTra.Screens;
 using Velvario.HPV_Solo.Screens.Print;
-using AlveTra.Screens.Print;
 
 namespace Velvario.HPV_Solo.Screens.Calendar
 {

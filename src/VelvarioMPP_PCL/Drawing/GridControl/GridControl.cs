@@ -5,9 +5,7 @@ namespace AlveTra.GridControl
     using Velvario.TeamScheduling;
     using AlveTra.Screens;
     using Velvario.MPPPCL.Mpp;
-    using AlveTra.PseudoCollections;
     using AlveTra.PseudoDrawing;
-    using UPS.Shared;
     using AlveTra.PseudoInteractions;
     using VelvarioMPP_PCL;
 

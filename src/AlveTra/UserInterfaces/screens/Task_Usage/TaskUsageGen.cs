@@ -4,7 +4,7 @@ using Velvario.MPPPCL.Support.Collections;
 
 using AlveTra.Gantt_Chart;
 using AlveTra.PseudoDrawing;
-using AlveTra.Common.DrawShape;
+using static AlveTra.Common.DrawShape;
 using AlveTra.PseudoInteractions;
 
 

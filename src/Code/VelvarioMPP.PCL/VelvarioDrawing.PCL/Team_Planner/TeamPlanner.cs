@@ -1,7 +1,6 @@
 using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.support.Fill;
 using Velvario.MPPPCL.Support.Collections;
-using Velvario.MPPPCL.utils;
 using Velvario.TeamScheduling;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;

@@ -5,7 +5,7 @@ using System.Text;
 
 using Velvario.MPPPCL.Mpp;
 using AlveTra;
-using AlveTra.Common.DrawShape;
+using static AlveTra.Common.DrawShape;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
 using AlveTra.Screens;

@@ -2,32 +2,14 @@ using System;
 using System.Collections.Generic;
 using Velvario.MPPPCL;
 using Velvario.MPPPCL.Mpp;
-using Velvario.MPPPCL.Mpp.Gantt;
-using Velvario.MPPPCL.Mpp.Recurring;
-using Velvario.MPPPCL.Mpp.UniqueID;
-using Velvario.MPPPCL.reCaptcha;
 using Velvario.MPPPCL.Support;
 using Velvario.MPPPCL.Support.Collections;
-using Velvario.MPPPCL.Support.CopyPasteCutDelete;
-using Velvario.MPPPCL.Support.Upload;
-using Velvario.MPPPCL.Support.Diff;
 using AlveTra;
 using AlveTra.GridControl;
-using AlveTra.Support.CopyPasteCutDelete;
 using AlveTra.Screens;
-using Velvario.MPPPCL.Mpp.ServerComunication;
 using AlveTra.PseudoDrawing;
-using AlveTra.PseudoDrawing.style;
 using AlveTra.PseudoInteractions;
-using AlveTra.PseudoInteractions.Action;
-using Velvario.MPPPCL.Mpp.Helpers;
-using Velvario.MPPPCL.Mpp.Undo;
-using Velvario.MPPPCL.Mpp.Workweek;
-using Velvario.MPPPCL.Support.JSON;
 using AlveTra.Collaborative_Gantt_Chart;
-using AlveTra.Session;
-using AlveTra.Support;
-using AlveTra.Support.Paste;
 
 namespace AlveTra.GridControl
 {

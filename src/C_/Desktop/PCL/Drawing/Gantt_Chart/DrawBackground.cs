@@ -2,7 +2,7 @@ using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.Support.Collections;
 using Velvario.MPPPCL.Support.DateUtil;
 using AlveTra.Common;
-using AlveTra.Common.DrawShape;
+using static AlveTra.Common.DrawShape;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
 using System;

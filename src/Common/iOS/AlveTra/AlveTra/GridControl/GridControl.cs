@@ -4,28 +4,19 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Velvario.MPPPCL.Mpp;
-using Velvario.MPPPCL.Support.Mpxj;
-using Velvario.MPPPCL.Support.Serialize;
 using Velvario.MPPPCL.Support.Collections;
 using Velvario.MPPPCL.Mpp.UndoRedo;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
-using AlveTra.PseudoCollections;
-using static AlveTra.PseudoInteractions.Clipboard;
 using AlveTra.Common;
 using Newtonsoft.Json;
 using AlveTra.Screens;
 using AlveTra.Gantt_Chart;
 using static Velvario.MPPPCL.Mpp.MPPFile;
 using AlveTra.Collaborative_Gantt_Chart;
-using Velvario.TeamScheduling.DataClasses.UserDataClasses;
-using Velvario.TeamScheduling.Utilities;
 using CollaborationService.Shared;
 
-using Velvario.TeamScheduling.DataClasses.UserDataClasses.Changes;
-using AlveTra.PseudoConstants;
 using static AlveTra.Collaborative_Gantt_Chart.CollaborationManager;
-using AlveTra.Services;
 namespace AlveTra.GridControl
 {
 	public partial class GridControl : AlveTra.Screens.UserControl, IDisposable

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Velvario.MPPPCL.Mpp;
 using Velvario.TeamScheduling;
-using AlveTra.Common.DrawShape;
+using static AlveTra.Common.DrawShape;
 using AlveTra.Gantt_Chart;
 using AlveTra.PMO.TeamMembersPlanner.Models;
 using AlveTra.PseudoDrawing;

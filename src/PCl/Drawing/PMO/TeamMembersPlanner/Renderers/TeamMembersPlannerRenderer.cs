@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using AlveTra.Common.DrawShape;
+using static AlveTra.Common.DrawShape;
 using AlveTra.PMO.TeamMembersPlanner.Models;
 using AlveTra.PseudoDrawing;
 using Velvario.MPPPCL.Mpp;
