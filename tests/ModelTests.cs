@@ -99,6 +99,7 @@ namespace Tests
             Assert.Equal(960, a.TPDList.GetDurationForInterval(Monday, Monday.AddDays(14), false).Duration);
             Assert.Equal(240, a.TPDList.GetDurationForInterval(Monday.AddDays(7), Monday.AddDays(7).AddHours(4), false).Duration, 6);
 
+            build.SetField(47, "");
             build.SetField(35, Monday.AddDays(2).ToString());
             Resource ann = file.getResourceByName("Ann");
             Assert.Equal(200, ann.TPDList.GetIntervalPeak(Monday.AddDays(2), Monday.AddDays(3)));

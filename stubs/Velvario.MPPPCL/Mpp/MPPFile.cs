@@ -27,6 +27,12 @@ namespace Velvario.MPPPCL.Mpp
         {
             return field >= 0x8000 && field != (int)kMPP_Field.Collapsed && field != (int)kMPP_Field.None;
         }
+
+        /// <summary>A task field's value (the cost field: the task's cost).</summary>
+        public static object GetTaskPropertyValue(int field, Task task)
+        {
+            return field == (int)kMPP_Field.Cost ? task.Cost : null;
+        }
     }
 
     /// <summary>
@@ -230,13 +236,10 @@ namespace Velvario.MPPPCL.Mpp
             return task;
         }
 
-        /// <summary>Sets a task's outline level (at most one deeper than the task above) and rebuilds the outline.</summary>
+        /// <summary>Sets a task's outline level (at most one deeper than the task above), its subtasks moving with it, and rebuilds the outline.</summary>
         internal void SetOutlineLevel(Task task, int level)
         {
-            int index = AllTasks.IndexOf(task);
-            int above = index > 1 ? ((Task)AllTasks[index - 1]).OutlineLevel : 1;
-            task.OutlineLevel = Math.Max(1, Math.Min(level, above + 1));
-            BuildOutline();
+            ShiftLevels(new List<Task> { task }, level - task.OutlineLevel);
         }
 
         /// <summary>Parent and child links from the outline levels, summaries flagged and their dates rolled up.</summary>
@@ -251,6 +254,9 @@ namespace Velvario.MPPPCL.Mpp
                 t.ParentTask = stack[t.OutlineLevel - 1];
                 t.ParentTask.ChildTasks.Add(t);
                 stack[t.OutlineLevel] = t;
+                t.OutlineLevelOriginal = t.OutlineLevel;
+                t.VisibleID = t.ID;
+                t.VisibleUniqueID = t.UniqueID;
             }
             foreach (Task t in AllTasks.Cast<Task>().Reverse())
             {

@@ -148,13 +148,25 @@ namespace Velvario.MPPPCL.Mpp
             return typeof(string);
         }
 
-        public void SetField(int field, string value, object guid)
+        public bool SetField(int field, string value)
         {
-            SetField(field, value);
+            return SetField(field, value, null);
         }
 
+        /// <summary>Sets a field from its text, the state before recorded for undo (one step per guid); the resource data follow.</summary>
         /// <returns>false when the text is not a value of the field.</returns>
-        public bool SetField(int field, string value)
+        public bool SetField(int field, string value, object guid)
+        {
+            Action before = ParentFile.undoManager.IsRegisteringPaused ? null : ParentFile.Capture();
+            if (!Store(field, value))
+                return false;
+            if (before != null)
+                ParentFile.undoManager.Register(guid, ParentFile.Capture, before);
+            ParentFile.reprocessResourceData();
+            return true;
+        }
+
+        bool Store(int field, string value)
         {
             try
             {

@@ -300,56 +300,94 @@ namespace Velvario.MPPPCL.Mpp
         }
         #endregion
 
-        #region SetField (storage; the editing rules come with the editing part)
+        #region SetField
         public void SetField(int field, string value)
         {
             SetField(field, value, true);
         }
 
-        public void SetField(int field, string value, bool reschedule, bool registerUndo, object guid)
-        {
-            SetField(field, value, reschedule);
-        }
-
-        public void SetField(int field, string value, bool reschedule, bool registerUndo, object guid, bool collaboration, bool fromServer)
-        {
-            SetField(field, value, reschedule);
-        }
-
-        /// <summary>Stores a field from its text; start, duration and finish stay consistent on the task's calendar.</summary>
-        /// <returns>false when the text is not a value of the field.</returns>
         public bool SetField(int field, string value, bool reschedule)
+        {
+            return SetField(field, value, reschedule, true, null, false, false);
+        }
+
+        public bool SetField(int field, string value, bool reschedule, bool registerUndo)
+        {
+            return SetField(field, value, reschedule, registerUndo, null, false, false);
+        }
+
+        public bool SetField(int field, string value, bool reschedule, bool registerUndo, object guid)
+        {
+            return SetField(field, value, reschedule, registerUndo, guid, false, false);
+        }
+
+        /// <summary>
+        /// Sets a field from its text. In a collaboration session a local edit goes to the session instead. The state before is
+        /// recorded for undo (one step per guid); with reschedule the project is scheduled again (links, summaries, slack).
+        /// </summary>
+        /// <returns>false when the text is not a value of the field.</returns>
+        /// <exception cref="MPPPredecessorsException">a predecessors text that names no task, the task itself, its summary or subtask, or makes a loop.</exception>
+        public bool SetField(int field, string value, bool reschedule, bool registerUndo, object guid, bool collaboration, bool fromServer)
+        {
+            if (ParentFile.TaskSetFieldAction != null && !fromServer)
+            {
+                ParentFile.TaskSetFieldAction(this, field, value);
+                return true;
+            }
+            Action before = registerUndo && !ParentFile.undoManager.IsRegisteringPaused ? ParentFile.Capture() : null;
+            if (!Store(field, value))
+                return false;
+            if (before != null)
+                ParentFile.undoManager.Register(guid, ParentFile.Capture, before);
+            if (reschedule)
+                ParentFile.Reschedule();
+            return true;
+        }
+
+        /// <summary>Stores a field from its text; start, duration and finish stay consistent on the task's calendar. A typed start
+        /// of an automatic task becomes its "start no earlier than" constraint; the percent complete moves the task's board column.</summary>
+        bool Store(int field, string value)
         {
             try
             {
                 MPXCalendar cal = GetCalendar();
                 switch ((kMPP_Field)field)
                 {
-                    case kMPP_Field.Name: Name = value; break;
+                    case kMPP_Field.Name: Name = value; IsNull = false; break;
                     case kMPP_Field.Notes: Notes = value; break;
                     case kMPP_Field.Hyperlink: Hyperlink = value; break;
                     case kMPP_Field.OutlineLevel: ParentFile.SetOutlineLevel(this, int.Parse(value)); break;
                     case kMPP_Field.Start:
                         Start = cal.getNextWorkingDate(ParseDate(value, true));
-                        Finish = cal.AddWork(Start, Duration.TotalMinutes);
+                        Finish = ParentFile.FinishOf(this, Start, Duration.TotalMinutes);
+                        if (!IsManual && (ConstraintType.Type == ConstraintTypeEnum.AsSoonAsPossible || ConstraintType.Type == ConstraintTypeEnum.AsLateAsPossible))
+                            ConstraintType = new MPPConstraintType(ParentFile, ConstraintTypeEnum.StartNoEarlierThan);
+                        if (!IsManual)
+                            ConstraintDate = Start;
                         break;
                     case kMPP_Field.Finish:
                         DateTime f = ParseDate(value, false);
                         if (f < Start)
                             return false;
                         Finish = f;
-                        Duration = new MPXDuration(cal.GetWork(Start, Finish) / 480, (int)UnitsTypes.Day);
+                        Duration = new MPXDuration(ParentFile.WorkOf(this, Finish) / 480, (int)UnitsTypes.Day);
                         break;
                     case kMPP_Field.Duration:
                         MPXDuration d = MPXDuration.Parse(value);
                         if (d.Duration < 0)
                             return false;
                         Duration = d;
-                        Milestone.Bool = d.Duration == 0;
-                        Finish = cal.AddWork(Start, d.TotalMinutes);
+                        Milestone = new MPPBool(ParentFile, d.Duration == 0);
+                        Finish = ParentFile.FinishOf(this, Start, d.TotalMinutes);
                         break;
                     case kMPP_Field.BaselineDuration: BaselineDuration = MPXDuration.Parse(value); break;
-                    case kMPP_Field.PercentComplete: PercentComplete = new MPPPercent(ParentFile, value); break;
+                    case kMPP_Field.PercentComplete:
+                        MPPPercent p = new MPPPercent(ParentFile, value);
+                        if (p.Percent < 0 || p.Percent > 100)
+                            return false;
+                        PercentComplete = p;
+                        SyncBoardStatus();
+                        break;
                     case kMPP_Field.Milestone: Milestone = new MPPBool(ParentFile, value); break;
                     case kMPP_Field.Active: Active = new MPPBool(ParentFile, value); break;
                     case kMPP_Field.Collapsed: Collapsed = bool.Parse(value); break;
@@ -358,7 +396,11 @@ namespace Velvario.MPPPCL.Mpp
                         break;
                     case kMPP_Field.ConstraintDate: ConstraintDate = ParseDate(value, true); break;
                     case kMPP_Field.Deadline: Deadline = new MPPDate(ParentFile, ParseDate(value, false)); break;
-                    case kMPP_Field.Predecessors: ParentFile.SetPredecessors(this, new MPPRelationList(ParentFile, value, this)); break;
+                    case kMPP_Field.Predecessors:
+                        MPPRelationList links = new MPPRelationList(ParentFile, value, this);
+                        ParentFile.CheckLinks(this, links);
+                        ParentFile.SetPredecessors(this, links);
+                        break;
                     case kMPP_Field.ResourceNames: ParentFile.SetResourceNames(this, value); break;
                     default: return false;
                 }
@@ -377,6 +419,24 @@ namespace Velvario.MPPPCL.Mpp
             {
                 return false;
             }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>Keeps the board column in step with the percent complete: a column that fixes a percent holds the tasks at that
+        /// percent; a task at another percent goes to the last column that fixes none (unless it is in such a column already).</summary>
+        void SyncBoardStatus()
+        {
+            BoardColumns columns = ParentFile.BoardColumns;
+            if (BoardStatus != null && (BoardStatus.PercentComplete == null ? PercentComplete.Percent > 0 && PercentComplete.Percent < 100 : BoardStatus.PercentComplete == PercentComplete.Percent))
+                return;
+            BoardColumn to = null;
+            for (int i = columns.Count - 1; i >= 0; i--)
+                if (columns[i].PercentComplete == PercentComplete.Percent || to == null && columns[i].PercentComplete == null)
+                    to = columns[i];
+            BoardStatus = to ?? BoardStatus;
         }
 
         /// <summary>A date from its text; a date without a time of day gets the default start (or end) time.</summary>

@@ -238,6 +238,11 @@ namespace Velvario.MPPPCL.Mpp
             X = x;
             Y = y;
         }
+
+        public bool IsEmpty
+        {
+            get { return X == 0 && Y == 0; }
+        }
     }
 
     public class MPPStatus
@@ -314,7 +319,7 @@ namespace Velvario.MPPPCL.Mpp
         }
     }
 
-    /// <summary>Links, written as "2FS+1d;3" (task ID, type, lag).</summary>
+    /// <summary>Links, written as "2FS+1d,3" (task ID, type, lag; read with "," or ";" between links), the list separator the grid's link command writes.</summary>
     public class MPPRelationList : List<MPPRelation>
     {
         public MPPRelationList()
@@ -331,18 +336,27 @@ namespace Velvario.MPPPCL.Mpp
                 while (i < p.Length && char.IsDigit(p[i]))
                     i++;
                 Task task = i > 0 ? file.getTaskByID(int.Parse(p.Substring(0, i))) : null;
-                if (task == null || task == owner)
-                    throw new FormatException("Not a predecessor: " + part);
+                if (task == null || task.IsNull)
+                    throw new MPPPredecessorsException("kPredecessors_Invalid", part.Trim());
+                if (task == owner)
+                    throw new MPPPredecessorsException("kPredecessors_Self", task.ID.ToString());
                 MPPRelation rel = new MPPRelation { RelTask = task };
                 string rest = p.Substring(i);
-                if (rest.Length >= 2 && char.IsLetter(rest[0]))
+                int type = rest.Length >= 2 ? Array.IndexOf(new[] { "FF", "FS", "SF", "SS" }, rest.Substring(0, 2)) : -1;
+                if (type >= 0)
                 {
-                    string type = rest.Substring(0, 2);
-                    rel.Type = type == "SS" ? RelationEnum.StartStart : type == "FF" ? RelationEnum.FinishFinish : type == "SF" ? RelationEnum.StartFinish : RelationEnum.FinishStart;
+                    rel.Type = (RelationEnum)type;
                     rest = rest.Substring(2);
                 }
-                if (rest.Length > 0)
-                    rel.Lag = MPXDuration.Parse(rest.TrimStart('+'));
+                try
+                {
+                    if (rest.Length > 0)
+                        rel.Lag = MPXDuration.Parse(rest.TrimStart('+'));
+                }
+                catch (FormatException)
+                {
+                    throw new MPPPredecessorsException("kPredecessors_Invalid", part.Trim());
+                }
                 Add(rel);
             }
         }
@@ -359,7 +373,7 @@ namespace Velvario.MPPPCL.Mpp
 
         public override string ToString()
         {
-            return string.Join(";", this.Select(r => r.ToString()));
+            return string.Join(",", this.Select(r => r.ToString()));
         }
     }
 

@@ -67,7 +67,7 @@ namespace Velvario.MPPPCL.Mpp
         public bool ColorRGB;
         public int Pattern = 1;
         /// <summary>Unique id of the calendar whose nonworking time is shown.</summary>
-        public int Calendar = -1;
+        public int Calendar = 1;
         public string CalendarName = "";
         #endregion
 

@@ -10,7 +10,7 @@ namespace Velvario.MPPPCL.Mpp
     /// A view definition: its screen, table, filter, sort and group, its styles, timescale and print settings,
     /// and the items it shows once filled.
     /// </summary>
-    public class ViewData
+    public partial class ViewData
     {
         public static int[] BarHeightListTeamPlanner = { 22, 30, 44, 58 };
         public static int[] BarHeightListUnscheduled = { 18, 26, 40, 54 };
@@ -202,6 +202,12 @@ namespace Velvario.MPPPCL.Mpp
                 if (!work || r.IsWork())
                     result.Add(r);
             return result;
+        }
+
+        /// <summary>The team members (resources with an email address) that have assignments in the file.</summary>
+        public List<Resource> GetAllAssignedTeamMembers()
+        {
+            return mFile.AllResources.Cast<Resource>().Where(r => !string.IsNullOrEmpty(r.EmailAddress) && r.ResourceAssignments.Count > 0).ToList();
         }
 
         /// <summary>

@@ -1,0 +1,27 @@
+// Stand-in for the maker's project-file library Velvario.MPPPCL: the project options the grid reads (risk field, task status method).
+namespace Velvario.MPPPCL.Mpp
+{
+    public partial class MPPFile
+    {
+        public RiskManagement RiskManagement = new RiskManagement();
+        public ProjectTaskStatusMethod ProjectTaskStatusMethod = new ProjectTaskStatusMethod();
+    }
+
+    /// <summary>
+    /// The project's risk option: a custom field that holds each task's risk level.
+    /// </summary>
+    public class RiskManagement
+    {
+        public bool Enabled;
+        public int RiskFieldId = (int)kMPP_Field.None;
+    }
+
+    /// <summary>
+    /// How a task's status indicator is worked out: by default from its schedule; optionally also from its deadline and a maximum cost field.
+    /// </summary>
+    public class ProjectTaskStatusMethod
+    {
+        public bool IsDeadlineAndMaxCostAsTaskMethod;
+        public int MaxCostCustomFieldId = (int)kMPP_Field.Cost;
+    }
+}
