@@ -2,7 +2,12 @@ using System;
 using AlveTra;
 using AlveTra.PMO.Legend;
 using AlveTra.PseudoDrawing;
+using AlveTra.Screens;
+using Velvario.HPV_Solo.Screens.Resource_Sheet;
+using Velvario.HPV_Solo.Screens.Task_Sheet;
 using Velvario.MPPPCL.Mpp;
+using AlveTra.GridControl;
+using GridControl = AlveTra.GridControl.GridControl;
 
 namespace Example
 {
@@ -12,7 +17,7 @@ namespace Example
     /// </summary>
     public static class Program
     {
-        static readonly string[] Views = { "legend" };
+        static readonly string[] Views = { "legend", "tasksheet", "resourcesheet", "gantt", "gantt-zoom", "gantt-drag" };
 
         public static int Main(string[] args)
         {
@@ -26,6 +31,14 @@ namespace Example
             if (args[0] == "legend")
             {
                 Legend(args[1]);
+            }
+            else if (args[0].StartsWith("gantt"))
+            {
+                Gantt(args[0], args[1]);
+            }
+            else
+            {
+                Sheet(args[0] == "tasksheet" ? "Task Sheet" : "Resource Sheet", args[1]);
             }
             return 0;
         }
@@ -49,6 +62,154 @@ namespace Example
             {
                 g.Clear(Color.White);
                 legend.Draw(g);
+            }
+            bitmap.Save(path);
+        }
+
+        /// <summary>A sheet view of the sample project: the grid with the view's table, one row per task or resource.</summary>
+        static void Sheet(string name, string path)
+        {
+            MPPFile file = SampleProject.Build();
+            Global.app = new Global.App(file);
+            TColumn.ColumnImages = ColumnImages();
+            ScreenControl view;
+            GridControl grid;
+            if (name == "Task Sheet")
+            {
+                STaskSheet sheet = new STaskSheet();
+                view = sheet;
+                grid = sheet.gridControl;
+            }
+            else
+            {
+                SResourceSheet sheet = new SResourceSheet();
+                view = sheet;
+                grid = sheet.gridControl;
+            }
+            Global.app.activeView = Global.app.upperView = view;
+            new EditBox().Attach(grid);
+            view.View = file.Views[name];
+            view.Fill(file, name);
+            view.Size = new Size(700, 240);
+            grid.Size = new Size(684, 240);
+            Paint(grid, path);
+        }
+
+        /// <summary>
+        /// The Gantt chart of the sample project, with some progress and a task that has slack: the grid and the chart side
+        /// by side at the splitter. "gantt" shows the critical path, a progress line, a drawing and a highlighted row;
+        /// "gantt-zoom" zooms out and scrolls to a date; "gantt-drag" drags bars (move, resize, progress, link, split).
+        /// </summary>
+        static void Gantt(string how, string path)
+        {
+            MPPFile file = SampleProject.Build();
+            Task doc = file.AddTaskAtEnd();
+            doc.SetField((int)kMPP_Field.Name, "User guide", true);
+            doc.SetField((int)kMPP_Field.Duration, "3d", true);
+            doc.SetField((int)kMPP_Field.Predecessors, "6SS", true);
+            file.GetTaskById(2).SetField((int)kMPP_Field.PercentComplete, "100", true);
+            file.GetTaskById(3).SetField((int)kMPP_Field.PercentComplete, "50", true);
+            Global.app = new Global.App(file);
+            TColumn.ColumnImages = ColumnImages();
+            Global.HPPMode = how == "gantt-drag";
+            AlveTra.Common.DrawShape.ScreenGantt.CreateGraphicsPath = () => new GraphicsPath();
+            SGanttChart chart = new SGanttChart();
+            Global.app.activeView = Global.app.upperView = chart;
+            new EditBox().Attach(chart.gridControl);
+            chart.View = file.Views["Gantt Chart"];
+            chart.Fill(file, "Gantt Chart");
+            chart.Size = new Size(1100, 260);
+            chart.UpdateSplitterPosition(420);
+            chart.gridControl.Bounds = new Rectangle(0, 0, 420, 260);
+            chart.ganttControl.Bounds = new Rectangle(424, 0, 676, 260);
+            AlveTra.Gantt_Chart.GanttControl gantt = chart.ganttControl;
+            if (how == "gantt")
+            {
+                chart.ShowCriticalPath();
+                DateTime line = new DateTime(2024, 1, 12);
+                chart.View.ProgressLines.ProgressLineDates.Add(line, new ProgressLineDataItem(line, ProgressLineDataItem.ProgressLineType.PROGRESS_LINE_AS_OF_DATE));
+                chart.View.ProgressLines.ProgressLinesDateDisplay.Show = true;
+                chart.View.Drawings.Add(new Drawing { Type = (int)Drawing.ShapeTypes.dtshpText, Text = "Code freeze", Pos_Date_Tml = new DateTime(2024, 1, 29), Pos_V_Tml = 190, SizeWidth = 90, SizeHeight = 20 });
+                chart.HightlightRow = 6;
+            }
+            else if (how == "gantt-zoom")
+            {
+                chart.ZoomOut();
+                chart.GoToDate(new DateTime(2024, 1, 15));
+            }
+            else
+            {
+                float day = gantt.gantt.Step;
+                PaintGantt(chart, null);
+                Task testing = file.GetTaskById(7), impl = file.GetTaskById(6);
+                DragBar(gantt, testing.DrawOffset.X + testing.DrawFinish, testing, (int)(2 * day), 0);
+                DragBar(gantt, impl.DrawOffset.X + (impl.DrawStart + impl.DrawFinish) / 2, impl, (int)(4 * day), 0);
+                DragBar(gantt, impl.DrawOffset.X + impl.DrawStart + (int)(3 * day), impl, (int)(2 * day), 0, true);
+                DragBar(gantt, doc.DrawOffset.X + doc.DrawStart, doc, (int)(2 * day), 0);
+                DragBar(gantt, doc.DrawOffset.X + doc.DrawStart + 5, doc, testing.DrawOffset.X + (testing.DrawStart + testing.DrawFinish) / 2 - doc.DrawOffset.X - doc.DrawStart - 5,
+                    testing.DrawOffset.Y - doc.DrawOffset.Y);
+            }
+            PaintGantt(chart, path);
+        }
+
+        /// <summary>Presses on a task's bar at x, drags it by (dx, dy) and lets go, as the user's mouse would; repaints after.</summary>
+        static void DragBar(AlveTra.Gantt_Chart.GanttControl gantt, int x, Task task, int dx, int dy, bool split = false)
+        {
+            int y = task.DrawOffset.Y + task.DrawHeight / 2;
+            if (split)
+            {
+                ((SGanttChart)gantt.Screen).SplitTask();
+            }
+            gantt.panelTasks.OnMouseDown(new AlveTra.PseudoInteractions.MouseEventArgs(AlveTra.PseudoInteractions.MouseButtons.Left, 1, x, y, 0));
+            gantt.panelTasks.OnMouseMove(new AlveTra.PseudoInteractions.MouseEventArgs(AlveTra.PseudoInteractions.MouseButtons.Left, 0, x + dx, y + dy, 0));
+            gantt.panelTasks.OnMouseUp(new AlveTra.PseudoInteractions.MouseEventArgs(AlveTra.PseudoInteractions.MouseButtons.Left, 1, x + dx, y + dy, 0));
+            PaintGantt((SGanttChart)gantt.Screen, null);
+        }
+
+        /// <summary>Paints the grid and the chart with one Graphics, each at its place, and writes the PNG if a path is given.</summary>
+        static void PaintGantt(SGanttChart chart, string path)
+        {
+            Bitmap bitmap = new Bitmap(chart.Width, chart.Height);
+            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                g.Save();
+                g.SetClip(chart.gridControl.Bounds);
+                chart.gridControl.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, chart.gridControl.Width, chart.gridControl.Height)));
+                g.Restore();
+                g.Save();
+                g.TranslateTransform(chart.ganttControl.Left, chart.ganttControl.Top);
+                g.SetClip(new RectangleF(0, 0, chart.ganttControl.Width, chart.ganttControl.Height));
+                chart.ganttControl.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, chart.ganttControl.Width, chart.ganttControl.Height)));
+                g.Restore();
+            }
+            if (path != null)
+            {
+                bitmap.Save(path);
+            }
+        }
+
+        /// <summary>The app's image of the indicators column header: an "i" in a circle.</summary>
+        static ImageList ColumnImages()
+        {
+            Bitmap info = new Bitmap(14, 14);
+            using (Graphics g = Measurement.Graphics.FromImage(info))
+            {
+                g.FillEllipse(new SolidBrush(Color.FromArgb(70, 110, 170)), 0, 0, 13, 13);
+                g.DrawString("i", new Font("DejaVu Sans", 8, FontStyle.Bold), Brushes.White, 4, 0);
+            }
+            ImageList images = new ImageList();
+            images.Images.Add(info);
+            return images;
+        }
+
+        static void Paint(GridControl grid, string path)
+        {
+            Bitmap bitmap = new Bitmap(grid.Width, grid.Height);
+            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                grid.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, grid.Width, grid.Height)));
             }
             bitmap.Save(path);
         }

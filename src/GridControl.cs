@@ -8,12 +8,8 @@ using Velvario.MPPPCL;
 using AlveTra.Collaborative_Gantt_Chart;
 using Velvario.MPPPCL.support.CopyPasteCutDelete;
 using Velvario.MPPPCL.support.SharedMPPFieldTypes;
-using CopyPasteAndCutAndDelete;
 using CollaborationService.Shared.Models;
-using AlveTra.Collaborative_Gantt_Chart.diff_resolver;
-using AlveTra.PseudoDrawing.Widgets;
 using AlveTra.Screens;
-using AlveTra.widgets;
 
 namespace AlveTra.GridControl
 {
@@ -91,11 +87,22 @@ namespace AlveTra.GridControl
 
         internal void InsertNewItem()
         {
+            if (mView.ItemsType == ClassType.Resource)
+                InsertResource();
+            else
+                InsertTask();
         }
 
         public void CopyUsingCopyPasteManager()
         {
-
+            try
+            {
+                Clipboard = CopyPasteManager.CopyForSelection(mView, GetSelectedCellsFromGrid());
+            }
+            catch (SelectionException ex)
+            {
+                TreatSelectionException?.Invoke(ex, false);
+            }
         }
 
         public CollaborationViewModel GetCollaborationViewModel(BitMatrix bitMatrix = null)
@@ -173,7 +180,33 @@ namespace AlveTra.GridControl
 
         public void PasteUsingCopyPasteManager()
         {
-
+            if (Clipboard == null)
+                return;
+            try
+            {
+                BitMatrix selectedCells = GetSelectedCellsFromGrid();
+                if (IsCollaborative)
+                    CollaborationManager.Instance.Paste(Clipboard, GetCollaborationViewModel(selectedCells), GetCollaborativeSharedObjectDictionaryForPaste(selectedCells, Clipboard));
+                else
+                {
+                    SaveSelection(false);
+                    try
+                    {
+                        CopyPasteManager.PasteForSelection(mView, selectedCells, Clipboard);
+                    }
+                    catch (MPPPredecessorsException except)
+                    {
+                        mFile.ShowPredecessorsExceptionMessageForTasks?.Invoke(except.GetPredecessorExceptionMessage(mFile.Lang));
+                    }
+                    Global.app.changesWereMade = true;
+                    ScreenControlParent.RefreshScreen(true);
+                    RestoreSelection(false);
+                }
+            }
+            catch (SelectionException ex)
+            {
+                TreatSelectionException?.Invoke(ex, false);
+            }
         }
 
         public void DeleteUsingDeleteManager(BitMatrix selectedCells = null)
@@ -232,7 +265,27 @@ namespace AlveTra.GridControl
 
         public void CutUsingCutManager()
         {
-
+            try
+            {
+                BitMatrix selectedCells = GetSelectedCellsFromGrid();
+                if (IsCollaborative)
+                {
+                    Clipboard = CopyPasteManager.CopyForSelection(mView, selectedCells);
+                    CollaborationManager.Instance.Delete(GetCollaborationViewModel(selectedCells));
+                }
+                else
+                {
+                    SaveSelection(false);
+                    Clipboard = CutManager.CutForSelection(mView, selectedCells);
+                    Global.app.changesWereMade = true;
+                    ScreenControlParent.RefreshScreen(true);
+                    RestoreSelection(false);
+                }
+            }
+            catch (SelectionException ex)
+            {
+                TreatSelectionException?.Invoke(ex, false);
+            }
         }
 
         public void CutTask()
@@ -781,10 +834,12 @@ namespace AlveTra.GridControl
 
         public void IndentTasks()
         {
+            IndentSelected();
         }
 
         public void OutdentTasks()
         {
+            OutdentSelected();
         }
         #endregion //#region [Task & Predecessor Functions]
         

@@ -1,7 +1,6 @@
 using System;
 using AlveTra.Common;
 using AlveTra.PseudoDrawing;
-using Velvario.MPPPCL;
 using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.Support.Collections;
 

@@ -1561,7 +1561,7 @@ namespace AlveTra.Gantt_Chart
                         float mMiddle2 = (float)((t.Finish.Ticks - mSDate.Ticks) / 8.64E+11 * mNgt);
 
 
-                        if (mView.GLayout.RoundBars && mTimescale.BottomTier.Units <= TimescaleUnits.HOURS)
+                        if (mView.GLayout.RoundBars && mTimescale.BottomTier.Units >= TimescaleUnits.HOURS)
                         {
                             PointD = Math.Min(mNgt, GanttUnit.GetUnitSize(mTimescale, mFile.DatePattern, ZoomX));
                             if (dStart == dEnd || Task.Milestone)
@@ -1910,7 +1910,7 @@ namespace AlveTra.Gantt_Chart
                     }
                     else
                     {
-                        Task Task = mFile.TasksIDs[Draw.Pos_ID_Task];
+                        Task Task = (Task)mFile.TasksIDs[Draw.Pos_ID_Task];
                         if (Task != null)
                         {
                             PointF p = new PointF(0, 0);

@@ -4,14 +4,9 @@ using System.Linq;
 using System.Text;
 using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.Mpp.UndoRedo;
-using AlveTra.Functions;
-using AlveTra.GridControl.Support;
 using AlveTra.Screens;
 using AlveTra.PseudoDrawing;
 using AlveTra.Collaborative_Gantt_Chart;
-using AlveTra.WPFHelpers;
-using AlveTra.EditedControls;
-using AlveTra.Automation.ConfigureTaskUpdates;
 
 namespace AlveTra.GridControl
 {
@@ -302,7 +297,7 @@ namespace AlveTra.GridControl
         {
             // we have to update the text styles
             if (isUndoRedo)
-                this.TextStyles.AllStyle = new TextStyle();
+                TextStyles.AllStyle = new TextStyle();
             foreach (TRow row in TRowsEmpty)
                 foreach (TCell cell in row.Cells)
                     cell.UpdateStyle();

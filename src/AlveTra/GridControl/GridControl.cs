@@ -13,7 +13,6 @@ using Velvario.MPPPCL.Support;
 using static AlveTra.Common.DrawShape.ScreenGantt;
 using AlveTra;
 using Velvario.MPPPCL.Support.Collections;
-using AlveTra.Interactions;
 using AlveTra.Collaborative_Gantt_Chart;
 using Velvario.MPPPCL.support.Fill;
 using Velvario.MPPPCL.support.CopyPasteCutDelete;
@@ -423,7 +422,7 @@ namespace AlveTra.GridControl
                     taskFromList.Reverse();
                 }
                 FillManager.FillForSelection(Global.app.activeView.View, taskFromList, taskList, sFieldTypes.ToList(), type, guid, !Global.app.InCollaboration);
-                Global.app.activeView.RefreshScreen(adjustDataRows: true, force: false);
+                Global.app.activeView.RefreshScreen(true, false);
                 Global.app.changesWereMade = true;
                 RestoreSelection(true);
             }

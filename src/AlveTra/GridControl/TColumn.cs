@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.Support.Collections;
-using AlveTra.Autofilter;
 using AlveTra.Common;
 using AlveTra.PseudoDrawing;
 using Color = AlveTra.PseudoDrawing.Color;
@@ -455,6 +454,11 @@ namespace AlveTra.GridControl
 				}
 				RightButton_Activate(((isAutoFilter || ParentGrid.InTaskUpdateConfigurator) && isActive), (int) x, (int) y, !ParentGrid.InTaskUpdateConfigurator);
 			}
+		}
+
+		public void RightButton_Activate(bool Active, int x)
+		{
+			RightButton_Activate(Active, x, (int)LocationY);
 		}
 
 		public void RightButton_Activate(bool Active, int x, int y, bool autoFilter = true)

@@ -18,5 +18,10 @@ namespace AlveTra.PseudoDrawing
             Color = color;
             Width = width;
         }
+
+        /// <summary>A pen of the brush's colour.</summary>
+        public Pen(Brush brush, float width) : this(brush.Color, width)
+        {
+        }
     }
 }

@@ -3,10 +3,8 @@ using System.Linq;
 using System.Text;
 
 using Velvario.MPPPCL.Mpp;
-using Velvario.MPPPCL.Support;
 using Velvario.MPPPCL.Support.Collections;
 using Velvario.MPPPCL.support.Fill;
-using Velvario.MPPPCL.src.util;
 using Velvario.TeamScheduling;
 
 using AlveTra.GridControl;
@@ -18,7 +16,7 @@ namespace AlveTra.Screens
     /// <summary>
     /// 
     /// </summary>
-    public class ScreenControl : UserControl, IDisposable
+    public partial class ScreenControl : UserControl, IDisposable
     {
         ///<summary>
         /// Delegate that occurs when the selection inside the control changes or if it has MouseDonw event.

@@ -923,7 +923,7 @@ namespace AlveTra.GridControl
                         case Keys.Home:
                         {
                             TCell lastValidCell = FocusedCell;
-                            newCell = SelectedCells.FirstSelectedCell;
+                            newCell = FocusedCell;
 
                             while (newCell != null && newCell.PColumn.Fixed == false)
                             {

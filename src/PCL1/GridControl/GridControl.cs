@@ -1,6 +1,5 @@
 using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.src.support.Tracking;
-using Velvario.TeamScheduling.SharedModels.Models;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
 using AlveTra.Screens;
@@ -8,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Calendar = Velvario.MPPPCL.Mpp.Calendar;
 using Control = AlveTra.PseudoInteractions.Control;
 using Timer = AlveTra.PseudoInteractions.Timer;
 
@@ -210,7 +208,7 @@ namespace AlveTra.GridControl
 
                     mCell.Selected = true;
                     cellstart = mCell;
-                    SelectedCells.Add(mCell, updateSelectionGroups: true);
+                    SelectedCells.Add(mCell, true);
                 }
 
                 Invalidate(true);
@@ -357,7 +355,7 @@ namespace AlveTra.GridControl
             if (_inFillAction)
             {
                 foreach (var item in SelectedCells.FillSelection)
-                    SelectedCells.Add(item, updateSelectionGroups: false);
+                    SelectedCells.Add(item, false);
             }
 
             if (this.SelectedRows.Any()) 
@@ -465,7 +463,7 @@ namespace AlveTra.GridControl
             }
 
             this.SelectedItems.Clear();
-            foreach (var row in TRows.GetList())
+            foreach (TRow row in TRows.GetList())
             {
                 if (row.Visible)
                     this.SelectedItems.Add(row.Tag);
@@ -746,7 +744,7 @@ namespace AlveTra.GridControl
                 this.SelectedItems.Clear();
                 this.SelectedRows.Clear();
 
-                foreach (var row in TRows.GetList())
+                foreach (TRow row in TRows.GetList())
                 {
                     this.SelectedRows.Add(row);
 

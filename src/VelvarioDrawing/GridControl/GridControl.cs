@@ -6,7 +6,6 @@ using System.Linq;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
 using AlveTra.Screens;
-using VelvarioMPP_PCL;
 using Color = AlveTra.PseudoDrawing.Color;
 using AlveTra.Collaborative_Gantt_Chart;
 
@@ -631,7 +630,7 @@ namespace AlveTra.GridControl
             int alteredMaxTextWidth = Math.Max(10, column.TextWidth);                    //   to take into account custom columns that have no text on header
 
             if (alteredMaxTextWidth % TColumn.WidthMultiplier != 0)
-                alteredMaxTextWidth = (int)(((int)(alteredMaxTextWidth / TColumn.WidthMultiplier) + 1) * TColumn.WidthMultiplier);
+                alteredMaxTextWidth = (int)Math.Ceiling(((int)(alteredMaxTextWidth / TColumn.WidthMultiplier) + 1) * TColumn.WidthMultiplier);
             if (column.FieldType != 65535)
                 column.Width = alteredMaxTextWidth;
 

@@ -257,10 +257,12 @@ namespace Velvario.MPPPCL.Mpp
                 t.OutlineLevelOriginal = t.OutlineLevel;
                 t.VisibleID = t.ID;
                 t.VisibleUniqueID = t.UniqueID;
+                t.VisibleOutlineLevel = t.OutlineLevel;
             }
             foreach (Task t in AllTasks.Cast<Task>().Reverse())
             {
                 t.Summary.Bool = t.ChildTasks.Count > 0 || t == ProjectTask;
+                t.OutlineLevelMax = t.VisibleOutlineLevelMax = Math.Max(t.OutlineLevel, t.ChildTasks.Select(c => c.OutlineLevelMax).DefaultIfEmpty(0).Max());
                 if (t.ChildTasks.Count > 0)
                 {
                     t.Start = t.ChildTasks.Min(c => c.Start);

@@ -1,5 +1,4 @@
 using Velvario.MPPPCL.Mpp;
-using Velvario.MPPPCL.Support;
 using Velvario.MPPPCL.Support.Collections;
 using Velvario.MPPPCL.support.Fill;
 using AlveTra;

@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.Support.Collections;
-using Velvario.MPPPCL.src.util;
 using Velvario.MPPPCL.src.support;
 using AlveTra.PseudoInteractions;
 using AlveTra.PseudoDrawing;
@@ -1976,7 +1975,7 @@ namespace AlveTra.GridControl
                         var resList = PRow.ParentGrid.mView.InsertResources(curRow, 1);
                         if (resList.Count > 0)
                         {
-                            currentResource = resList[0];
+                            currentResource = (Resource)resList[0];
 
                             PRow.ParentGrid.SetAllItems();
 

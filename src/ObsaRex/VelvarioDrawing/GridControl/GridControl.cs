@@ -32,23 +32,10 @@ namespace AlveTra.GridControl
         public delegate void HideColumnTooltipForColumnIfNeededDelegate();
         public delegate void HideColumnTooltipForColumnNowDelegate();
         public delegate void ShowWorkScheduleFloatingPanelForResourceDelegate(float x, float topCellY, float bottomCellY, DateTime date, string teamMemberEmail);
-        public delegate void DelegateNumberOfRowsForRowChanged(int RowRealIndex, int NewNumberOfRows);
         public delegate void RowBeforeCollapseDelegate(int Index);
         public delegate void RowAfterCollapseDelegate(int Index, int Count);
         public delegate void RowBeforeExpandDelegate(int Index);
         public delegate void RowAfterExpandDelegate(int Index, int Count);
-        public class CellPosition
-        {
-            public readonly int Column;
-            public readonly int Row;
-
-            public CellPosition(int column, int row)
-            {
-                Column = column;
-                Row = row;
-            }
-        }
-
         public enum ColumnAction
         {
             Down = 0,
@@ -56,7 +43,8 @@ namespace AlveTra.GridControl
             Resize,
             Move,
             Show,
-            Out
+            Out,
+            None
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Velvario.MPPPCL;
-using Velvario.MGlobal;
 using Velvario.MPPPCL.Mpp;
 using AlveTra.PseudoDrawing;
 

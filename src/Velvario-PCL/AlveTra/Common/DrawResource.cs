@@ -1,7 +1,6 @@
 using System;
 using Velvario.MPPPCL;
 using Velvario.MPPPCL.Support.Collections;
-using Velvario.MGlobal;
 using Velvario.MPPPCL.Mpp;
 using AlveTra.PseudoDrawing;
 

@@ -1,16 +1,12 @@
 using Velvario.MPPPCL.Mpp;
-using Velvario.MPPPCL.Support;
 using Velvario.MPPPCL.Support.Collections;
 using Velvario.MPPPCL.support.Fill;
-using Velvario.TeamScheduling;
-using Velvario.TeamScheduling.Models;
 using System;
 using System.Linq;
 using AlveTra;
 using AlveTra.GridControl;
 using AlveTra.PseudoInteractions;
 using AlveTra.Screens;
-using Velvario.MPPPCL;
 using PseudoInteractions = AlveTra.PseudoInteractions;
 using PseudoDrawing = AlveTra.PseudoDrawing;
 using GridControl = AlveTra.GridControl;

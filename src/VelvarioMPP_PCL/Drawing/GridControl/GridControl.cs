@@ -7,7 +7,6 @@ namespace AlveTra.GridControl
     using Velvario.MPPPCL.Mpp;
     using AlveTra.PseudoDrawing;
     using AlveTra.PseudoInteractions;
-    using VelvarioMPP_PCL;
 
     public partial class GridControl : UserControl
     {
@@ -354,7 +353,7 @@ namespace AlveTra.GridControl
                         }
                         else if (x < left + w - 2)
                         {
-                            result = (TColumns[i].Selected && SelectedColumns.Count == 1 ? ColumnAction.Move : ColumnAction.Show);
+                            result = (TColumns[i].Selected && SelectedColumns.Count == 1 ? ColumnAction.Move : ColumnAction.Down);
                         }
                         else if (x < left + w)
                         {

@@ -126,7 +126,7 @@ namespace AlveTra.Common
                             }
                             if (mView.GLayout.RoundBars)
                             {
-                                if (mView.Timescale.BottomTier.Units >= (int)TimescaleUnits.Hours)
+                                if (mView.Timescale.BottomTier.Units >= TimescaleUnits.Hours)
                                 {
                                     if (task.Start.Date.Hour == mFile.DateTimeSettings.DefaultStartTimeAsDate.Hour)
                                     {

@@ -118,11 +118,11 @@ namespace Velvario.MPPPCL.Mpp
             return mRight >= mLeft;
         }
 
-        /// <summary>The colour of the task's links in a view: that of the first bar style of the view that is drawn for it; also which shapes that bar has.</summary>
+        /// <summary>The colour of the task's links in a view: that of the last (topmost) bar style of the view that is drawn for it; also which shapes that bar has.</summary>
         public void SetLinksColor(MPPFile file, string viewName)
         {
             ViewData view = file.Views[viewName];
-            BarStyleGanttChart bar = view.BarStyles.OfType<BarStyleGanttChart>().FirstOrDefault(b => b.Style_Row == 0 && b.Style_From == (int)kMPP_Field.Start
+            BarStyleGanttChart bar = view.BarStyles.OfType<BarStyleGanttChart>().LastOrDefault(b => b.Style_Row == 0 && b.Style_From == (int)kMPP_Field.Start
                 && (b.Style_To == (int)kMPP_Field.Start || b.Style_To == (int)kMPP_Field.Finish) && CheckStyleGantt(this, b.Style_ShowForTasks, b.Style_HideForTasks));
             LinkColor[viewName] = MPPColor.FromArgb(bar == null ? unchecked((int)0xFF0000FF) : TextStyle.ToArgb(bar.Middle_Shape != 0 ? bar.Middle_Color : bar.Start_Color, bar.Color_RGB));
             Metrics.ShapeStart[viewName] = bar != null && bar.Start_Shape != 0 ? 1 : 0;

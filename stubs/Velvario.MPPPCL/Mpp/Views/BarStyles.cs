@@ -23,8 +23,8 @@ namespace Velvario.MPPPCL.Mpp
         public int Middle_Shape = 1, Middle_Pattern = 1, Middle_Color = 5;
         public int End_Shape, End_Type, End_Color;
         public bool Color_RGB;
-        /// <summary>Task field ids shown beside the bar; 0 none.</summary>
-        public int Bar_Left, Bar_Right, Bar_Top, Bar_Bottom, Bar_Inside;
+        /// <summary>Task field ids shown beside the bar; 65535 (kMPP_Field.None) none.</summary>
+        public int Bar_Left = 65535, Bar_Right = 65535, Bar_Top = 65535, Bar_Bottom = 65535, Bar_Inside = 65535;
 
         public BarStyleGanttChart(string name, int type, int show, int hide, int from, int to)
         {
@@ -43,7 +43,7 @@ namespace Velvario.MPPPCL.Mpp
     public class BarStyleGanttChartEx
     {
         public int Bar_Type;
-        public int Bar_Left, Bar_Right, Bar_Top, Bar_Bottom, Bar_Inside;
+        public int Bar_Left = 65535, Bar_Right = 65535, Bar_Top = 65535, Bar_Bottom = 65535, Bar_Inside = 65535;
     }
 
     /// <summary>

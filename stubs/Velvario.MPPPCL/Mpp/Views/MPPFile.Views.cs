@@ -79,7 +79,7 @@ namespace Velvario.MPPPCL.Mpp
             gantt.BarStyles.AddRange(GanttBars());
             Add(file, "Task Sheet", ScreenTypes.Gantt, ClassType.Task, entry);
             Add(file, "Task Usage", ScreenTypes.TaskUsage, ClassType.Task, usage).Timescale.MinSize = Timescale.USAGE_DEFAULT_SIZE;
-            Add(file, "Resource Sheet", ScreenTypes.ResourceGrid, ClassType.Resource, resEntry);
+            Add(file, "Resource Sheet", ScreenTypes.ResourceGrid, ClassType.Resource, resEntry).BarStyles = null; // no bars: the grid sizes its rows by bar rows only where there are bar styles
             Add(file, "Resource Usage", ScreenTypes.ResourceUsage, ClassType.Resource, resUsage).Timescale.MinSize = Timescale.USAGE_DEFAULT_SIZE;
             Add(file, "Resource Graph", ScreenTypes.Graph, ClassType.Resource, resEntry);
             ViewData calendar = Add(file, "Calendar", ScreenTypes.Calendar, ClassType.Task, entry);

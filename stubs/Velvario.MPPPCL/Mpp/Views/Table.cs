@@ -7,7 +7,7 @@ using Velvario.MPPPCL.Support.Collections;
 namespace Velvario.MPPPCL.Mpp
 {
     /// <summary>
-    /// A column of a table: the field it shows (a kMPP_Field id), its title, width and alignment (1 left, 2 center, 3 right).
+    /// A column of a table: the field it shows (a kMPP_Field id), its title, width (in characters) and alignment (1 left, 2 center, 3 right).
     /// </summary>
     public class Column
     {
@@ -64,7 +64,8 @@ namespace Velvario.MPPPCL.Mpp
             foreach (int f in fields)
             {
                 bool id = f == (resourceFlag ? 0 : 23), indicators = f == (resourceFlag ? 86 : 205), name_ = f == (resourceFlag ? 1 : 14);
-                Columns.Add(new Column(this, f, id ? 35 : indicators ? 25 : name_ ? 160 : 85, id || indicators ? 2 : name_ ? 1 : 3));
+                bool text = name_ || (resourceFlag ? f == 2 || f == 3 || f == 5 : f >= 47 && f <= 49); // names and lists: left
+                Columns.Add(new Column(this, f, id ? 6 : indicators ? 4 : name_ ? 25 : 14, id || indicators ? 2 : text ? 1 : 3));
             }
         }
 
@@ -107,8 +108,8 @@ namespace Velvario.MPPPCL.Mpp
             foreach (string n in Enum.GetNames(typeof(kMPP_Field)))
             {
                 int id = (int)Enum.Parse(typeof(kMPP_Field), n);
-                bool resource = n.StartsWith("Resource", StringComparison.Ordinal) || Array.IndexOf(ResourceOnly, n) >= 0;
-                string plain = n.StartsWith("Resource", StringComparison.Ordinal) && n.Length > 8 ? n.Substring(8) : n;
+                bool resource = (n.StartsWith("Resource", StringComparison.Ordinal) && n != "ResourceNames" && n != "ResourceInitials") || Array.IndexOf(ResourceOnly, n) >= 0;
+                string plain = resource && n.StartsWith("Resource", StringComparison.Ordinal) && n.Length > 8 ? n.Substring(8) : n;
                 if (plain.EndsWith("Field", StringComparison.Ordinal))
                     plain = plain.Substring(0, plain.Length - 5);
                 string key = (resource ? "kResourceFieldColumn_" : "kTaskFieldColumn_") + plain;

@@ -67,9 +67,10 @@ namespace Velvario.MPPPCL.Mpp
             get { return MPPColor.FromArgb(ToArgb(color, colorRGB)); }
         }
 
+        /// <summary>The cell's background: its pattern (0 clear, 1 solid, then hatches) drawn in the background colour over white.</summary>
         public MPPBackground CellBackground
         {
-            get { return new MPPBackground(MPPColor.FromArgb(ToArgb(backColor, colorRGB)), MPPColor.FromArgb(ToArgb(color, colorRGB)), backPattern); }
+            get { return new MPPBackground(MPPColor.FromArgb(ToArgb(7, false)), MPPColor.FromArgb(ToArgb(backColor, colorRGB)), backPattern); }
         }
     }
 

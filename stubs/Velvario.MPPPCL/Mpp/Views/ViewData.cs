@@ -235,7 +235,7 @@ namespace Velvario.MPPPCL.Mpp
             if (critical != null)
                 BarStyles.Remove(critical);
             else
-                BarStyles.Insert(0, DefaultViews.CriticalBar());
+                BarStyles.Insert(BarStyles.IndexOf(BarStyles.OfType<BarStyleGanttChart>().FirstOrDefault(b => b.Style_Name == "Task")) + 1, DefaultViews.CriticalBar());
         }
 
         #region Item text styles

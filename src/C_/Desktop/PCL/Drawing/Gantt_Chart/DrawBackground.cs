@@ -1,14 +1,12 @@
 using Velvario.MPPPCL.Mpp;
 using Velvario.MPPPCL.Support.Collections;
-using Velvario.MPPPCL.Support.DateUtil;
 using AlveTra.Common;
 using static AlveTra.Common.DrawShape;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
+using AlveTra.Screens;
 using System;
 using System.Collections.Generic;
-using Velvario.MPPPCL.Support.File;
-using Velvario.MPPPCL.Support.Interface;
 
 namespace AlveTra.Gantt_Chart
 {

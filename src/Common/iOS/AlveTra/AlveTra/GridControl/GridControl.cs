@@ -9,12 +9,10 @@ using Velvario.MPPPCL.Mpp.UndoRedo;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
 using AlveTra.Common;
-using Newtonsoft.Json;
 using AlveTra.Screens;
 using AlveTra.Gantt_Chart;
 using static Velvario.MPPPCL.Mpp.MPPFile;
 using AlveTra.Collaborative_Gantt_Chart;
-using CollaborationService.Shared;
 
 using static AlveTra.Collaborative_Gantt_Chart.CollaborationManager;
 namespace AlveTra.GridControl

@@ -1,0 +1,26 @@
+using System;
+using AlveTra.GridControl;
+
+namespace Example
+{
+    /// <summary>
+    /// The host's edit control over a grid cell, as a platform's text box would be: the grid asks the host to show it,
+    /// reads its text back when the edit ends, and tells the host to hide it; the host shows the grid's messages.
+    /// </summary>
+    public class EditBox
+    {
+        public TCell Cell;
+        public string Text;
+
+        public void Attach(GridControl grid)
+        {
+            grid.OnShowEditControl = (cell, key) => { Cell = cell; Text = cell.Text; };
+            grid.ExistEditControl = () => Cell != null;
+            grid.GetTextEditControl = () => Cell != null ? Text : null;
+            grid.CheckEditControlValue = () => true;
+            grid.OnHideEditControl = () => { Cell = null; Text = null; };
+            grid.ShowMessageBox = (text, caption) => Console.WriteLine(caption + ": " + text);
+            grid.ShowColumnDefinition = (column, insert) => false;
+        }
+    }
+}

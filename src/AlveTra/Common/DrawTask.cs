@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using Velvario.MPPPCL.Mpp;
+using AlveTra.PseudoDrawing;
+
+namespace AlveTra.Common
+{
+    public partial class DrawTask
+    {
+        /// <summary>
+        /// Draws one row of a task's Gantt bar: every bar style of the view for that row that applies to the task,
+        /// in the view's order (later styles on top), with the texts around it. The bar its links attach to
+        /// (from Start to Start or Finish) gives the task's DrawStart, DrawFinish, DrawOffset and DrawHeight.
+        /// </summary>
+        /// <param name="mSize">Width of a day and height of the bar.</param>
+        /// <param name="mOffset">Where the bars' origin (midnight of the task's start day) is.</param>
+        public static void DrawBar(Task task, Graphics g, MPPFile mFile, bool isPrinting, ViewData mView, SizeF mSize, PointF mOffset, int mDatePattern, int mRow, bool mShowDeadline, float mUnitSize, bool mDrawText, bool is3D, Point zoom)
+        {
+            if (task.IsNull || mView == null)
+            {
+                return;
+            }
+            Format format = (Format)task.Styles[mView.Name];
+            var TextStyles = mView.TextStyles;
+            double dayStart = mFile.DateTimeSettings.DefaultStartTimeAsDate.TimeOfDay.TotalDays;
+            double dayEnd = mFile.DateTimeSettings.DefaultEndTimeAsDate.TimeOfDay.TotalDays;
+            bool round = mView.GLayout.RoundBars && mView.Timescale.BottomTier.Units >= TimescaleUnits.Days;
+            double[] splits = task.Splits.SelectMany(s => new[] { (s.Start - task.Start.Date).TotalDays, (s.Finish - task.Start.Date).TotalDays }).ToArray();
+            foreach (BarStyleGanttChart mLoop in mView.BarStyles)
+            {
+                double mLeft = 0, mRight = 0;
+                if (mLoop.Style_Row != mRow || !Task.CheckStyleGantt(task, mLoop.Style_ShowForTasks, mLoop.Style_HideForTasks)
+                    || !Task.SetDrawStartFinish(task, ref mLeft, ref mRight, mLoop.Style_From, mLoop.Style_To, mSize.Width, mShowDeadline))
+                {
+                    continue;
+                }
+                if (round)
+                {
+                    mLeft = RoundToDay(mLeft, mSize.Width, dayStart, dayEnd);
+                    mRight = Math.Max(mLeft, RoundToDay(mRight, mSize.Width, dayStart, dayEnd));
+                }
+                if (is3D)
+                {
+                    DrawShape.ScreenGantt.BarS3D(g, mLoop.Start_Shape, mLoop.Start_Type, mLoop.Start_Color, mLoop.Middle_Shape, mLoop.Middle_Pattern, mLoop.Middle_Color,
+                        mLoop.End_Shape, mLoop.End_Type, mLoop.End_Color, (float)mLeft, (float)mRight, mOffset, mSize.Height, splits, false, mSize.Width, true, mLoop.Color_RGB, zoom);
+                }
+                else
+                {
+                    DrawShape.ScreenGantt.BarS(g, mLoop.Start_Shape, mLoop.Start_Type, mLoop.Start_Color, mLoop.Middle_Shape, mLoop.Middle_Pattern, mLoop.Middle_Color,
+                        mLoop.End_Shape, mLoop.End_Type, mLoop.End_Color, (float)mLeft, (float)mRight, mOffset, mSize.Height, splits, false, mSize.Width, true, mLoop.Color_RGB, zoom);
+                }
+                if (mLoop.Style_From == (int)BarFromTo.Bar_Start && (mLoop.Style_To == (int)kMPP_Field.Start || mLoop.Style_To == (int)kMPP_Field.Finish))
+                {
+                    task.DrawStart = (int)mLeft;
+                    task.DrawFinish = (int)mRight;
+                    task.DrawOffset = ConvertMPP.MPPPoint(new Point((int)mOffset.X, (int)mOffset.Y));
+                    task.DrawHeight = (int)mSize.Height;
+                }
+                if (!mDrawText)
+                {
+                    continue;
+                }
+                BarStyleGanttChartEx ex = format != null && format.HasBarStyles ? format.BarStyles.OfType<BarStyleGanttChartEx>().FirstOrDefault(b => b.Bar_Type == mLoop.Bar_Type) : null;
+                Func<int, string> text = field => field == (int)kMPP_Field.None ? "" : task.GetTaskFieldText(field, mDatePattern, mFile.Lang);
+                TextStyle left = TextStyles[8], right = TextStyles[9], top = TextStyles[10], bottom = TextStyles[11], inside = TextStyles[12];
+                float leftWidth, rightWidth;
+                DrawShape.ScreenGantt.Text(mView, g, text(ex != null ? ex.Bar_Left : mLoop.Bar_Left), ConvertMPP.Font(left.CellFont), ConvertMPP.Color(left.CellColor),
+                    text(ex != null ? ex.Bar_Inside : mLoop.Bar_Inside), ConvertMPP.Font(inside.CellFont), ConvertMPP.Color(inside.CellColor),
+                    text(ex != null ? ex.Bar_Right : mLoop.Bar_Right), ConvertMPP.Font(right.CellFont), ConvertMPP.Color(right.CellColor),
+                    text(ex != null ? ex.Bar_Top : mLoop.Bar_Top), ConvertMPP.Font(top.CellFont), ConvertMPP.Color(top.CellColor),
+                    text(ex != null ? ex.Bar_Bottom : mLoop.Bar_Bottom), ConvertMPP.Font(bottom.CellFont), ConvertMPP.Color(bottom.CellColor),
+                    (int)mLeft, (int)mRight, mOffset, (int)mSize.Height, out leftWidth, out rightWidth, isPrinting, zoom);
+            }
+        }
+
+        public static void ComputeBarTextLength(Task task, MPPFile mFile, Graphics g, SizeF mSize, int mDatePattern, string mView, bool mShowDeadline, Lang mLang, Point Zoom)
+        {
+            ComputeBarTextLength(task, mFile, g, mSize, mDatePattern, mView, mShowDeadline, mLang, Zoom, null);
+        }
+
+        /// <summary>An x at the default start of a day moves to the day's beginning, one at the default end to the day's end.</summary>
+        static double RoundToDay(double x, float width, double dayStart, double dayEnd)
+        {
+            double days = x / width, time = days - Math.Floor(days);
+            if (Math.Abs(time - dayStart) < 0.001)
+            {
+                return Math.Floor(days) * width;
+            }
+            return Math.Abs(time - dayEnd) < 0.001 ? Math.Ceiling(days) * width : x;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace AlveTra
+{
+    /// <summary>Which pages to print.</summary>
+    public enum PrintRange
+    {
+        AllPages, SomePages, Selection, CurrentPage
+    }
+}

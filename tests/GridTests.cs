@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AlveTra;
+using AlveTra.GridControl;
+using AlveTra.PseudoDrawing;
+using AlveTra.PseudoInteractions;
+using AlveTra.Screens;
+using Velvario.HPV_Solo.Screens.Task_Sheet;
+using Velvario.MPPPCL.Mpp;
+using Xunit;
+
+/// <summary>The grid's jobs on a Task Sheet with HPPMode on, driven as a host drives it: mouse and keys to the grid's
+/// handlers, the edit control and the dialogs answered through the grid's callbacks.</summary>
+[Collection("Global")]
+public class GridTests
+{
+    STaskSheet sheet;
+    GridControl grid;
+    MPPFile file;
+    string editText, message;
+
+    /// <summary>Summary "Phase" (1) over Draft (2, 2d) and Review (3, 2d, after 2), then Ship (4, 1d, after 3).</summary>
+    public GridTests()
+    {
+        Global.lang = new Lang();
+        Global.HPPMode = true;
+        file = new MPPFile();
+        file.ProjectHeader.StartDate = new DateTime(2024, 1, 8, 8, 0, 0);
+        string[][] rows = { new[] { "Phase", "1", "", "" }, new[] { "Draft", "2", "2d", "" }, new[] { "Review", "2", "2d", "2" }, new[] { "Ship", "1", "1d", "3" } };
+        foreach (string[] row in rows)
+        {
+            Task task = file.AddTaskAtEnd();
+            task.SetField((int)kMPP_Field.Name, row[0], true);
+            task.SetField((int)kMPP_Field.OutlineLevel, row[1], true);
+            if (row[2] != "")
+                task.SetField((int)kMPP_Field.Duration, row[2], true);
+            if (row[3] != "")
+                task.SetField((int)kMPP_Field.Predecessors, row[3], true);
+        }
+        Global.app = new Global.App(file);
+        TColumn.ColumnImages = new ImageList();
+        TColumn.ColumnImages.Images.Add(new Bitmap(14, 14));
+        sheet = new STaskSheet();
+        Global.app.activeView = Global.app.upperView = sheet;
+        grid = sheet.gridControl;
+        grid.OnShowEditControl = (cell, key) => editText = key >= 32 ? ((char)key).ToString() : cell.Text;
+        grid.ExistEditControl = () => editText != null;
+        grid.GetTextEditControl = () => editText;
+        grid.CheckEditControlValue = () => true;
+        grid.OnHideEditControl = () => editText = null;
+        grid.ShowMessageBox = (text, caption) => message = text;
+        file.ShowPredecessorsExceptionMessageForTasks = text => message = text;
+        sheet.View = file.Views["Task Sheet"];
+        sheet.Fill(file, "Task Sheet");
+        sheet.Size = grid.Size = new Size(700, 200);
+        Paint();
+    }
+
+    void Paint()
+    {
+        using (Graphics g = Measurement.Graphics.FromImage(new Bitmap(grid.Width, grid.Height)))
+            grid.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, grid.Width, grid.Height)));
+    }
+
+    Task T(int id) => file.getTaskByID(id);
+
+    TCell Cell(int id, kMPP_Field field) => grid.TRows.First(r => r.Tag == T(id)).Cells.First(c => c.PColumn.FieldType == (int)field);
+
+    void Click(TCell cell, int dx = 20)
+    {
+        Point p = grid.GetCellLocation(cell);
+        grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X + dx, p.Y + 5, 0));
+        grid.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, p.X + dx, p.Y + 5, 0));
+    }
+
+    /// <summary>Clicks a cell twice (select, then edit), types the text in the host's box and presses Enter.</summary>
+    void Type(TCell cell, string text)
+    {
+        Click(cell);
+        Click(cell);
+        Assert.Equal(cell.Text, editText);
+        editText = text;
+        grid.EditControl_KeyDown(null, new KeyEventArgs(Keys.Return));
+        Paint();
+    }
+
+    [Fact]
+    public void TypedDurationMovesTheFinishAndTheSuccessorAndABadPredecessorIsRefused()
+    {
+        Type(Cell(3, kMPP_Field.Duration), "4d");
+        Assert.Equal("4 days", Cell(3, kMPP_Field.Duration).Text);
+        Assert.Equal(new DateTime(2024, 1, 16, 8, 0, 0), T(4).Start);
+        Type(Cell(4, kMPP_Field.Predecessors), "4");
+        Assert.Equal("3", T(4).GetTaskFieldText((int)kMPP_Field.Predecessors, 255, file.Lang));
+        Assert.Equal("A task cannot be its own predecessor (task 4).", message);
+    }
+
+    TRow Row(int id) => grid.TRows.First(r => r.Tag == T(id));
+
+    /// <summary>Clicks a row's header (the ID column), with Ctrl held to add it to the selection.</summary>
+    void ClickRow(int id, bool control = false)
+    {
+        Control.ModifierKeys = control ? Keys.Control : (Keys)0;
+        grid.KeyControl = control;
+        Click(Row(id).Cells[0], 5);
+        Control.ModifierKeys = (Keys)0;
+        grid.KeyControl = false;
+    }
+
+    string[] Names() => grid.TRows.Select(r => ((Task)r.Tag).Name).ToArray();
+
+    [Fact]
+    public void RowsAreInsertedDeletedIndentedOutdentedLinkedAndUnlinked()
+    {
+        ClickRow(4);
+        grid.ProcessKey(Keys.Insert);
+        Assert.Equal(new[] { "Phase", "Draft", "Review", "", "Ship" }, Names());
+        ClickRow(4);
+        grid.ProcessKey(Keys.Delete);
+        Assert.Equal(new[] { "Phase", "Draft", "Review", "Ship" }, Names());
+        ClickRow(2);
+        ClickRow(4, true);
+        sheet.Link();
+        Assert.Equal("3,2", T(4).GetTaskFieldText((int)kMPP_Field.Predecessors, 255, file.Lang));
+        sheet.Unlink();
+        Assert.Equal("3", T(4).GetTaskFieldText((int)kMPP_Field.Predecessors, 255, file.Lang));
+        ClickRow(4);
+        sheet.Indent();
+        Assert.Same(T(1), T(4).ParentTask);
+        ClickRow(3);
+        sheet.Outdent();
+        Assert.Equal(1, T(3).OutlineLevel);
+        Assert.Same(T(3), T(4).ParentTask);
+    }
+
+    string[] Shown() => grid.TRows.Where(r => r.Visible).Select(r => ((Task)r.Tag).Name).ToArray();
+
+    [Fact]
+    public void SummariesCollapseAndExpandByPlusMinusAndByLevel()
+    {
+        TCell phase = Cell(1, kMPP_Field.Name);
+        Click(phase, Row(1).Indent - 7);
+        Assert.Equal(new[] { "Phase", "Ship" }, Shown());
+        Click(phase, Row(1).Indent - 7);
+        Assert.Equal(new[] { "Phase", "Draft", "Review", "Ship" }, Shown());
+        sheet.CollapseAll();
+        Assert.Equal(new[] { "Phase", "Ship" }, Shown());
+        sheet.ExpandAll();
+        Assert.Equal(4, Shown().Length);
+        sheet.ShowLevel(1);
+        Assert.Equal(new[] { "Phase", "Ship" }, Shown());
+    }
+
+    /// <summary>A key as the host sends it: the modifier state set while the key is down, then ProcessKey.</summary>
+    void Key(Keys key, bool control = false, bool shift = false)
+    {
+        grid.KeyControl = control;
+        grid.KeyShift = false;
+        grid.ProcessKey(key | (shift ? Keys.Shift : 0) | (control ? Keys.Control : 0));
+        grid.KeyControl = grid.KeyShift = false;
+    }
+
+    TColumn Column(kMPP_Field field) => grid.TColumns.First(c => c.FieldType == (int)field);
+
+    [Fact]
+    public void CellsRowsAndColumnsAreSelectedByMouseAndKeys()
+    {
+        Click(Cell(2, kMPP_Field.Name));
+        Key(Keys.Right);
+        Assert.Same(Cell(2, kMPP_Field.Duration), grid.FocusedCell);
+        Key(Keys.Down, shift: true);
+        Assert.Equal(new[] { Cell(2, kMPP_Field.Duration), Cell(3, kMPP_Field.Duration) }, grid.SelectedCells.ToList());
+        Key(Keys.End);
+        Assert.Same(Row(3).Cells.Last(), grid.FocusedCell);
+        Key(Keys.Home);
+        Assert.Same(Cell(3, kMPP_Field.Indicators), grid.FocusedCell);
+        Key(Keys.End, control: true);
+        Assert.Same(Row(4).Cells.Last(), grid.FocusedCell);
+        Key(Keys.Home, control: true);
+        Assert.Same(Cell(1, kMPP_Field.Indicators), grid.FocusedCell);
+        Key(Keys.Up);
+        Assert.Same(Cell(1, kMPP_Field.Indicators), grid.FocusedCell);
+
+        Click(Cell(2, kMPP_Field.Name));
+        grid.KeyShift = true;
+        Control.ModifierKeys = Keys.Shift;
+        Click(Cell(3, kMPP_Field.Duration));
+        Assert.Equal(4, grid.SelectedCells.Count);
+        grid.KeyShift = false;
+        grid.KeyControl = true;
+        Control.ModifierKeys = Keys.Control;
+        Click(Cell(4, kMPP_Field.Start));
+        Assert.Equal(5, grid.SelectedCells.Count);
+        Control.ModifierKeys = (Keys)0;
+        grid.KeyControl = false;
+
+        Point p = grid.GetCellLocation(Cell(1, kMPP_Field.Finish));
+        grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X + 20, 5, 0));
+        Assert.Equal(new[] { Column(kMPP_Field.Finish) }, grid.SelectedColumns);
+        Assert.True(Cell(4, kMPP_Field.Finish).Selected);
+        Click(Row(2).Cells[0], 5);
+        Assert.Equal(new[] { Row(2) }, grid.SelectedRows.Cast<TRow>());
+    }
+
+    [Fact]
+    public void FindSelectsTheNextMatchAndReplaceChangesOneOrAll()
+    {
+        ScreenControl.FindTasks_Status.FindWhat = "VIEW";
+        ScreenControl.FindTasks_Status.ReplaceWith = "ceipt";
+        Click(Cell(1, kMPP_Field.Name));
+        sheet.FindTasks_Initiate();
+        Assert.True(sheet.FindTasks_FindNext());
+        Assert.Equal(new[] { Row(3) }, grid.SelectedRows.Cast<TRow>());
+        Assert.Same(Row(3), grid.FocusedCell.PRow);
+        Assert.Equal(-2, sheet.ReplaceWith());
+        Assert.Equal("Receipt", T(3).Name);
+        Assert.Equal("Receipt", Cell(3, kMPP_Field.Name).Text);
+        ScreenControl.FindTasks_Status.FindWhat = "a";
+        ScreenControl.FindTasks_Status.ReplaceWith = "o";
+        Assert.Equal(2, sheet.ReplaceAllWith());
+        Assert.Equal(new[] { "Phose", "Droft", "Receipt", "Ship" }, Names());
+    }
+
+    void Mouse(Action<MouseEventArgs> handler, int x, int y) => handler(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+
+    [Fact]
+    public void ColumnsAreInsertedFormattedHiddenResizedAndFitted()
+    {
+        Table table = sheet.View.Table;
+        grid.ShowColumnDefinition = (index, insert) =>
+        {
+            if (insert)
+                table.Columns.Insert(index, new Column(table, (int)kMPP_Field.PercentComplete, 10, 3));
+            else
+                ((Column)table.Columns[index]).FieldType = (int)kMPP_Field.Critical;
+            return true;
+        };
+        TColumn duration = Column(kMPP_Field.Duration);
+        Mouse(grid.OnMouseDown, grid.GetColumnStart(duration.ColumnIndex) + 20, 5);
+        grid.ProcessKey(Keys.Insert);
+        Assert.Equal("0%", Cell(2, kMPP_Field.PercentComplete).Text);
+        Assert.Equal(duration.ColumnIndex - 1, Column(kMPP_Field.PercentComplete).ColumnIndex);
+        grid.ProcessKey(Keys.Alt | Keys.F3);
+        Assert.Equal("Yes", Cell(3, kMPP_Field.Critical).Text);
+        sheet.HideColumn();
+        Assert.DoesNotContain(grid.TColumns, c => c.FieldType == (int)kMPP_Field.Critical);
+        Assert.DoesNotContain(table.Columns.Cast<Column>(), c => c.FieldType == (int)kMPP_Field.Critical);
+
+        TColumn name = Column(kMPP_Field.Name);
+        int right = grid.GetColumnStart(name.ColumnIndex) + name.Width, width = name.Width;
+        Mouse(grid.OnMouseDown, right, 5);
+        Mouse(grid.OnMouseMove, right + 63, 5);
+        Mouse(grid.OnMouseUp, right + 63, 5);
+        Assert.InRange(name.Width, width + 57, width + 63);
+
+        int bottom = grid.GetRowStart(1) + Row(2).Height - 1, height = Row(2).Height;
+        Mouse(grid.OnMouseDown, 5, bottom);
+        Mouse(grid.OnMouseMove, 5, bottom + height);
+        Mouse(grid.OnMouseUp, 5, bottom + height);
+        Assert.Equal(2, Row(2).Rows);
+
+        right = grid.GetColumnStart(name.ColumnIndex) + name.Width;
+        grid.MousePosition = new Point(right - 1, 5);
+        grid.OnDoubleClick(EventArgs.Empty);
+        Assert.InRange(name.Width, name.TextWidth, name.TextWidth + TColumn.WidthMultiplier + 1);
+    }
+
+    [Fact]
+    public void CellsAreCopiedCutPastedAndFilledDownByTheFillHandle()
+    {
+        Click(Cell(2, kMPP_Field.Name));
+        Assert.True(sheet.CopyToClipboard());
+        Click(Cell(4, kMPP_Field.Name));
+        Assert.True(sheet.PasteFromClipboard());
+        Assert.Equal("Draft", T(4).Name);
+        Click(Cell(3, kMPP_Field.Name));
+        Assert.True(sheet.CutToClipboard());
+        Assert.Equal("", T(3).Name);
+        Click(grid.TRowsEmpty[0].Cells[Column(kMPP_Field.Name).ColumnIndex]);
+        Assert.True(sheet.PasteFromClipboard());
+        Assert.Equal(new[] { "Phase", "Draft", "", "Draft", "Review" }, Names());
+
+        Click(Cell(2, kMPP_Field.Duration));
+        Paint();
+        Point from = grid.GetCellLocation(Cell(2, kMPP_Field.Duration)), to = grid.GetCellLocation(Cell(4, kMPP_Field.Duration));
+        int x = from.X + Column(kMPP_Field.Duration).Width - 1, y = from.Y + Row(2).Height - 1;
+        Control.MouseButtons = MouseButtons.Left;
+        Mouse(grid.OnMouseDown, x, y);
+        Mouse(grid.OnMouseMove, to.X + 10, to.Y + 5);
+        Control.MouseButtons = 0;
+        Mouse(grid.OnMouseUp, to.X + 10, to.Y + 5);
+        Assert.Equal(new[] { "2 days", "2 days", "2 days" }, new[] { 2, 3, 4 }.Select(id => Cell(id, kMPP_Field.Duration).Text));
+    }
+}
