@@ -1,5 +1,6 @@
 using System;
 using AlveTra.GridControl;
+using AlveTra.PseudoInteractions;
 
 namespace Example
 {
@@ -21,6 +22,15 @@ namespace Example
             grid.OnHideEditControl = () => { Cell = null; Text = null; };
             grid.ShowMessageBox = (text, caption) => Console.WriteLine(caption + ": " + text);
             grid.ShowColumnDefinition = (column, insert) => false;
+        }
+
+        /// <summary>The user clicks the cell twice (select, then edit), types the text and presses Enter.</summary>
+        public void Type(GridControl grid, TCell cell, string text)
+        {
+            Program.Click(grid, cell);
+            Program.Click(grid, cell);
+            Text = text;
+            grid.EditControl_KeyDown(null, new KeyEventArgs(Keys.Return));
         }
     }
 }

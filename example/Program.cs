@@ -3,6 +3,7 @@ using AlveTra;
 using AlveTra.PMO.Legend;
 using AlveTra.PseudoDrawing;
 using AlveTra.Screens;
+using AlveTra.PseudoInteractions;
 using Velvario.HPV_Solo.Screens.Resource_Sheet;
 using Velvario.HPV_Solo.Screens.Task_Sheet;
 using Velvario.MPPPCL.Mpp;
@@ -15,9 +16,9 @@ namespace Example
     /// Plays the host: builds a sample project, creates a view, fills it, paints it and writes a PNG.
     /// Run as: dotnet run --project example -- &lt;view&gt; &lt;out.png&gt;
     /// </summary>
-    public static class Program
+    public static partial class Program
     {
-        static readonly string[] Views = { "legend", "tasksheet", "resourcesheet", "gantt", "gantt-zoom", "gantt-drag" };
+        static readonly string[] Views = { "legend", "tasksheet", "tasksheet-edit", "resourcesheet", "gantt", "gantt-zoom", "gantt-drag" };
 
         public static int Main(string[] args)
         {
@@ -38,7 +39,7 @@ namespace Example
             }
             else
             {
-                Sheet(args[0] == "tasksheet" ? "Task Sheet" : "Resource Sheet", args[1]);
+                Sheet(args[0].StartsWith("tasksheet") ? "Task Sheet" : "Resource Sheet", args[1], args[0] == "tasksheet-edit");
             }
             return 0;
         }
@@ -66,10 +67,16 @@ namespace Example
             bitmap.Save(path);
         }
 
-        /// <summary>A sheet view of the sample project: the grid with the view's table, one row per task or resource.</summary>
-        static void Sheet(string name, string path)
+        /// <summary>
+        /// A sheet view of the sample project: the grid with the view's table, one row per task or resource. "tasksheet-edit"
+        /// edits it as a user would (HPPMode on): a longer duration for Requirements, a row inserted above Testing with a name
+        /// and a duration typed in and linked after Implementation, and the Finish column selected.
+        /// </summary>
+        static void Sheet(string name, string path, bool edit)
         {
             MPPFile file = SampleProject.Build();
+            file.ShowPredecessorsExceptionMessageForTasks = text => Console.WriteLine(text);
+            Global.HPPMode = edit;
             Global.app = new Global.App(file);
             TColumn.ColumnImages = ColumnImages();
             ScreenControl view;
@@ -87,12 +94,38 @@ namespace Example
                 grid = sheet.gridControl;
             }
             Global.app.activeView = Global.app.upperView = view;
-            new EditBox().Attach(grid);
+            EditBox box = new EditBox();
+            box.Attach(grid);
             view.View = file.Views[name];
             view.Fill(file, name);
             view.Size = new Size(700, 240);
             grid.Size = new Size(684, 240);
+            if (edit)
+            {
+                Paint(grid, null);
+                box.Type(grid, grid.TRows[1].Cells[3], "5d");
+                Click(grid, grid.TRows[6].Cells[0], 5);
+                grid.ProcessKey(Keys.Insert);
+                box.Type(grid, grid.TRows[6].Cells[2], "Code review");
+                box.Type(grid, grid.TRows[6].Cells[3], "2d");
+                Click(grid, grid.TRows[5].Cells[0], 5);
+                Control.ModifierKeys = Keys.Control;
+                grid.KeyControl = true;
+                Click(grid, grid.TRows[6].Cells[0], 5);
+                Control.ModifierKeys = 0;
+                grid.KeyControl = false;
+                view.Link();
+                grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, grid.GetColumnStart(5) + 20, 5, 0));
+            }
             Paint(grid, path);
+        }
+
+        /// <summary>A click of the left button at x pixels into the cell, as the host forwards it to the grid.</summary>
+        public static void Click(GridControl grid, TCell cell, int x = 20)
+        {
+            Point p = grid.GetCellLocation(cell);
+            grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X + x, p.Y + 5, 0));
+            grid.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, p.X + x, p.Y + 5, 0));
         }
 
         /// <summary>
@@ -211,7 +244,10 @@ namespace Example
                 g.Clear(Color.White);
                 grid.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, grid.Width, grid.Height)));
             }
-            bitmap.Save(path);
+            if (path != null)
+            {
+                bitmap.Save(path);
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using AlveTra;
 using AlveTra.GridControl;
@@ -65,13 +64,42 @@ public class GridTests
 
     Task T(int id) => file.getTaskByID(id);
 
-    TCell Cell(int id, kMPP_Field field) => grid.TRows.First(r => r.Tag == T(id)).Cells.First(c => c.PColumn.FieldType == (int)field);
+    TRow Row(int id) => grid.TRows.First(r => r.Tag == T(id));
+
+    TCell Cell(int id, kMPP_Field field) => Row(id).Cells.First(c => c.PColumn.FieldType == (int)field);
+
+    TColumn Column(kMPP_Field field) => grid.TColumns.First(c => c.FieldType == (int)field);
+
+    string[] Names() => grid.TRows.Select(r => ((Task)r.Tag).Name).ToArray();
+
+    string[] Shown() => grid.TRows.Where(r => r.Visible).Select(r => ((Task)r.Tag).Name).ToArray();
+
+    void Mouse(Action<MouseEventArgs> handler, int x, int y) => handler(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
 
     void Click(TCell cell, int dx = 20)
     {
         Point p = grid.GetCellLocation(cell);
-        grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X + dx, p.Y + 5, 0));
-        grid.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, p.X + dx, p.Y + 5, 0));
+        Mouse(grid.OnMouseDown, p.X + dx, p.Y + 5);
+        Mouse(grid.OnMouseUp, p.X + dx, p.Y + 5);
+    }
+
+    /// <summary>Clicks a row's header (the ID column), with Ctrl held to add it to the selection.</summary>
+    void ClickRow(int id, bool control = false)
+    {
+        Control.ModifierKeys = control ? Keys.Control : (Keys)0;
+        grid.KeyControl = control;
+        Click(Row(id).Cells[0], 5);
+        Control.ModifierKeys = (Keys)0;
+        grid.KeyControl = false;
+    }
+
+    /// <summary>A key as the host sends it: the modifier state set while the key is down, then ProcessKey.</summary>
+    void Key(Keys key, bool control = false, bool shift = false)
+    {
+        grid.KeyControl = control;
+        grid.KeyShift = false;
+        grid.ProcessKey(key | (shift ? Keys.Shift : 0) | (control ? Keys.Control : 0));
+        grid.KeyControl = grid.KeyShift = false;
     }
 
     /// <summary>Clicks a cell twice (select, then edit), types the text in the host's box and presses Enter.</summary>
@@ -91,24 +119,12 @@ public class GridTests
         Type(Cell(3, kMPP_Field.Duration), "4d");
         Assert.Equal("4 days", Cell(3, kMPP_Field.Duration).Text);
         Assert.Equal(new DateTime(2024, 1, 16, 8, 0, 0), T(4).Start);
+        Type(Cell(3, kMPP_Field.Duration), "long");
+        Assert.Equal("4 days", Cell(3, kMPP_Field.Duration).Text);
         Type(Cell(4, kMPP_Field.Predecessors), "4");
         Assert.Equal("3", T(4).GetTaskFieldText((int)kMPP_Field.Predecessors, 255, file.Lang));
         Assert.Equal("A task cannot be its own predecessor (task 4).", message);
     }
-
-    TRow Row(int id) => grid.TRows.First(r => r.Tag == T(id));
-
-    /// <summary>Clicks a row's header (the ID column), with Ctrl held to add it to the selection.</summary>
-    void ClickRow(int id, bool control = false)
-    {
-        Control.ModifierKeys = control ? Keys.Control : (Keys)0;
-        grid.KeyControl = control;
-        Click(Row(id).Cells[0], 5);
-        Control.ModifierKeys = (Keys)0;
-        grid.KeyControl = false;
-    }
-
-    string[] Names() => grid.TRows.Select(r => ((Task)r.Tag).Name).ToArray();
 
     [Fact]
     public void RowsAreInsertedDeletedIndentedOutdentedLinkedAndUnlinked()
@@ -134,8 +150,6 @@ public class GridTests
         Assert.Same(T(3), T(4).ParentTask);
     }
 
-    string[] Shown() => grid.TRows.Where(r => r.Visible).Select(r => ((Task)r.Tag).Name).ToArray();
-
     [Fact]
     public void SummariesCollapseAndExpandByPlusMinusAndByLevel()
     {
@@ -151,17 +165,6 @@ public class GridTests
         sheet.ShowLevel(1);
         Assert.Equal(new[] { "Phase", "Ship" }, Shown());
     }
-
-    /// <summary>A key as the host sends it: the modifier state set while the key is down, then ProcessKey.</summary>
-    void Key(Keys key, bool control = false, bool shift = false)
-    {
-        grid.KeyControl = control;
-        grid.KeyShift = false;
-        grid.ProcessKey(key | (shift ? Keys.Shift : 0) | (control ? Keys.Control : 0));
-        grid.KeyControl = grid.KeyShift = false;
-    }
-
-    TColumn Column(kMPP_Field field) => grid.TColumns.First(c => c.FieldType == (int)field);
 
     [Fact]
     public void CellsRowsAndColumnsAreSelectedByMouseAndKeys()
@@ -195,8 +198,7 @@ public class GridTests
         Control.ModifierKeys = (Keys)0;
         grid.KeyControl = false;
 
-        Point p = grid.GetCellLocation(Cell(1, kMPP_Field.Finish));
-        grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X + 20, 5, 0));
+        Mouse(grid.OnMouseDown, grid.GetColumnStart(Column(kMPP_Field.Finish).ColumnIndex) + 20, 5);
         Assert.Equal(new[] { Column(kMPP_Field.Finish) }, grid.SelectedColumns);
         Assert.True(Cell(4, kMPP_Field.Finish).Selected);
         Click(Row(2).Cells[0], 5);
@@ -221,8 +223,6 @@ public class GridTests
         Assert.Equal(2, sheet.ReplaceAllWith());
         Assert.Equal(new[] { "Phose", "Droft", "Receipt", "Ship" }, Names());
     }
-
-    void Mouse(Action<MouseEventArgs> handler, int x, int y) => handler(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
 
     [Fact]
     public void ColumnsAreInsertedFormattedHiddenResizedAndFitted()
