@@ -18,7 +18,7 @@ namespace Example
     /// </summary>
     public static partial class Program
     {
-        static readonly string[] Views = { "legend", "tasksheet", "tasksheet-edit", "resourcesheet", "gantt", "gantt-zoom", "gantt-drag" };
+        static readonly string[] Views = { "legend", "tasksheet", "tasksheet-edit", "resourcesheet", "gantt", "gantt-zoom", "gantt-drag", "network", "calendar", "teamplanner", "teammembers", "taskusage", "resourceusage", "timeline", "taskboard", "bubble", "resourcegraph" };
 
         public static int Main(string[] args)
         {
@@ -32,6 +32,42 @@ namespace Example
             if (args[0] == "legend")
             {
                 Legend(args[1]);
+            }
+            else if (args[0] == "taskboard")
+            {
+                TaskBoard(args[1]);
+            }
+            else if (args[0] == "bubble")
+            {
+                Bubble(args[1]);
+            }
+            else if (args[0] == "calendar")
+            {
+                Calendar(args[1]);
+            }
+            else if (args[0] == "teammembers")
+            {
+                TeamMembers(args[1]);
+            }
+            else if (args[0] == "teamplanner")
+            {
+                TeamPlanner(args[1]);
+            }
+            else if (args[0].EndsWith("usage"))
+            {
+                Usage(args[0] == "taskusage" ? "Task Usage" : "Resource Usage", args[1]);
+            }
+            else if (args[0] == "timeline")
+            {
+                Timeline(args[1]);
+            }
+            else if (args[0] == "resourcegraph")
+            {
+                ResourceGraph(args[1]);
+            }
+            else if (args[0] == "network")
+            {
+                Network(args[1]);
             }
             else if (args[0].StartsWith("gantt"))
             {

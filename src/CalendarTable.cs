@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Velvario.MPPPCL.Mpp;
-using Velvario.MPPPCL.Mpp.Utility;
 using Velvario.MPPPCL.Support.Collections;
-using Velvario.MPPPCL.Support.Exceptions;
 
 using AlveTra;
 using AlveTra.PseudoDrawing;
@@ -256,7 +254,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                                 new DateTime(newfinish.Year, newfinish.Month, newfinish.Day, 17, 0, 0);
                         }
 
-                        if (DateTime.Compare(newfinish, task.Finish.Date) == 0)
+                        if (DateTime.Compare(newfinish, task.Finish) == 0)
                         {
                             resizingState = ResizingState.CANNOT_RESIZE;
                             CanResize = false;
@@ -298,7 +296,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
 
                         Task task = Global.app.mFile.GetTaskById(id);
 
-                        if (DateTime.Compare(newstart, task.Start.Date) == 0)
+                        if (DateTime.Compare(newstart, task.Start) == 0)
                         {
                             draggingState = DraggingState.CANNOT_DRAG;
                             Invalidate(true);
@@ -391,8 +389,8 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                         int week = MPPCalendar.GetWeek(MPPCalendar.SelectedTask.Start.Date);
                         DateTime ws = MPPCalendar.GetWeekStart(week);
 
-                        startP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Start.Date);
-                        finishP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Finish.Date);
+                        startP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Start);
+                        finishP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Finish);
                         duration = (finishP <= 7 ? finishP : 7) - startP;
                         preq = true;
                     }
@@ -405,8 +403,8 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                             int week = MPPCalendar.GetWeek(MPPCalendar.SelectedTask.Start.Date);
                             DateTime ws = MPPCalendar.GetWeekStart(week);
 
-                            startP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Start.Date);
-                            finishP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Finish.Date);
+                            startP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Start);
+                            finishP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Finish);
                         }
                         width = (int)(ColumnWidth * (finishP - startP));
                     }

@@ -14,13 +14,11 @@ using AlveTra.Gantt_Chart;
 using AlveTra.PMO.TeamMembersPlanner.Models;
 using System.Threading.Tasks;
 using Task = Velvario.MPPPCL.Mpp.Task;
-using static AlveTra.PMO.Panels.TimescaleControl;
 using AlveTra.PseudoDrawing;
 using static AlveTra.PMO.WorkScheduleCalendar.WorkScheduleCalendarControl;
 using AlveTra.PMO.TeamMembersPlanner;
 using AlveTra.PMO.TeamMembersPlanner.Renderers;
 using Color = AlveTra.PseudoDrawing.Color;
-using static PerformanceMeasuring;
 using Velvario.TeamScheduling.API.Models;
 
 namespace AlveTra.PMO.TeamMembersPlanner

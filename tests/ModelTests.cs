@@ -102,7 +102,7 @@ namespace Tests
             build.SetField(47, "");
             build.SetField(35, Monday.AddDays(2).ToString());
             Resource ann = file.getResourceByName("Ann");
-            Assert.Equal(200, ann.TPDList.GetIntervalPeak(Monday.AddDays(2), Monday.AddDays(3)));
+            Assert.Equal(2, ann.TPDList.GetIntervalPeak(Monday.AddDays(2), Monday.AddDays(3)));
             Assert.True(ann.TPDList.GetIntervalOverallocation(Monday, Monday.AddDays(7)));
             Assert.False(ann.TPDList.GetIntervalOverallocation(Monday, Monday.AddDays(2)));
         }

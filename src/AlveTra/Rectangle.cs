@@ -46,6 +46,11 @@ namespace AlveTra
             return Contains(p.X, p.Y);
         }
 
+        public bool IntersectsWith(Rectangle r)
+        {
+            return r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom;
+        }
+
         public static bool operator ==(Rectangle a, Rectangle b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
         public static bool operator !=(Rectangle a, Rectangle b) { return !(a == b); }
         public static implicit operator RectangleF(Rectangle r) { return new RectangleF(r.X, r.Y, r.Width, r.Height); }

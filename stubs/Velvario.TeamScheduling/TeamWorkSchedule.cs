@@ -41,12 +41,12 @@ namespace Velvario.TeamScheduling
         }
     }
 
-    public class TeamProject
+    public partial class TeamProject
     {
         public string Id, Name;
     }
 
-    public class TeamTask
+    public partial class TeamTask
     {
         public string Id, TeamProjectId, Name;
     }
@@ -54,7 +54,7 @@ namespace Velvario.TeamScheduling
     /// <summary>
     /// The team members' assignments and time off.
     /// </summary>
-    public class TeamCalendar
+    public partial class TeamCalendar
     {
         public List<AssignmentInfo> Assignments = new List<AssignmentInfo>();
         public List<UPSClient_PCL.Models.TemplateOptions.Holiday> Holidays = new List<UPSClient_PCL.Models.TemplateOptions.Holiday>();
@@ -83,7 +83,7 @@ namespace Velvario.TeamScheduling
     /// <summary>
     /// One team member's assignments in the team schedule.
     /// </summary>
-    public class TeamMemberCalendar
+    public partial class TeamMemberCalendar
     {
         public List<AssignmentInfo> Assignments;
 
@@ -92,22 +92,31 @@ namespace Velvario.TeamScheduling
         public RollupAssignments GetAssignmentsRollup(object teamMember)
         {
             List<DateTime> rowEnds = new List<DateTime>();
+            RollupAssignments rollup = new RollupAssignments();
+            Resource member = (Resource)teamMember;
             foreach (AssignmentInfo a in Assignments.OrderBy(a => a.StartDate))
             {
                 int row = rowEnds.FindIndex(end => end <= a.StartDate);
                 if (row < 0)
+                {
+                    row = rowEnds.Count;
                     rowEnds.Add(a.FinishDate);
+                }
                 else
                     rowEnds[row] = a.FinishDate;
+                // the team task, as the assignment's task in the member's file
+                Task task = new Task(member.ParentFile) { Name = TeamWorkSchedule.Instance?.GetTaskById(a.TeamTaskId)?.Name ?? "", Start = a.StartDate, Finish = a.FinishDate };
+                rollup.Scheduled.Add(new ResourceAssignment(task, member) { Tag = a, Row = row });
             }
-            return new RollupAssignments { RowsScheduled = rowEnds.Count };
+            rollup.RowsScheduled = rowEnds.Count;
+            return rollup;
         }
     }
 
     /// <summary>
     /// Whether the app's work-schedule panel (shown beside a resource cell) is up; the app sets these.
     /// </summary>
-    public static class TeamSchedulingAppInterop
+    public static partial class TeamSchedulingAppInterop
     {
         public static Func<bool> WorkScheduleFloatingPanelIsVisible, WorkScheduleFloatingPanelIsMouseOver;
         public static Action HideWorkScheduleFloatingPanelAction;

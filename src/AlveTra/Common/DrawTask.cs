@@ -21,6 +21,31 @@ namespace AlveTra.Common
                 return;
             }
             Format format = (Format)task.Styles[mView.Name];
+            if (mView.ScreenType == ScreenTypes.Timeline)
+            {
+                // The part of the task inside the view's dates; a milestone is a diamond with a callout. The task's own
+                // whole-row style (colours kept as ARGB) overrides the view's timeline style.
+                BarStyleTimeline style = (BarStyleTimeline)mView.BarStyles[0];
+                TextStyleEx own;
+                if (format != null && format.TextStyles.TryGetValue((int)GridColumnFields.Name, out own))
+                {
+                    style = new BarStyleTimeline { Fill_Color = (uint)own.backColor > 0xFFFFFF ? own.backColor : style.Fill_Color, Percent_Fill_Color = style.Percent_Fill_Color,
+                        Text_Color = (uint)own.color > 0xFFFFFF ? own.color : style.Text_Color, FontName = own.FontName, FontSize = own.FontSize,
+                        IsBold = own.Bold, IsItalic = own.Italic, IsUnderline = own.Underline, IsStrikeout = own.Strike };
+                }
+                bool milestone = (bool)task.Milestone;
+                double mLeft, mRight;
+                task.SetDrawStartFinish(out mLeft, out mRight, task.Start > mView.StartDate ? task.Start : mView.StartDate,
+                    milestone ? task.Start : task.Finish < mView.FinishDate ? task.Finish : mView.FinishDate, mSize.Width, mView);
+                task.DrawStart = (int)(milestone ? mRight : mLeft);
+                task.DrawFinish = (int)mRight;
+                task.DrawOffset = ConvertMPP.MPPPoint(new Point((int)mOffset.X, (int)mOffset.Y));
+                task.DrawHeight = (int)mSize.Height;
+                DrawShape.ScreenTimeline.Bar(g, style, task.TimelineOffset, task.DrawStart, task.DrawFinish, mOffset, (int)mSize.Height, mSize.Width, task.Name,
+                    milestone ? task.Start.ToString(mDatePattern) : task.Start.ToString(mDatePattern) + " - " + task.Finish.ToString(mDatePattern),
+                    mRow == 1, false, task.DrawBorders, mDrawText, milestone, task.PercentComplete.Percent, isPrinting);
+                return;
+            }
             var TextStyles = mView.TextStyles;
             double dayStart = mFile.DateTimeSettings.DefaultStartTimeAsDate.TimeOfDay.TotalDays;
             double dayEnd = mFile.DateTimeSettings.DefaultEndTimeAsDate.TimeOfDay.TotalDays;

@@ -240,7 +240,7 @@ namespace AlveTra.PseudoDrawing
             FillRectangle(brush, rect.X, rect.Y, rect.Width, rect.Height);
         }
 
-        public void FillPolygon(Brush brush, PointF[] points)
+        public void FillPolygon(Brush brush, params PointF[] points)
         {
             using (SKPaint paint = Fill(brush))
             using (SKPath path = Polygon(points))

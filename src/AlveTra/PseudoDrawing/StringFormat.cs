@@ -1,7 +1,9 @@
+using System;
+
 namespace AlveTra.PseudoDrawing
 {
     /// <summary>How DrawString lays text out in its rectangle.</summary>
-    public class StringFormat
+    public class StringFormat : IDisposable
     {
         public StringAlignment Alignment { get; set; }
         public StringAlignment LineAlignment { get; set; }
@@ -21,6 +23,11 @@ namespace AlveTra.PseudoDrawing
         public StringFormat Clone()
         {
             return (StringFormat)MemberwiseClone();
+        }
+
+        /// <summary>A format holds nothing to release.</summary>
+        public void Dispose()
+        {
         }
     }
 }

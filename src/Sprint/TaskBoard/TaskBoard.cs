@@ -9,7 +9,6 @@ namespace Velvario.HPV_Solo.src.Screens.Task_Board
     using AlveTra.Screens;
     using AlveTra.PseudoInteractions;
     using AlveTra.Utility;
-    using Velvario.MPPPCL.src.mpp.Agile;
     using Velvario.MPPPCL.Mpp;
     using Velvario.MPPPCL.Mpp.UndoRedo;
     using Velvario.MPPPCL.Support.Collections;

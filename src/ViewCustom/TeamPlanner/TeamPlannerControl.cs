@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Velvario.MPPPCL.GanttGridSp;
 using Velvario.MPPPCL.Mpp;
 using AlveTra;
-using AlveTra.Dialogs;
 using AlveTra.Gantt_Chart;
-using AlveTra.Grid;
 using AlveTra.GridControl;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
@@ -718,7 +715,7 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
 
         public void ScrollHTo(DateTime mDate)
         {
-            Date = GanttUnit.SetStart(Date, mTimescale.BottomTier.Units, 0, mFile.ProjectHeader.WeekStartDay); // first day of week
+            Date = GanttUnit.SetStart(mDate, mTimescale.BottomTier.Units, 0, mFile.ProjectHeader.WeekStartDay); // first day of week
 
             if (gantt != null)
             {

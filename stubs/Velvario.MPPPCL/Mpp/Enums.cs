@@ -94,9 +94,10 @@ namespace Velvario.MPPPCL.Mpp
         Year = 8, Years = 8
     }
 
-    public enum TimeUnitsEnum
+    /// <summary>Duration units as MPXDuration.Type holds them (the UnitsTypes values).</summary>
+    public static class TimeUnitsEnum
     {
-        MINUTES, HOURS, DAYS
+        public const int MINUTES = 0, HOURS = 1, DAYS = 2;
     }
 
     public enum RelationEnum

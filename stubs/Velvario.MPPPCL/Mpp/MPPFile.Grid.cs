@@ -14,6 +14,12 @@ namespace Velvario.MPPPCL.Mpp
     {
         public bool Enabled;
         public int RiskFieldId = (int)kMPP_Field.None;
+
+        /// <summary>The risk levels, lowest first, a project has before it defines its own.</summary>
+        public string[] GetDefaultRiskLevels()
+        {
+            return new[] { "Low", "Medium", "High" };
+        }
     }
 
     /// <summary>

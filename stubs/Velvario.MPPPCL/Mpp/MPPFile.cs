@@ -130,10 +130,20 @@ namespace Velvario.MPPPCL.Mpp
             return new ArrayList(AllResources.Cast<Resource>().Where(r => !r.IsNull));
         }
 
-        /// <summary>One resource-less assignment per task without resources (not summaries), as the team planner shows them.</summary>
+        /// <summary>
+        /// The resource-less assignment of each task without resources (not summaries), as the team planner and the usage views
+        /// show them; the task keeps it among its assignments (as a project file does) until it gets a resource.
+        /// </summary>
         public ArrayList GetAllUnassigned()
         {
-            return new ArrayList(GetAllUnassignedTasks().Cast<Task>().Select(t => new ResourceAssignment(t, (Resource)null)));
+            ArrayList list = new ArrayList();
+            foreach (Task t in GetAllUnassignedTasks())
+            {
+                if (t.ResourceAssignments.Count == 0)
+                    t.ResourceAssignments.Add(new ResourceAssignment(t, (Resource)null));
+                list.Add(t.ResourceAssignments[0]);
+            }
+            return list;
         }
 
         public ArrayList GetAllUnassignedActiveOnly()
@@ -291,10 +301,10 @@ namespace Velvario.MPPPCL.Mpp
             List<KeyValuePair<string, MPPTextItem>> items = text.getItems(this).ToList();
             foreach (ResourceAssignment a in task.ResourceAssignments.ToList())
             {
-                if (!items.Any(i => i.Key == a.Resource.Name))
+                if (a.Resource == null || !items.Any(i => i.Key == a.Resource.Name))
                 {
                     task.ResourceAssignments.Remove(a);
-                    a.Resource.ResourceAssignments.Remove(a);
+                    a.Resource?.ResourceAssignments.Remove(a);
                 }
             }
             foreach (KeyValuePair<string, MPPTextItem> item in items)

@@ -87,6 +87,12 @@ namespace Velvario.MPPPCL.Mpp
             return minutes;
         }
 
+        /// <summary>The working time between two moments, in minutes.</summary>
+        public MPXDuration getDurationInMinutes(DateTime from, DateTime to)
+        {
+            return new MPXDuration(GetWork(from, to), (int)UnitsTypes.Minute);
+        }
+
         public bool isWorkingRange(DateTime from, DateTime to)
         {
             return GetWork(from, to) > 0;

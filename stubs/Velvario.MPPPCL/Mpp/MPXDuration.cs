@@ -51,6 +51,13 @@ namespace Velvario.MPPPCL.Mpp
             return new MPXDuration(value, type);
         }
 
+        /// <summary>The short form Parse reads back: "5d", "2.5h", "1w", "2mo", "30m".</summary>
+        public override string ToString()
+        {
+            int u = Type == 4 ? 2 : Math.Min(Type, 5);
+            return Math.Round(TotalMinutes / Minutes[u], 2).ToString(CultureInfo.InvariantCulture) + new[] { "m", "h", "d", "w", "", "mo" }[u];
+        }
+
         public string ToString(Lang lang)
         {
             string unit = lang.ValueForKey("kUnit_" + Units[Type]);

@@ -127,7 +127,7 @@ namespace Velvario.MPPPCL.Mpp
                 case kMPP_Field.BaseCalendar: return (ResourceCalendar ?? ParentFile.GetProjectCalendar()).Name;
                 case kMPP_Field.ResourceType: return lang.ValueForKey("kResourceType_" + Type.ResourceType);
                 case kMPP_Field.Overallocated: return Overallocated.ToString(lang);
-                case kMPP_Field.PeakUnits: return TPDList.GetIntervalPeak(DateTime.MinValue, DateTime.MaxValue).ToString(CultureInfo.InvariantCulture) + "%";
+                case kMPP_Field.PeakUnits: return Math.Round(TPDList.GetIntervalPeak(DateTime.MinValue, DateTime.MaxValue) * 100, 2).ToString(CultureInfo.InvariantCulture) + "%";
                 case kMPP_Field.ResourceWork: return new MPPWork(ParentFile, ResourceAssignments.Sum(a => a.Work.Work), this).ToString();
                 case kMPP_Field.ResourceCost: return new MPPCost(ParentFile, ResourceAssignments.Sum(a => a.Cost.Cost)).ToString();
                 case kMPP_Field.ResourceStart: return ResourceAssignments.Count == 0 ? "NA" : MPPDatePattern.Format(Start, datePattern);

@@ -61,10 +61,10 @@ namespace Velvario.MPPPCL.Mpp
             get { return new TPDList(Calendar, Start, Finish, (double)Units); }
         }
 
-        /// <summary>Work: the working time of start..finish times the units.</summary>
+        /// <summary>Work: the working time of start..finish times the units (none without a resource).</summary>
         public MPPWork Work
         {
-            get { return new MPPWork(ParentFile, Calendar.GetWork(Start, Finish) * 60000 * (double)Units / 100, Resource); }
+            get { return new MPPWork(ParentFile, Resource == null ? 0 : Calendar.GetWork(Start, Finish) * 60000 * (double)Units / 100, Resource); }
         }
 
         public string TooltipText
@@ -109,7 +109,7 @@ namespace Velvario.MPPPCL.Mpp
 
         public Type GetAssignmentFieldType(int field, ClassType type)
         {
-            return type == ClassType.Resource ? Resource.GetResourceFieldType(field) : Task.GetTaskFieldType(field);
+            return type == ClassType.Resource ? (Resource ?? new Resource(ParentFile)).GetResourceFieldType(field) : Task.GetTaskFieldType(field);
         }
     }
 }

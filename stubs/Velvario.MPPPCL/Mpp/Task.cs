@@ -140,7 +140,7 @@ namespace Velvario.MPPPCL.Mpp
         public bool IsActive { get { return Active; } }
         public bool IsManual { get { return TaskMode.TaskMode == MPPTaskModeEnum.ManuallyScheduled; } }
         public bool IsFixed { get { return ConstraintType.Type == ConstraintTypeEnum.MustStartOn || ConstraintType.Type == ConstraintTypeEnum.MustFinishOn; } }
-        public bool Unassigned { get { return ResourceAssignments.Count == 0 && !Summary.Bool && !IsNull; } }
+        public bool Unassigned { get { return ResourceAssignments.All(a => a.Resource == null) && !Summary.Bool && !IsNull; } }
         public bool IsUnassigned { get { return Unassigned; } }
         public bool HasBaseline { get { return BaselineStart != null; } }
         public bool ExternalPredecessor { get { return Predecessors.Any(r => r.RelTask.ExternalTask); } }

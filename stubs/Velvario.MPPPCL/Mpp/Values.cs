@@ -40,6 +40,14 @@ namespace Velvario.MPPPCL.Mpp
             Percent = percent;
         }
 
+        public MPPPercent(MPPFile file, double percent) : this(file, (decimal)percent)
+        {
+        }
+
+        public MPPPercent(MPPFile file, int percent) : this(file, (decimal)percent)
+        {
+        }
+
         /// <summary>Reads "50%" or "50".</summary>
         public MPPPercent(MPPFile file, string percent) : this(file, decimal.Parse(percent.Trim().TrimEnd('%'), CultureInfo.InvariantCulture))
         {
@@ -430,10 +438,10 @@ namespace Velvario.MPPPCL.Mpp
             return this.Any(t => t.Overallocated && t.Start < finish && t.Finish > start);
         }
 
-        /// <summary>The highest units (percent) at work on a day between start and finish.</summary>
+        /// <summary>The highest units at work on a day between start and finish, as a fraction (1 = 100%), as the resource graph reads it.</summary>
         public double GetIntervalPeak(DateTime start, DateTime finish)
         {
-            return this.Where(t => t.Start < finish && t.Finish > start).Select(t => t.Units).DefaultIfEmpty(0).Max();
+            return this.Where(t => t.Start < finish && t.Finish > start).Select(t => t.Units).DefaultIfEmpty(0).Max() / 100;
         }
     }
 

@@ -852,7 +852,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Graph
             {
                 if (_ResourceGraphPrintComputations == null)
                 {
-                    PseudoDrawing.SizeF pageSize = PrintEngine.GetUsefulAreaOfThePage(PageSettings.DefaultPageSettings).Size;
+                    PseudoDrawing.SizeF pageSize = PrintEngine.GetUsefulAreaOfThePage(PageSettings.PrinterSettings.DefaultPageSettings).Size;
                     PrintStart(this, ref pageSize);
                     DateTime startDate = (mppFile.PageSetupTimescaleType == PageSetupTimescaleType.PAGE_SETUP_TIMESCALE_IS_ALL_TASKS_PROJECT) ? mppFile.EarliestStart : mppFile.PageSetupTimescaleDateRangeStart;
                     DateTime endDate = (mppFile.PageSetupTimescaleType == PageSetupTimescaleType.PAGE_SETUP_TIMESCALE_IS_ALL_TASKS_PROJECT) ? mppFile.ProjectHeader.FinishDate : mppFile.PageSetupTimescaleDateRangeFinish;

@@ -68,7 +68,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
         /// <summary>
         /// Paints the Resource Usage Table
         /// </summary>
-        protected void OnPaint(PaintEventArgs pevent)
+        public override void OnPaint(PaintEventArgs pevent)
         {
             if (resUsage != null)
             {

@@ -685,7 +685,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Graph
                     headerBrush = pHeaderBrushBack;
                     countUnits = (int)(hWidth / width_unit);
                     headerHeight = pHeight * pZoomV / 100;
-                    headerFont = NetworkDiagram.FontForHeight(g, headerHeight, pZoomV);
+                    headerFont = NetworkDiagram.FontForHeight(g, headerHeight, pZoomV, false);
                 }
                 else
                 {
@@ -1155,7 +1155,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Graph
                     headerBrush = pHeaderBrushBack;
                     countUnits = (int)(hWidth / width_unit);
                     headerHeight = pHeight * pZoomV / 100;
-                    headerFont = NetworkDiagram.FontForHeight(g, headerHeight, pZoomV);
+                    headerFont = NetworkDiagram.FontForHeight(g, headerHeight, pZoomV, false);
                 }
                 else
                 {

@@ -1,9 +1,5 @@
 using Velvario.MPPPCL.Mpp;
-using Velvario.MPPPCL.src.mpp.Agile;
-using Velvario.MPPPCL.src.support.BubbleView;
-using Velvario.MPPPCL.src.utl.MsgSupport;
 using AlveTra.BubbleView.Grouping;
-using VelvarioMPP_PCL;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

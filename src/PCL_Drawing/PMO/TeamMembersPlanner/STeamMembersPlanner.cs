@@ -229,7 +229,7 @@ namespace AlveTra.PMO.TeamMembersPlanner
 			}
 
 
-			TeamMembersPlannerControl.RedrawWindowToAccommodateTimescaleChanges(preserveScroll: false);
+			TeamMembersPlannerControl.RedrawWindowToAccommodateTimescaleChanges(false);
 			TeamMembersPlannerControl.ScrollToDate(TeamMembersPlannerControl.CurrentDate);
 
 			this.Invalidate(true);
@@ -262,7 +262,7 @@ namespace AlveTra.PMO.TeamMembersPlanner
 				timescale.BottomTier.Count = timescale.MiddleTier.Count;
 			}
 
-			TeamMembersPlannerControl.RedrawWindowToAccommodateTimescaleChanges(preserveScroll: false);
+			TeamMembersPlannerControl.RedrawWindowToAccommodateTimescaleChanges(false);
 			TeamMembersPlannerControl.ScrollToDate(TeamMembersPlannerControl.CurrentDate);
 
 			this.Invalidate(true);

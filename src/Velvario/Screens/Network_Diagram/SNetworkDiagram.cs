@@ -822,7 +822,7 @@ namespace Velvario.HPV_Solo.Screens.Network_Diagram
                 offset.X = -this.networkDiagram.Offset.X;
                 offset.Y = -this.networkDiagram.Offset.Y;
                 
-                NetworkDiagram.NetworkField field = this.networkDiagram.SelectedField;
+                NetworkDiagram.NetworkTask.SelectedField field = this.networkDiagram.SelectedField;
 				
 				foreach (NetworkDiagram.NetworkTask nTask in this.networkDiagram.Tasks)
 				{

@@ -383,6 +383,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
             {
                 PrintAdditional(g, StartDate, FinishDate, Start, Width, Height, Zoom);
             }
+            pastFinish = (PrintDate.Month > FinishDate.Month && PrintDate.Year == FinishDate.Year) || PrintDate.Year > FinishDate.Year;
             return !pastFinish || overflows.Count != 0;
         }
 

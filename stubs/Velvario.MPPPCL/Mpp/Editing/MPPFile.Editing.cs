@@ -81,6 +81,7 @@ namespace Velvario.MPPPCL.Mpp
                     break;
             }
             CriticalPath(leaves);
+            SetStatuses();
             reprocessResourceData();
         }
 

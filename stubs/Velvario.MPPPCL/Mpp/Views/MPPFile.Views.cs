@@ -78,9 +78,13 @@ namespace Velvario.MPPPCL.Mpp
             ViewData gantt = Add(file, "Gantt Chart", ScreenTypes.Gantt, ClassType.Task, entry);
             gantt.BarStyles.AddRange(GanttBars());
             Add(file, "Task Sheet", ScreenTypes.Gantt, ClassType.Task, entry);
-            Add(file, "Task Usage", ScreenTypes.TaskUsage, ClassType.Task, usage).Timescale.MinSize = Timescale.USAGE_DEFAULT_SIZE;
+            ViewData taskUsage = Add(file, "Task Usage", ScreenTypes.TaskUsage, ClassType.Task, usage);
+            taskUsage.Timescale.MinSize = taskUsage.Timescale.Size = Timescale.USAGE_DEFAULT_SIZE; // the usage views' default unit width
+            taskUsage.BarStyles = null; // a usage view has no bars (the grid casts its rows to Task where there are bar styles)
             Add(file, "Resource Sheet", ScreenTypes.ResourceGrid, ClassType.Resource, resEntry).BarStyles = null; // no bars: the grid sizes its rows by bar rows only where there are bar styles
-            Add(file, "Resource Usage", ScreenTypes.ResourceUsage, ClassType.Resource, resUsage).Timescale.MinSize = Timescale.USAGE_DEFAULT_SIZE;
+            ViewData resourceUsage = Add(file, "Resource Usage", ScreenTypes.ResourceUsage, ClassType.Resource, resUsage);
+            resourceUsage.Timescale.MinSize = resourceUsage.Timescale.Size = Timescale.USAGE_DEFAULT_SIZE;
+            resourceUsage.BarStyles = null;
             Add(file, "Resource Graph", ScreenTypes.Graph, ClassType.Resource, resEntry);
             ViewData calendar = Add(file, "Calendar", ScreenTypes.Calendar, ClassType.Task, entry);
             for (int i = 0; i < 6; i++)
@@ -91,10 +95,13 @@ namespace Velvario.MPPPCL.Mpp
             ViewData timeline = Add(file, "Timeline", ScreenTypes.Timeline, ClassType.Task, entry);
             timeline.BarStyles.Add(new BarStyleTimeline { Fill_Color = unchecked((int)0xFFD3E5FA), Percent_Fill_Color = unchecked((int)0xFF8CB6E8), Text_Color = unchecked((int)0xFF000000) });
             ViewData planner = Add(file, "Team Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resEntry);
-            int[][] tp = { new[] { 3, unchecked((int)0xFFE04040), unchecked((int)0xFFA00000) }, new[] { 7, unchecked((int)0xFF5B9BD5), unchecked((int)0xFF2E75B6) },
-                new[] { 6, unchecked((int)0xFFA9D18E), unchecked((int)0xFF548235) }, new[] { 2, unchecked((int)0xFF1F4E79), unchecked((int)0xFF1F4E79) }, new[] { 4, unchecked((int)0xFFBFBFBF), unchecked((int)0xFF7F7F7F) } };
+            // 0xAABBGGRR, as DrawShape.ScreenTeamPlanner.GetColor reads them
+            int[][] tp = { new[] { 3, unchecked((int)0xFF4040E0), unchecked((int)0xFF0000A0) }, new[] { 7, unchecked((int)0xFFD59B5B), unchecked((int)0xFFB6752E) },
+                new[] { 6, unchecked((int)0xFF8ED1A9), unchecked((int)0xFF358254) }, new[] { 2, unchecked((int)0xFF794E1F), unchecked((int)0xFF794E1F) }, new[] { 4, unchecked((int)0xFFBFBFBF), unchecked((int)0xFF7F7F7F) } };
             foreach (int[] s in tp)
                 planner.BarStyles.Add(new BarStyleTeamPlanner { Bar_Type = s[0], Fill_Color = s[1], Border_Color = s[2] });
+            // the team members' assignments in all the team's projects; the app knows it by this Guid (AlveTra.Utils.TeamMembersPlannerGuid)
+            Add(file, "Team Members Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resEntry).Guid = new Guid("5b1c0a7e-3d2f-4e8a-9c61-7f04d2b8e913");
             Add(file, "Task Board", ScreenTypes.TaskBoard, ClassType.Task, entry);
             Add(file, "Sprint Planning Board", ScreenTypes.TaskBoard, ClassType.Task, entry);
         }

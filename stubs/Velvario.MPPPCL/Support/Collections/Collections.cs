@@ -111,8 +111,4 @@ namespace Velvario.MPPPCL.Support.Collections
             return Clone();
         }
     }
-
-    public class PrintJobTooComplex : Exception
-    {
-    }
 }

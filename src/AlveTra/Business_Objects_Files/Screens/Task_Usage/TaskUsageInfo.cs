@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Velvario.MPPPCL.Mpp;
-using Velvario.MPPPCL.Support.Collections;
 using AlveTra.PseudoDrawing;
 
 namespace Velvario.HPV_Solo.Screens.Task_Usage

@@ -15,6 +15,7 @@ using HatchBrush = AlveTra.PseudoDrawing.HatchBrush;
 using SolidBrush = AlveTra.PseudoDrawing.SolidBrush;
 using Global = AlveTra.Global;
 using TimescaleDialog = AlveTra.TimescaleDialog;
+using XPTheme = AlveTra.XPTheme;
 using Rectangle = AlveTra.Rectangle;
 using RectangleF = AlveTra.RectangleF;
 

@@ -6,12 +6,11 @@ using System.Collections.Generic;
 using AlveTra;
 using AlveTra.Gantt_Chart;
 using AlveTra.GridControl;
-using AlveTra.IO;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
 using AlveTra.Screens;
-using AlveTra.Screens.PopUp;
 using ScrollEventArgs = AlveTra.PseudoInteractions.ScrollEventArgs;
+using ScrollEventType = AlveTra.PseudoInteractions.ScrollEventType;
 using ScrollEventHandler = AlveTra.PseudoInteractions.ScrollEventHandler;
 using SplitterEventHandler = AlveTra.PseudoInteractions.SplitterEventHandler;
 

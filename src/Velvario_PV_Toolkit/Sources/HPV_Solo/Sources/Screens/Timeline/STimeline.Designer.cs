@@ -151,6 +151,7 @@ namespace Velvario.HPV_Solo.Sources.Screens.Timeline
                 (timescalePanel.mDraw as AlveTra.Gantt_Chart.DrawHeader).mDrawPoint.X = timescalePanel.Location.X;
                 (timescalePanel.mDraw as AlveTra.Gantt_Chart.DrawHeader).mDrawPoint.Y = timescalePanel.Location.Y;
 
+                e.Graphics.Save();
                 e.Graphics.Clip = new Rectangle(timescalePanel.Location.X, timescalePanel.Location.Y, timescalePanel.Width, timescalePanel.Height);
                 e.Graphics.ClipBounds = new Rectangle(timescalePanel.Location.X, timescalePanel.Location.Y, timescalePanel.Width, timescalePanel.Height);
                 timescalePanel.mDraw.Draw(e.Graphics, timescalePanel.DrawNW);
@@ -161,6 +162,7 @@ namespace Velvario.HPV_Solo.Sources.Screens.Timeline
                 b.Color = Color.White;
                 e.Graphics.DrawLine(p, new Point(timescalePanel.Location.X, timescalePanel.Location.Y - 1), new Point(timescalePanel.Location.X + timescalePanel.Width, timescalePanel.Location.Y - 1));
                 e.Graphics.FillRectangle(b, new Rectangle(timescalePanel.Location.X + timescalePanel.Width, timescalePanel.Location.Y, 100, timescalePanel.Height));
+                e.Graphics.Restore();
 
             }
 

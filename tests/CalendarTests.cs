@@ -1,0 +1,86 @@
+using System;
+using AlveTra;
+using AlveTra.PseudoDrawing;
+using AlveTra.PseudoInteractions;
+using Velvario.HPV_Solo.Screens.Calendar;
+using Velvario.HPV_Solo.Screens.Print;
+using Velvario.MPPPCL.Mpp;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The calendar view, hosted as example/ hosts it: days of 100 px, weeks of 100 px from Sunday 7 Jan 2024.</summary>
+    [Collection("Global")]
+    public class CalendarTests
+    {
+        /// <summary>Draft (3d from Mon 8 Jan 8:00), Review (4d after it, over the weekend) and n tasks of 2d beside Draft.</summary>
+        static SCalendar View(int parallel)
+        {
+            Global.lang = new Lang();
+            MPPFile file = new MPPFile();
+            file.ProjectHeader.StartDate = new DateTime(2024, 1, 8, 8, 0, 0);
+            for (int i = 0; i < parallel + 2; i++)
+            {
+                Task task = file.AddTaskAtEnd();
+                task.SetField((int)kMPP_Field.Name, i == 0 ? "Draft" : i == 1 ? "Review" : "P" + i, true);
+                task.SetField((int)kMPP_Field.Duration, i == 0 ? "3d" : i == 1 ? "4d" : "2d", true);
+            }
+            file.GetTaskById(2).SetField((int)kMPP_Field.Predecessors, "1", true);
+            Global.app = new Global.App(file);
+            SCalendar view = new SCalendar();
+            Global.app.activeView = Global.app.upperView = view;
+            view.View = file.Views["Calendar"];
+            view.Fill(file, "Calendar");
+            view.Size = new Size(716, 400);
+            view.SetWidth();
+            view.calendarTable.Resize += view.calendarTable.CalendarTable_Resize;
+            view.calendarTable.Size = new Size(700, 400);
+            return view;
+        }
+
+        static bool Blue(SkiaSharp.SKBitmap pixels, int x, int y)
+        {
+            SkiaSharp.SKColor c = pixels.GetPixel(x, y);
+            return c.Blue > 200 && c.Red < 100;
+        }
+
+        [Fact]
+        public void BarsCoverTheirDaysWeekByWeekAndAClickSelectsOne()
+        {
+            SCalendar view = View(0);
+            Bitmap bitmap = new Bitmap(700, 400);
+            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+                view.calendarTable.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 700, 400)));
+            SkiaSharp.SKBitmap pixels = GraphicsTests.Pixels(bitmap);
+
+            // a bar's top edge is 16 px under its week's top: Draft Mon-Wed, Review Thu-Sat and on Mon-Tue of the next week
+            Assert.True(Blue(pixels, 120, 15) && Blue(pixels, 380, 15) && Blue(pixels, 600, 15));
+            Assert.True(Blue(pixels, 150, 115) && Blue(pixels, 280, 115));
+            Assert.False(Blue(pixels, 350, 115) || Blue(pixels, 50, 15));
+
+            view.calendarTable.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 150, 120, 0));
+            Assert.Equal("Review", ((Task)view.GetSelectedItems()[0]).Name);
+        }
+
+        static CalendarPrintComputations Print(int parallel)
+        {
+            SCalendar view = View(parallel);
+            AdvancedPrintSettings settings = new AdvancedPrintSettings(SettingType.View, ScreenTypes.Calendar, view.View);
+            settings.PrinterSettings = new PrinterSettings();
+            view.View.AdvancedPrintSettings = settings;
+            return view.CalendarPrintComputations;
+        }
+
+        [Fact]
+        public void PrintGivesAPagePerMonthAndListsTheTasksThatDoNotFitAfterIt()
+        {
+            // the project ends in January: one page, no blank one after it
+            Assert.Equal(1, Print(0).NumberOfPages);
+
+            // January, then the overflow list of the week of 7 Jan (tasks from the 8th row on)
+            CalendarPrintComputations pages = Print(10);
+            Assert.Equal(2, pages.NumberOfPages);
+            Assert.Equal(4, ((PageInfoCalendar)pages.PagesInfo[1]).overflows.Count);
+        }
+    }
+}

@@ -1,0 +1,114 @@
+using System;
+using AlveTra;
+using AlveTra.Gantt_Chart;
+using AlveTra.GridControl;
+using AlveTra.PseudoDrawing;
+using AlveTra.PseudoInteractions;
+using AlveTra.Screens;
+using SkiaSharp;
+using Velvario.HPV_Solo.Screens.Resource_Usage;
+using Velvario.HPV_Solo.Screens.Task_Usage;
+using Velvario.MPPPCL.Mpp;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The usage views, hosted as example/ hosts them: the usage panel's rows start under the timescale header.</summary>
+    [Collection("Global")]
+    public class UsageTests
+    {
+        /// <summary>A (2d, Ann) on Monday, then B (2d, Ann and Bob at 150%), as a host sets it up before it creates a view.</summary>
+        static MPPFile Project()
+        {
+            Global.lang = new Lang();
+            Global.HPPMode = false;
+            MPPFile file = new MPPFile();
+            file.ProjectHeader.StartDate = new DateTime(2024, 1, 8, 8, 0, 0);
+            string[][] rows = { new[] { "A", "", "Ann" }, new[] { "B", "1", "Ann;Bob[150%]" } };
+            foreach (string[] row in rows)
+            {
+                Task task = file.AddTaskAtEnd();
+                task.SetField((int)kMPP_Field.Name, row[0], true);
+                task.SetField((int)kMPP_Field.Duration, "2d", true);
+                if (row[1] != "")
+                    task.SetField((int)kMPP_Field.Predecessors, row[1], true);
+                task.SetField((int)kMPP_Field.ResourceNames, row[2], true);
+            }
+            Global.app = new Global.App(file);
+            TColumn.ColumnImages = new ImageList();
+            TColumn.ColumnImages.Images.Add(new Bitmap(14, 14));
+            return file;
+        }
+
+        /// <summary>Fills the view, lays out its usage panel and header and paints the panel.</summary>
+        static SKBitmap Paint(ScreenControl view, MPPFile file, string name, Control panel, PanelDB header)
+        {
+            Global.app.activeView = Global.app.upperView = view;
+            view.View = file.Views[name];
+            view.Fill(file, name);
+            panel.Bounds = new Rectangle(0, 0, 600, 200);
+            header.Bounds = new Rectangle(0, 0, 600, view.View.Timescale.Height);
+            Bitmap bitmap = new Bitmap(600, 200);
+            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            {
+                panel.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 600, 200)));
+            }
+            bitmap.Save("/tmp/usage/" + name + ".png");
+            return GraphicsTests.Pixels(bitmap);
+        }
+
+        /// <summary>The text pixels (dark green channel: black or red text on white or yellow; or red only) inside a day's cell of a row.</summary>
+        static int Ink(SKBitmap pixels, ScreenControl view, PanelDB header, int row, int day, bool red = false)
+        {
+            float w = GanttUnit.GetUnitSize(view.View.Timescale, Global.app.mFile.DatePattern, 100, false, 50);
+            int x = (int)(day * w), y = header.Height + row * 18, ink = 0;
+            for (int i = x + 1; i < x + w - 3; i++)
+                for (int j = y + 1; j < y + 15; j++)
+                    ink += pixels.GetPixel(i, j).Green < 128 && (!red || pixels.GetPixel(i, j).Red > 200) ? 1 : 0;
+            return ink;
+        }
+
+        /// <summary>The same count for a text drawn as the views draw a cell's work.</summary>
+        static int Ink(string text, Font font, ScreenControl view, PanelDB header, int row, int day)
+        {
+            float w = GanttUnit.GetUnitSize(view.View.Timescale, Global.app.mFile.DatePattern, 100, false, 50);
+            Bitmap bitmap = new Bitmap(600, 200);
+            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                StringFormat sf = new StringFormat { Alignment = StringAlignment.Far, Trimming = StringTrimming.Character, FormatFlags = StringFormatFlags.NoWrap };
+                g.DrawString(text, font, Brushes.Black, new RectangleF(day * w - 1, header.Height + 1 + row * 18 - 1, w, 18), sf);
+            }
+            return Ink(GraphicsTests.Pixels(bitmap), view, header, row, day);
+        }
+
+        /// <summary>Each task with its assignments under it, row for row with the grid; A's 8h on Monday, nothing on Wednesday.</summary>
+        [Fact]
+        public void TaskUsageShowsEachRowsWorkPerDay()
+        {
+            MPPFile file = Project();
+            STaskUsage view = new STaskUsage();
+            SKBitmap pixels = Paint(view, file, "Task Usage", view.panelTaskUsage, view.panelHeader);
+            Assert.Equal(5, view.taskUsage.TUInfoCol.Count);
+            for (int i = 0; i < 5; i++)
+                Assert.Same(view.mppTree.TRows[i].Tag, view.taskUsage.TUInfoCol[i].objUsage);
+            Assert.Equal(Ink("8h", view.taskUsage.TUInfoCol[0].font, view, view.panelHeader, 0, 0), Ink(pixels, view, view.panelHeader, 0, 0));
+            Assert.Equal(0, Ink(pixels, view, view.panelHeader, 0, 2));
+        }
+
+        /// <summary>Each resource with its assignments: Ann's 8h on Monday (hours, not minutes), Bob's 12h on Wednesday (150%, red).</summary>
+        [Fact]
+        public void ResourceUsageShowsEachResourcesWorkPerDay()
+        {
+            MPPFile file = Project();
+            SResourceUsage view = new SResourceUsage();
+            SKBitmap pixels = Paint(view, file, "Resource Usage", view.panelResUsage, view.panelHeader);
+            TaskUsageInfoCollection rows = view.resUsage.RUInfoCol;
+            Assert.Equal(new object[] { "Ann", "A", "B", "Bob", "B" }, new object[] { ((Resource)rows[0].objUsage).Name, ((Task)rows[1].objUsage).Name,
+                ((Task)rows[2].objUsage).Name, ((Resource)rows[3].objUsage).Name, ((Task)rows[4].objUsage).Name });
+            Assert.Equal(Ink("8h", rows[0].font, view, view.panelHeader, 0, 0), Ink(pixels, view, view.panelHeader, 0, 0));
+            Assert.Equal(Ink("12h", rows[3].font, view, view.panelHeader, 3, 2), Ink(pixels, view, view.panelHeader, 3, 2));
+            Assert.True(Ink(pixels, view, view.panelHeader, 3, 2, true) > 10);
+        }
+    }
+}
