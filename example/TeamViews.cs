@@ -109,6 +109,7 @@ namespace Example
             Global.app.activeView = Global.app.upperView = view;
             view.View = file.Views["Team Members Planner"];
             view.GridControl.ScreenControlParent = view;
+            view.GridControl.Parent = new Panel { Name = "panelGrid" };
             view.GridControl.Bounds = new Rectangle(0, 0, 300, 200);
             planner.Bounds = new Rectangle(304, 0, 796, 200);
             view.Fill(file, "Team Members Planner");

@@ -62,6 +62,31 @@ namespace Tests
             Assert.Equal("Review", ((Task)view.GetSelectedItems()[0]).Name);
         }
 
+        /// <summary>Presses at (x0, y0), moves twice to (x1, y1) and lets go there.</summary>
+        static void Drag(CalendarTable table, int x0, int y0, int x1, int y1)
+        {
+            table.CalendarTable_MouseMove(table, new MouseEventArgs(MouseButtons.None, 0, x0, y0, 0));
+            table.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x0, y0, 0));
+            table.CalendarTable_MouseMove(table, new MouseEventArgs(MouseButtons.Left, 0, x1, y1, 0));
+            table.CalendarTable_MouseMove(table, new MouseEventArgs(MouseButtons.Left, 0, x1, y1, 0));
+            table.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x1, y1, 0));
+        }
+
+        [Fact]
+        public void InThePlannerABarMovesToTheDayItIsDroppedOnAndItsRightEndSetsTheFinish()
+        {
+            SCalendar view = View(0);
+            Global.HPPMode = true;
+            Task draft = Global.app.mFile.GetTaskById(1), review = Global.app.mFile.GetTaskById(2);
+
+            Drag(view.calendarTable, 450, 20, 230, 120);
+            Assert.Equal(new DateTime(2024, 1, 16, 8, 0, 0), review.Start);
+
+            Drag(view.calendarTable, 399, 20, 590, 20);
+            Global.HPPMode = false;
+            Assert.Equal(new DateTime(2024, 1, 12, 17, 0, 0), draft.Finish);
+        }
+
         static CalendarPrintComputations Print(int parallel)
         {
             SCalendar view = View(parallel);

@@ -53,7 +53,6 @@ namespace Tests
             {
                 panel.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 600, 200)));
             }
-            bitmap.Save("/tmp/usage/" + name + ".png");
             return GraphicsTests.Pixels(bitmap);
         }
 
@@ -61,7 +60,7 @@ namespace Tests
         static int Ink(SKBitmap pixels, ScreenControl view, PanelDB header, int row, int day, bool red = false)
         {
             float w = GanttUnit.GetUnitSize(view.View.Timescale, Global.app.mFile.DatePattern, 100, false, 50);
-            int x = (int)(day * w), y = header.Height + row * 18, ink = 0;
+            int x = (int)(day * w), y = header.Height + row * view.View.MinRowHeight, ink = 0;
             for (int i = x + 1; i < x + w - 3; i++)
                 for (int j = y + 1; j < y + 15; j++)
                     ink += pixels.GetPixel(i, j).Green < 128 && (!red || pixels.GetPixel(i, j).Red > 200) ? 1 : 0;
@@ -69,7 +68,7 @@ namespace Tests
         }
 
         /// <summary>The same count for a text drawn as the views draw a cell's work.</summary>
-        static int Ink(string text, Font font, ScreenControl view, PanelDB header, int row, int day)
+        static int Ink(string text, Font font, ScreenControl view, PanelDB header, int row, int day, Brush brush = null)
         {
             float w = GanttUnit.GetUnitSize(view.View.Timescale, Global.app.mFile.DatePattern, 100, false, 50);
             Bitmap bitmap = new Bitmap(600, 200);
@@ -77,7 +76,7 @@ namespace Tests
             {
                 g.Clear(Color.White);
                 StringFormat sf = new StringFormat { Alignment = StringAlignment.Far, Trimming = StringTrimming.Character, FormatFlags = StringFormatFlags.NoWrap };
-                g.DrawString(text, font, Brushes.Black, new RectangleF(day * w - 1, header.Height + 1 + row * 18 - 1, w, 18), sf);
+                g.DrawString(text, font, brush ?? Brushes.Black, new RectangleF(day * w - 1, header.Height + row * view.View.MinRowHeight, w, view.View.MinRowHeight), sf);
             }
             return Ink(GraphicsTests.Pixels(bitmap), view, header, row, day);
         }
@@ -107,7 +106,7 @@ namespace Tests
             Assert.Equal(new object[] { "Ann", "A", "B", "Bob", "B" }, new object[] { ((Resource)rows[0].objUsage).Name, ((Task)rows[1].objUsage).Name,
                 ((Task)rows[2].objUsage).Name, ((Resource)rows[3].objUsage).Name, ((Task)rows[4].objUsage).Name });
             Assert.Equal(Ink("8h", rows[0].font, view, view.panelHeader, 0, 0), Ink(pixels, view, view.panelHeader, 0, 0));
-            Assert.Equal(Ink("12h", rows[3].font, view, view.panelHeader, 3, 2), Ink(pixels, view, view.panelHeader, 3, 2));
+            Assert.Equal(Ink("12h", rows[3].font, view, view.panelHeader, 3, 2, Brushes.Red), Ink(pixels, view, view.panelHeader, 3, 2));
             Assert.True(Ink(pixels, view, view.panelHeader, 3, 2, true) > 10);
         }
     }

@@ -281,6 +281,7 @@ namespace AlveTra
             Printer.Margin = new Margins(60, 60, 60, 60);
             ps.DefaultPageSettings.Margins = new Margins(60, 60, 60, 60);
             ps.DefaultPageSettings.Landscape = ViewData.IsLandscape;
+            PrinterSettings = ps;
 
             AdjustTo = ViewData.AdjustTo;
             Scaling = ViewData.IsScaledToAdjust ? ScalingType.Adjust : ScalingType.Fit;
