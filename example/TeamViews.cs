@@ -114,8 +114,13 @@ namespace Example
             planner.Bounds = new Rectangle(304, 0, 796, 200);
             view.Fill(file, "Team Members Planner");
             Bitmap bitmap = new Bitmap(1100, 200);
+            // a paint may ask for another (the grid's rows grow to hold a member's rows of bars): paint again, as a host does
+            bool repaint = true;
+            view.OnInvalidate = () => repaint = true;
+            for (int pass = 0; repaint && pass < 3; pass++)
             using (Graphics g = Measurement.Graphics.FromImage(bitmap))
             {
+                repaint = false;
                 g.Clear(Color.White);
                 g.Save();
                 g.SetClip(view.GridControl.Bounds);

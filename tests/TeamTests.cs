@@ -5,6 +5,8 @@ using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
 using Velvario.HPV_Solo.Screens.Team_Planner;
 using Velvario.MPPPCL.Mpp;
+using Velvario.TeamScheduling;
+using Velvario.TeamScheduling.API.Models;
 using Xunit;
 
 namespace Tests
@@ -70,6 +72,58 @@ namespace Tests
                     chart.Top + chart.panelTasks.Top + ra.DrawOffset.Y + ra.DrawHeight / 2);
                 Assert.Equal((uint)fill.ToArgb(), pixel);
             }
+        }
+
+        /// <summary>Ann's two overlapping assignments in the team's schedule lie in two rows of bars: her grid row grows to hold
+        /// them (the grid asks the host for another paint), so that Bob's row starts in the grid where his bar lies in the chart.</summary>
+        [Fact]
+        public void TeamMembersPlannerGrowsAMembersGridRowToHoldHerRowsOfBars()
+        {
+            Global.lang = new Lang();
+            Global.HPPMode = false;
+            MPPFile file = new MPPFile();
+            file.ProjectHeader.StartDate = Monday;
+            Task task = file.AddTaskAtEnd();
+            task.SetField(14, "A", true);
+            task.SetField(49, "Ann;Bob", true);
+            file.getResourceByName("Ann").EmailAddress = "ann@team.example";
+            file.getResourceByName("Bob").EmailAddress = "bob@team.example";
+            TeamWorkSchedule team = new TeamWorkSchedule();
+            team.Projects.Add(new TeamProject { Id = "p", Name = "P", GUID = "local-file" });
+            foreach (string[] row in new[] { new[] { "X", "ann", "8" }, new[] { "Y", "ann", "9" }, new[] { "Z", "bob", "8" } })
+            {
+                team.Tasks.Add(new TeamTask { Id = row[0], TeamProjectId = "p", Name = row[0] });
+                DateTime start = new DateTime(2024, 1, int.Parse(row[2]), 8, 0, 0);
+                team.TeamCalendar.Assignments.Add(new AssignmentInfo { Id = row[0], TeamTaskId = row[0], Email = row[1] + "@team.example", StartDate = start, FinishDate = start.AddDays(2).Date.AddHours(17) });
+            }
+            TeamWorkSchedule.Instance = team;
+            Global.app = new Global.App(file);
+            AlveTra.GridControl.TColumn.ColumnImages = new ImageList();
+            AlveTra.GridControl.TColumn.ColumnImages.Images.Add(new Bitmap(14, 14));
+            var planner = new AlveTra.PMO.TeamMembersPlanner.TeamMembersPlannerControl();
+            var view = new AlveTra.PMO.TeamMembersPlanner.STeamMembersPlanner(new AlveTra.GridControl.GridControl(), planner, null);
+            Global.app.activeView = Global.app.upperView = view;
+            view.View = file.Views["Team Members Planner"];
+            view.GridControl.ScreenControlParent = view;
+            view.GridControl.Parent = new Panel { Name = "panelGrid" };
+            view.GridControl.Bounds = new Rectangle(0, 0, 300, 200);
+            planner.Bounds = new Rectangle(0, 0, 600, 200);
+            view.Fill(file, "Team Members Planner");
+            bool repaint = true;
+            view.OnInvalidate = () => repaint = true;
+            for (int pass = 0; repaint && pass < 3; pass++)
+            {
+                repaint = false;
+                using (Graphics g = Measurement.Graphics.FromImage(new Bitmap(600, 200)))
+                {
+                    view.GridControl.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 300, 200)));
+                    planner.Draw(g);
+                }
+            }
+            int annRowHeight = view.GridControl.TRows[0].Height;
+            Assert.Equal(2 * view.View.TPLayout.BarHeightTeamPlanner, annRowHeight);
+            Assert.Equal(annRowHeight + 3, view.Items.Single(item => item.Resource.Name == "Bob").Assignments[0].DrawingInfo.Y); // bars lie 3 below their row's top
+            TeamWorkSchedule.Instance = null;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Velvario.MPPPCL.Mpp
         ResourceID = 0, ResourceName = 1, ResourceInitialsField = 2, ResourceGroup = 3, MaxUnits = 4, BaseCalendar = 5,
         StandardRate = 6, ResourceCost = 12, ResourceWork = 13, ResourceNotes = 20, ResourceRemainingWork = 22,
         Overallocated = 25, PeakUnits = 26, ResourceUniqueID = 27, EmailAddress = 35, ResourceStart = 57,
-        ResourceFinish = 58, RegularWork = 39, ResourceType = 76, ResourceIndicator = 86, MaterialLabel = 299, None = 65535
+        ResourceFinish = 58, RegularWork = 39, ResourceType = 76, ResourceIndicator = 86, ResourceUnscheduledTasks = 144, MaterialLabel = 299, None = 65535
     }
 
     public enum TaskField

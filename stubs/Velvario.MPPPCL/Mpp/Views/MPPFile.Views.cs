@@ -57,7 +57,7 @@ namespace Velvario.MPPPCL.Mpp
             Lang lang = file.Lang;
             string yes = lang.ValueForKey("kBool_yes");
             Table entry = new Table("Entry", false, lang), usage = new Table("Usage", false, lang);
-            Table resEntry = new Table("Entry", true, lang), resUsage = new Table("Usage", true, lang);
+            Table resEntry = new Table("Entry", true, lang), resUsage = new Table("Usage", true, lang), resPlanner = new Table("Team Planner", true, lang);
             ArrayList filters = new ArrayList
             {
                 new Filter("All Tasks", false, lang),
@@ -73,7 +73,7 @@ namespace Velvario.MPPPCL.Mpp
                 new Group("Milestones", false, (int)kMPP_Field.Milestone),
                 new Group("Resource Type", true, (int)kMPP_Field.ResourceType)
             };
-            file.SetViews(new Dictionary<string, ViewData>(), new ArrayList { entry, usage, resEntry, resUsage }, filters, groups);
+            file.SetViews(new Dictionary<string, ViewData>(), new ArrayList { entry, usage, resEntry, resUsage, resPlanner }, filters, groups);
 
             ViewData gantt = Add(file, "Gantt Chart", ScreenTypes.Gantt, ClassType.Task, entry);
             gantt.BarStyles.AddRange(GanttBars());
@@ -94,14 +94,14 @@ namespace Velvario.MPPPCL.Mpp
                 network.BoxStyles.Add(new BoxStyleNetworkDiagram { Color = i == 0 || i == 13 ? 1 : 5 });
             ViewData timeline = Add(file, "Timeline", ScreenTypes.Timeline, ClassType.Task, entry);
             timeline.BarStyles.Add(new BarStyleTimeline { Fill_Color = unchecked((int)0xFFD3E5FA), Percent_Fill_Color = unchecked((int)0xFF8CB6E8), Text_Color = unchecked((int)0xFF000000) });
-            ViewData planner = Add(file, "Team Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resEntry);
+            ViewData planner = Add(file, "Team Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resPlanner);
             // 0xAABBGGRR, as DrawShape.ScreenTeamPlanner.GetColor reads them
             int[][] tp = { new[] { 3, unchecked((int)0xFF4040E0), unchecked((int)0xFF0000A0) }, new[] { 7, unchecked((int)0xFFD59B5B), unchecked((int)0xFFB6752E) },
                 new[] { 6, unchecked((int)0xFF8ED1A9), unchecked((int)0xFF358254) }, new[] { 2, unchecked((int)0xFF794E1F), unchecked((int)0xFF794E1F) }, new[] { 4, unchecked((int)0xFFBFBFBF), unchecked((int)0xFF7F7F7F) } };
             foreach (int[] s in tp)
                 planner.BarStyles.Add(new BarStyleTeamPlanner { Bar_Type = s[0], Fill_Color = s[1], Border_Color = s[2] });
             // the team members' assignments in all the team's projects; the app knows it by this Guid (AlveTra.Utils.TeamMembersPlannerGuid)
-            Add(file, "Team Members Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resEntry).Guid = new Guid("5b1c0a7e-3d2f-4e8a-9c61-7f04d2b8e913");
+            Add(file, "Team Members Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resPlanner).Guid = new Guid("5b1c0a7e-3d2f-4e8a-9c61-7f04d2b8e913");
             Add(file, "Task Board", ScreenTypes.TaskBoard, ClassType.Task, entry);
             Add(file, "Sprint Planning Board", ScreenTypes.TaskBoard, ClassType.Task, entry);
         }

@@ -38,7 +38,8 @@ namespace Velvario.MPPPCL.Mpp
         static readonly Dictionary<string, int[]> ResourceTables = new Dictionary<string, int[]>
         {
             { "Entry", new[] { 0, 86, 1, 2, 3, 4, 6, 5 } },
-            { "Usage", new[] { 0, 86, 1, 13 } }
+            { "Usage", new[] { 0, 86, 1, 13 } },
+            { "Team Planner", new[] { 0, 86, 1, 144 } } // 144: the resource's unscheduled tasks, which the team planners' grid draws as bars
         };
 
         public string Name;
@@ -52,7 +53,7 @@ namespace Velvario.MPPPCL.Mpp
         public ArrayList Columns = new ArrayList();
 
         /// <summary>
-        /// The standard table of that name (Entry, Usage) for tasks or resources.
+        /// The standard table of that name (Entry, Usage, Team Planner) for tasks or resources.
         /// </summary>
         public Table(string name, bool resourceFlag, Lang lang)
         {
