@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using SkiaSharp;
 
 namespace AlveTra.PseudoDrawing
@@ -6,6 +7,9 @@ namespace AlveTra.PseudoDrawing
     /// <summary>A font by family name, size and style; the family is resolved through fontconfig.</summary>
     public class Font : IDisposable
     {
+        /// <summary>Typefaces by family and style: fontconfig's lookup is slow, and fonts are made while painting.</summary>
+        private static readonly ConcurrentDictionary<(string, bool, bool), SKTypeface> Typefaces = new ConcurrentDictionary<(string, bool, bool), SKTypeface>();
+
         private SKFont mSkFont;
 
         public string Name { get; private set; }
@@ -54,8 +58,8 @@ namespace AlveTra.PseudoDrawing
             {
                 if (mSkFont == null)
                 {
-                    SKTypeface face = SKTypeface.FromFamilyName(Name, Bold ? SKFontStyleWeight.Bold : SKFontStyleWeight.Normal,
-                        SKFontStyleWidth.Normal, Italic ? SKFontStyleSlant.Italic : SKFontStyleSlant.Upright);
+                    SKTypeface face = Typefaces.GetOrAdd((Name, Bold, Italic), key => SKTypeface.FromFamilyName(key.Item1,
+                        key.Item2 ? SKFontStyleWeight.Bold : SKFontStyleWeight.Normal, SKFontStyleWidth.Normal, key.Item3 ? SKFontStyleSlant.Italic : SKFontStyleSlant.Upright));
                     mSkFont = new SKFont(face, Unit == GraphicsUnit.Pixel ? Size : Size * 96f / 72f);
                 }
                 return mSkFont;

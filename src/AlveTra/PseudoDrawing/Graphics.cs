@@ -339,12 +339,11 @@ namespace AlveTra.PseudoDrawing
             }
             if (count < lines.Count)
             {
-                string last = string.Join(" ", lines.Skip(count - 1).Take(1).Concat(lines.Skip(count)));
-                lines.RemoveRange(count, lines.Count - count);
                 if (count > 0)
                 {
-                    lines[count - 1] = Trim(last, font, width > 0 ? width : float.MaxValue, trimming, true);
+                    lines[count - 1] = Trim(string.Join(" ", lines.Skip(count - 1)), font, width > 0 ? width : float.MaxValue, trimming, true);
                 }
+                lines.RemoveRange(count, lines.Count - count);
             }
             else if (!wrap && width > 0)
             {
@@ -357,15 +356,23 @@ namespace AlveTra.PseudoDrawing
             return lines;
         }
 
-        /// <summary>How many leading characters of s, followed by the suffix, fit the width.</summary>
+        /// <summary>How many leading characters of s, followed by the suffix, fit the width (at least one): a binary search, as a longer prefix is never narrower.</summary>
         private static int Fit(string s, SKFont font, float width, string suffix)
         {
-            int n = s.Length;
-            while (n > 1 && font.MeasureText(s.Substring(0, n) + suffix) > width)
+            int low = 1, high = s.Length;
+            while (low < high)
             {
-                n--;
+                int n = (low + high + 1) / 2;
+                if (font.MeasureText(s.Substring(0, n) + suffix) > width)
+                {
+                    high = n - 1;
+                }
+                else
+                {
+                    low = n;
+                }
             }
-            return n;
+            return low;
         }
 
         private static string Trim(string s, SKFont font, float width, StringTrimming trimming, bool cut)
