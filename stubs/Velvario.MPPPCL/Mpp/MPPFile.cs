@@ -236,13 +236,22 @@ namespace Velvario.MPPPCL.Mpp
         /// <summary>A new task of one day at the end of the project, starting at the project start.</summary>
         public Task AddTaskAtEnd()
         {
-            Task task = new Task(this) { ID = AllTasks.Count, UniqueID = mNextTaskUniqueID++ };
+            Task task = NewTask();
+            task.ID = AllTasks.Count;
+            AllTasks.Add(task);
+            TasksIDs[task.ID] = task;
+            BuildOutline();
+            return task;
+        }
+
+        /// <summary>A new task of one day from the project start, known by its unique ID.</summary>
+        Task NewTask()
+        {
+            Task task = new Task(this) { UniqueID = mNextTaskUniqueID++ };
             MPXCalendar cal = GetProjectCalendar();
             task.Start = cal.getNextWorkingDate(ProjectHeader.StartDate);
             task.Finish = cal.AddWork(task.Start, task.Duration.TotalMinutes);
-            AllTasks.Add(task);
-            TasksIDs[task.ID] = TasksUniqueIDs[task.UniqueID] = task;
-            BuildOutline();
+            TasksUniqueIDs[task.UniqueID] = task;
             return task;
         }
 

@@ -157,11 +157,8 @@ namespace Velvario.MPPPCL.Mpp
         /// <returns>false when the text is not a value of the field.</returns>
         public bool SetField(int field, string value, object guid)
         {
-            Action before = ParentFile.undoManager.IsRegisteringPaused ? null : ParentFile.Capture();
-            if (!Store(field, value))
+            if (!ParentFile.undoManager.Record(guid, () => Store(field, value)))
                 return false;
-            if (before != null)
-                ParentFile.undoManager.Register(guid, ParentFile.Capture, before);
             ParentFile.reprocessResourceData();
             return true;
         }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Velvario.MPPPCL.Support.Collections;
+using Velvario.MPPPCL.src.support;
 
 namespace Velvario.MPPPCL.Mpp
 {
@@ -334,11 +335,8 @@ namespace Velvario.MPPPCL.Mpp
                 ParentFile.TaskSetFieldAction(this, field, value);
                 return true;
             }
-            Action before = registerUndo && !ParentFile.undoManager.IsRegisteringPaused ? ParentFile.Capture() : null;
-            if (!Store(field, value))
+            if (!(registerUndo ? ParentFile.undoManager.Record(guid, () => Store(field, value)) : Store(field, value)))
                 return false;
-            if (before != null)
-                ParentFile.undoManager.Register(guid, ParentFile.Capture, before);
             if (reschedule)
                 ParentFile.Reschedule();
             return true;
@@ -443,9 +441,7 @@ namespace Velvario.MPPPCL.Mpp
         DateTime ParseDate(string text, bool start)
         {
             DateTime d = DateTime.Parse(text);
-            if (d.TimeOfDay == TimeSpan.Zero)
-                d = d.Date + (start ? ParentFile.DateTimeSettings.DefaultStartTimeAsDate : ParentFile.DateTimeSettings.DefaultEndTimeAsDate).TimeOfDay;
-            return d;
+            return d.TimeOfDay == TimeSpan.Zero ? DateUtil.AddDefaultStartOrEndTimeOfDay(ParentFile, d, !start) : d;
         }
         #endregion
     }

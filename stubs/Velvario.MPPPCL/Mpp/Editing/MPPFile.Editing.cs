@@ -244,9 +244,8 @@ namespace Velvario.MPPPCL.Mpp
         {
             if (!seen.Add(task))
                 return false;
-            foreach (Task t in Branch(other))
-                if (t == task)
-                    return true;
+            if (IsInBranch(task, other))
+                return true;
             return Links(task, true).Any(r => DependsOn(r.RelTask, other, seen));
         }
         #endregion
@@ -283,12 +282,10 @@ namespace Velvario.MPPPCL.Mpp
         /// <summary>A new task of one day from the project start, put at a place of the outline at an outline level.</summary>
         internal Task InsertTaskAt(int at, int level, bool blank)
         {
-            Task task = new Task(this) { UniqueID = mNextTaskUniqueID++, IsNull = blank, OutlineLevel = level };
-            MPXCalendar cal = GetProjectCalendar();
-            task.Start = cal.getNextWorkingDate(ProjectHeader.StartDate);
-            task.Finish = cal.AddWork(task.Start, task.Duration.TotalMinutes);
+            Task task = NewTask();
+            task.IsNull = blank;
+            task.OutlineLevel = level;
             AllTasks.Insert(Math.Max(1, Math.Min(at, AllTasks.Count)), task);
-            TasksUniqueIDs[task.UniqueID] = task;
             Renumber();
             return task;
         }

@@ -48,6 +48,18 @@ namespace Velvario.MPPPCL.Mpp.UndoRedo
             }
         }
 
+        /// <summary>Makes a change of the project's items, recorded as a step of the group: the state before it is taken only
+        /// when the change starts a step (not when registering is paused, nor when the group's first change took it already).</summary>
+        /// <returns>whether the change was made.</returns>
+        internal bool Record(object group, Func<bool> change)
+        {
+            Action before = IsRegisteringPaused || (group != null && mUndo.Count > 0 && Equals(mUndo[mUndo.Count - 1].Group, group)) ? null : mFile.Capture();
+            if (!change())
+                return false;
+            Register(group, mFile.Capture, before);
+            return true;
+        }
+
         /// <summary>Records the state before a change (taken now, or already taken), unless its group's first change did.</summary>
         internal void Register(object group, Func<Action> capture, Action before = null)
         {

@@ -15,7 +15,7 @@ namespace Velvario.MPPPCL.Mpp
 
         public bool Matches(Task task)
         {
-            return FieldValues.Test(task.GetTaskFieldText(Field, 2, task.ParentFile.Lang) ?? "", Test, Value1, Value2);
+            return FieldValues.Test(FieldValues.Text(task, Field, task.ParentFile.Lang), Test, Value1, Value2);
         }
 
         /// <summary>The rule as the legend shows it, e.g. "Critical = Yes".</summary>

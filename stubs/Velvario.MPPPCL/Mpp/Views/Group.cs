@@ -41,9 +41,8 @@ namespace Velvario.MPPPCL.Mpp
             if (IsNoGroup)
                 return (ArrayList)items.Clone();
             Lang lang = file == null ? null : file.Lang;
-            IEnumerable<object> ordered = items.Cast<object>().Select((item, i) => new { item, i })
-                .OrderBy(x => string.Join("\t", Fields.Select(f => FieldValues.Text(x.item, f, lang))), Comparer<string>.Create(FieldValues.Compare))
-                .ThenBy(x => x.i).Select(x => x.item);
+            IEnumerable<object> ordered = items.Cast<object>()
+                .OrderBy(item => string.Join("\t", Fields.Select(f => FieldValues.Text(item, f, lang))), Comparer<string>.Create(FieldValues.Compare)); // a stable sort: the list's order within a group
             return new ArrayList(ordered.ToList());
         }
     }

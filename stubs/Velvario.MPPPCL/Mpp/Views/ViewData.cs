@@ -244,6 +244,16 @@ namespace Velvario.MPPPCL.Mpp
             return item is Task ? ((Task)item).Styles : item is Resource ? ((Resource)item).Styles : null;
         }
 
+        /// <summary>An item's own style in this view for a field, else for its whole row; null when it has neither.</summary>
+        TextStyleEx OwnStyle(object item, int field)
+        {
+            Format f = StylesOf(item) == null ? null : (Format)StylesOf(item)[Name];
+            TextStyleEx own = null;
+            if (f != null && !f.TextStyles.TryGetValue(field, out own))
+                f.TextStyles.TryGetValue((int)GridColumnFields.Name, out own);
+            return own;
+        }
+
         /// <summary>
         /// The text style of a task in this view, from its kind (highlighted, summary, milestone, critical...) and its own styles.
         /// </summary>
@@ -258,19 +268,15 @@ namespace Velvario.MPPPCL.Mpp
             if (task.ExternalTask.Bool) style = TextStyles[15];
             if (task.Highlighted.Contains(Name) && allowHighlight) style = TextStyles[0];
             if (task.UniqueID < 0 && task.GroupStyle != null) style = task.GroupStyle.Style;
-            Format f = (Format)task.Styles[Name];
-            TextStyleEx own = null;
-            if (f != null && !f.TextStyles.TryGetValue(field, out own))
-                f.TextStyles.TryGetValue((int)GridColumnFields.Name, out own);
+            TextStyleEx own = OwnStyle(task, field);
             return own == null ? style : new TextStyle(own.FontName, own.FontSize, own.color, own.backColor, own.backPattern, own.Bold, own.Italic, own.Underline, own.Strike, own.colorRGB);
         }
 
         /// <summary>The style an item shows for a field: its own, else the view's.</summary>
         public TextStyleEx GetItemTextStyle(object item, int field)
         {
-            Format f = StylesOf(item) == null ? null : (Format)StylesOf(item)[Name];
-            TextStyleEx own;
-            if (f != null && (f.TextStyles.TryGetValue(field, out own) || f.TextStyles.TryGetValue((int)GridColumnFields.Name, out own)))
+            TextStyleEx own = OwnStyle(item, field);
+            if (own != null)
                 return new TextStyleEx(own);
             return new TextStyleEx(item is Task ? GetTaskTextStyle((Task)item, field, false, false) : TextStyles[2]);
         }
