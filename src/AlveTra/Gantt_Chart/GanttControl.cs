@@ -130,8 +130,7 @@ namespace AlveTra.Gantt_Chart
             }
             mTimescale = Screen.IsLower ? mView.LowerTimescale : mView.Timescale;
             GanttControl_Resize(this, EventArgs.Empty);
-            mStart = GanttUnit.SetStartCount(mFile.EarliestStart, mTimescale.BottomTier.Units, mTimescale.BottomYearStartMonth, mTimescale.WeekStart, mTimescale.BottomTier.Count);
-            mFinish = GanttUnit.SetFinishCount(mStart, mFile.ProjectHeader.FinishDate, mTimescale.BottomTier.Units, mTimescale.BottomYearStartMonth, mTimescale.WeekStart, mTimescale.BottomTier.Count);
+            SetRange();
             Date = mStart;
 
             gantt = new Gantt(mFile, mView, panelTasks, AllTasks, Screen);
@@ -245,33 +244,14 @@ namespace AlveTra.Gantt_Chart
                 panelTasks.Invalidate(true);
             }
         }
-
-        /// <summary>The index in the view's tasks of the row at y in the chart, or -1.</summary>
-        int RowAt(int y)
-        {
-            int height = Math.Max(mView.MinRowHeight, mView.GLayout.BarHeight);
-            int rows = mView.BarRows;
-            for (int i = 0; i < mView.BarRows; i++)
-            {
-                rows += mView.TextTop[i] + mView.TextBottom[i];
-            }
-            int top = 0;
-            for (int i = 0; i < gantt.mCollapsed.Length && top <= y; i++)
-            {
-                if (gantt.mCollapsed[i].Level != 0 || gantt.mCollapsed[i].Index < gantt.vScroll)
-                {
-                    continue;
-                }
-                Format format = ((Task)AllTasks[i]).Styles[mView.Name] as Format;
-                top += height * (format == null || format.Rows == 0 ? Math.Max(rows, mView.Table.RowHeight) : Math.Max(rows, format.Rows));
-                if (y < top)
-                {
-                    return i;
-                }
-            }
-            return -1;
-        }
         #endregion
+
+        /// <summary>The chart's span: the project's start and finish, set to whole units of the bottom tier.</summary>
+        void SetRange()
+        {
+            mStart = GanttUnit.SetStartCount(mFile.EarliestStart, mTimescale.BottomTier.Units, mTimescale.BottomYearStartMonth, mTimescale.WeekStart, mTimescale.BottomTier.Count);
+            mFinish = GanttUnit.SetFinishCount(mStart, mFile.ProjectHeader.FinishDate, mTimescale.BottomTier.Units, mTimescale.BottomYearStartMonth, mTimescale.WeekStart, mTimescale.BottomTier.Count);
+        }
 
         #region Horizontal scroll
         void hScrollBar_Scroll(object sender, ScrollEventArgs e)
@@ -403,8 +383,7 @@ namespace AlveTra.Gantt_Chart
                 tiers[i].Count = 1;
                 tiers[i].Label = mFile.DatePattern.GetTimescaleDefaultID(i + 1, tiers[i].Units);
             }
-            mStart = GanttUnit.SetStartCount(mFile.EarliestStart, mTimescale.BottomTier.Units, mTimescale.BottomYearStartMonth, mTimescale.WeekStart, mTimescale.BottomTier.Count);
-            mFinish = GanttUnit.SetFinishCount(mStart, mFile.ProjectHeader.FinishDate, mTimescale.BottomTier.Units, mTimescale.BottomYearStartMonth, mTimescale.WeekStart, mTimescale.BottomTier.Count);
+            SetRange();
             SetHorizontal(date);
         }
 
@@ -418,8 +397,7 @@ namespace AlveTra.Gantt_Chart
             int newZoom = ShowZoomGantt(mTimescale, mFile.DatePattern, mSelectedItems, mFile.EarliestStart, mFile.ProjectHeader.FinishDate, panelHeader.Width, false);
             if (newZoom != int.MinValue)
             {
-                mStart = GanttUnit.SetStartCount(mFile.EarliestStart, mTimescale.BottomTier.Units, mTimescale.BottomYearStartMonth, mTimescale.WeekStart, mTimescale.BottomTier.Count);
-                mFinish = GanttUnit.SetFinishCount(mStart, mFile.ProjectHeader.FinishDate, mTimescale.BottomTier.Units, mTimescale.BottomYearStartMonth, mTimescale.WeekStart, mTimescale.BottomTier.Count);
+                SetRange();
                 SetHorizontal(GanttUnit.AddUnit(mStart, mTimescale.BottomTier.Units, newZoom));
                 Screen.SetLowerTimescale(true);
             }
@@ -603,7 +581,7 @@ namespace AlveTra.Gantt_Chart
             {
                 return;
             }
-            int row = RowAt(e.Y);
+            int row = linkedGrid.GetRowAt(e.Y + panelTasks.Top);
             if (row >= 0)
             {
                 Screen.HightlightRow = row;

@@ -22,7 +22,7 @@ namespace AlveTra.GridControl
             {
                 g.FillEllipse(new SolidBrush(color), 1, 1, 14, 14);
                 StringFormat format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-                g.DrawString(sign, new Font("DejaVu Sans", 7, FontStyle.Bold), Brushes.White, new RectangleF(0, 0, 16, 16), format);
+                g.DrawString(sign, new Font(Global.GetUiFontName(), 7, FontStyle.Bold), Brushes.White, new RectangleF(0, 0, 16, 16), format);
             }
             return bitmap;
         }

@@ -341,10 +341,16 @@ namespace Velvario.HPV_Solo.Screens.Calendar
             overflows = new SortedList();
         }
 
+        /// <summary>Whether the month to print next comes after the finish's month.</summary>
+        private bool IsPastFinish(DateTime FinishDate)
+        {
+            return (PrintDate.Month > FinishDate.Month && PrintDate.Year == FinishDate.Year) || PrintDate.Year > FinishDate.Year;
+        }
+
         public bool Print(Graphics g, DateTime StartDate, DateTime FinishDate, PointF Start, float Width, float Height, int Zoom, bool PrintOverflow, AdditionalType AddType, bool PrintTitle, int Pages)
         {
             bool    vert = (Width >= Height);
-            bool    pastFinish = (PrintDate.Month > FinishDate.Month && PrintDate.Year == FinishDate.Year) || PrintDate.Year > FinishDate.Year;
+            bool    pastFinish = IsPastFinish(FinishDate);
             bool    FinishPrinting = (PrintOverflow == false && !pastFinish) ||
                 (AddType == AdditionalType.MixedWithMonths && overflows.Count == 0 && !pastFinish) ||
                 (AddType == AdditionalType.AfterLastPage && !pastFinish);
@@ -383,7 +389,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
             {
                 PrintAdditional(g, StartDate, FinishDate, Start, Width, Height, Zoom);
             }
-            pastFinish = (PrintDate.Month > FinishDate.Month && PrintDate.Year == FinishDate.Year) || PrintDate.Year > FinishDate.Year;
+            pastFinish = IsPastFinish(FinishDate);
             return !pastFinish || overflows.Count != 0;
         }
 
