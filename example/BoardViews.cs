@@ -53,25 +53,18 @@ namespace Example
             return board;
         }
 
-        /// <summary>Presses the left button at (x, y), drags a little, then to (toX, toY), and lets go; repaints between moves.</summary>
+        /// <summary>Presses the left button at (x, y), drags a little, then to (toX, toY), and lets go.</summary>
         public static void DragCard(STaskBoard board, int x, int y, int toX, int toY)
         {
             board.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0), new Point(x, y));
             board.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, x + 2, y + 2, 0), new Point(x + 2, y + 2));
-            PaintTaskBoard(board);
             board.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, toX, toY, 0), new Point(toX, toY));
-            PaintTaskBoard(board);
             board.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, toX, toY, 0), new Point(toX, toY));
         }
 
         public static Bitmap PaintTaskBoard(STaskBoard board)
         {
-            Bitmap bitmap = new Bitmap(board.Width, board.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                board.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, board.Width, board.Height)));
-            }
-            return bitmap;
+            return Snapshot(board.Width, board.Height, null, g => board.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, board.Width, board.Height))));
         }
 
         /// <summary>
@@ -86,11 +79,9 @@ namespace Example
             view.SetMppFile(file);
             SBubbleView.JsonData data = JsonConvert.DeserializeObject<SBubbleView.JsonData>(view.GetJsonData());
             SBubbleView.BubbleData[] roots = data.Tasks.Where(b => b.ParentBubbleId == "no-parent").ToArray();
-            Bitmap bitmap = new Bitmap(260 * roots.Length, 300);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            Snapshot(260 * roots.Length, 300, path, g =>
             {
                 g.SmoothingMode = SmoothingMode.AntiAlias;
-                g.Clear(Color.White);
                 StringFormat center = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
                 Font font = new Font("DejaVu Sans", 7);
                 for (int i = 0; i < roots.Length; i++)
@@ -106,8 +97,7 @@ namespace Example
                     }
                     g.DrawString(roots[i].Name, new Font("DejaVu Sans", 10, FontStyle.Bold), Brushes.Black, new RectangleF(cx - 120, 14, 240, 20), center);
                 }
-            }
-            bitmap.Save(path);
+            });
         }
 
         static void DrawBubble(Graphics g, SBubbleView.BubbleData bubble, float cx, float cy, float r, Font font, StringFormat format)

@@ -22,14 +22,11 @@ namespace Example
             SCalendar view = CalendarView(file, m => month = m);
             CalendarTable table = view.calendarTable;
             table.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 3 * table.ColumnWidth + 20, 4 * table.RowHeight + 20, 0));
-            Bitmap bitmap = new Bitmap(view.Width, view.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            Snapshot(view.Width, view.Height, path, g =>
             {
-                g.Clear(Color.White);
                 g.DrawString(month, new Font("DejaVu Sans", 14, FontStyle.Bold), Brushes.Black, 8, 6);
                 PaintCalendar(view, g);
-            }
-            bitmap.Save(path);
+            });
         }
 
         /// <summary>Creates the calendar view of the file, fills it and lays its parts out: the month label's panel, the header under it, five weeks of the table, the scroll bar at the right.</summary>
@@ -57,11 +54,7 @@ namespace Example
             g.TranslateTransform(0, 34);
             view.calendarHeader.DrawHeader(new PaintEventArgs(g, new Rectangle(0, 0, table.Width, 24)));
             g.Restore();
-            g.Save();
-            g.TranslateTransform(table.Left, table.Top);
-            g.SetClip(new RectangleF(0, 0, table.Width, table.Height));
-            table.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, table.Width, table.Height)));
-            g.Restore();
+            PaintAt(g, table.Bounds, table.OnPaint);
         }
     }
 }

@@ -16,12 +16,8 @@ namespace Example
         static void Network(string path)
         {
             MPPFile file = SampleProject.Build();
-            file.GetTaskById(2).SetField((int)kMPP_Field.PercentComplete, "100", true);
-            file.GetTaskById(3).SetField((int)kMPP_Field.PercentComplete, "50", true);
-            Task doc = file.AddTaskAtEnd();
-            doc.SetField((int)kMPP_Field.Name, "User guide", true);
-            doc.SetField((int)kMPP_Field.Duration, "3d", true);
-            doc.SetField((int)kMPP_Field.Predecessors, "6SS", true);
+            SampleProject.SetProgress(file);
+            SampleProject.AddUserGuide(file);
             Global.app = new Global.App(file);
             AlveTra.Common.DrawShape.ScreenGantt.CreateGraphicsPath = () => new GraphicsPath();
             SNetworkDiagram view = NetworkView(file);
@@ -32,12 +28,7 @@ namespace Example
             Point click = new Point((int)at.X + 20, (int)at.Y + 10);
             view.panelNetwork_MouseDown(view.panelNetwork, new MouseEventArgs(MouseButtons.Left, 1, click.X, click.Y, 0), click);
             view.panelNetwork_MouseUp(view.panelNetwork, new MouseEventArgs(MouseButtons.Left, 1, click.X, click.Y, 0), click);
-            Bitmap bitmap = new Bitmap(view.panelNetwork.Width, view.panelNetwork.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                view.panelNetwork.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, bitmap.Width, bitmap.Height)));
-            }
-            bitmap.Save(path);
+            Snapshot(view.panelNetwork.Width, view.panelNetwork.Height, path, g => view.panelNetwork.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, view.panelNetwork.Width, view.panelNetwork.Height))));
         }
 
         /// <summary>Creates the network diagram view of the file, fills it and lays its parts out: the diagram panel with the scroll bars at its right and bottom.</summary>

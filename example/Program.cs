@@ -25,7 +25,7 @@ namespace Example
             if (args.Length < 2 || Array.IndexOf(Views, args[0]) < 0)
             {
                 Console.WriteLine("usage: dotnet run --project example -- <view> <out.png>");
-                Console.WriteLine("views: " + (Views.Length == 0 ? "(none yet)" : string.Join(", ", Views)));
+                Console.WriteLine("views: " + string.Join(", ", Views));
                 return args.Length == 0 ? 0 : 1;
             }
             Global.lang = new Lang();
@@ -94,13 +94,7 @@ namespace Example
             legend.AddItem("Baseline", Color.Silver, Color.DimGray);
             legend.AddItem("Slack", Color.Teal);
 
-            Bitmap bitmap = new Bitmap(legend.Width, legend.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                g.Clear(Color.White);
-                legend.Draw(g);
-            }
-            bitmap.Save(path);
+            Snapshot(legend.Width, legend.Height, path, g => legend.Draw(g));
         }
 
         /// <summary>
@@ -172,12 +166,8 @@ namespace Example
         static void Gantt(string how, string path)
         {
             MPPFile file = SampleProject.Build();
-            Task doc = file.AddTaskAtEnd();
-            doc.SetField((int)kMPP_Field.Name, "User guide", true);
-            doc.SetField((int)kMPP_Field.Duration, "3d", true);
-            doc.SetField((int)kMPP_Field.Predecessors, "6SS", true);
-            file.GetTaskById(2).SetField((int)kMPP_Field.PercentComplete, "100", true);
-            file.GetTaskById(3).SetField((int)kMPP_Field.PercentComplete, "50", true);
+            Task doc = SampleProject.AddUserGuide(file);
+            SampleProject.SetProgress(file);
             Global.app = new Global.App(file);
             TColumn.ColumnImages = ColumnImages();
             Global.HPPMode = how == "gantt-drag";
@@ -238,24 +228,11 @@ namespace Example
         /// <summary>Paints the grid and the chart with one Graphics, each at its place, and writes the PNG if a path is given.</summary>
         static void PaintGantt(SGanttChart chart, string path)
         {
-            Bitmap bitmap = new Bitmap(chart.Width, chart.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            Snapshot(chart.Width, chart.Height, path, g =>
             {
-                g.Clear(Color.White);
-                g.Save();
-                g.SetClip(chart.gridControl.Bounds);
-                chart.gridControl.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, chart.gridControl.Width, chart.gridControl.Height)));
-                g.Restore();
-                g.Save();
-                g.TranslateTransform(chart.ganttControl.Left, chart.ganttControl.Top);
-                g.SetClip(new RectangleF(0, 0, chart.ganttControl.Width, chart.ganttControl.Height));
-                chart.ganttControl.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, chart.ganttControl.Width, chart.ganttControl.Height)));
-                g.Restore();
-            }
-            if (path != null)
-            {
-                bitmap.Save(path);
-            }
+                PaintAt(g, chart.gridControl.Bounds, chart.gridControl.OnPaint);
+                PaintAt(g, chart.ganttControl.Bounds, chart.ganttControl.OnPaint);
+            });
         }
 
         /// <summary>The app's image of the indicators column header: an "i" in a circle.</summary>
@@ -274,16 +251,33 @@ namespace Example
 
         static void Paint(GridControl grid, string path)
         {
-            Bitmap bitmap = new Bitmap(grid.Width, grid.Height);
+            Snapshot(grid.Width, grid.Height, path, g => grid.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, grid.Width, grid.Height))));
+        }
+
+        /// <summary>A white bitmap of this size, painted by the action; written as a PNG if a path is given.</summary>
+        static Bitmap Snapshot(int width, int height, string path, Action<Graphics> paint)
+        {
+            Bitmap bitmap = new Bitmap(width, height);
             using (Graphics g = Measurement.Graphics.FromImage(bitmap))
             {
                 g.Clear(Color.White);
-                grid.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, grid.Width, grid.Height)));
+                paint(g);
             }
             if (path != null)
             {
                 bitmap.Save(path);
             }
+            return bitmap;
+        }
+
+        /// <summary>Paints one part of a view at its place: moves the Graphics to the part's corner, clips to the part, paints, and puts the Graphics back.</summary>
+        static void PaintAt(Graphics g, Rectangle at, Action<PaintEventArgs> paint)
+        {
+            g.Save();
+            g.TranslateTransform(at.Left, at.Top);
+            g.SetClip(new RectangleF(0, 0, at.Width, at.Height));
+            paint(new PaintEventArgs(g, new Rectangle(0, 0, at.Width, at.Height)));
+            g.Restore();
         }
     }
 }

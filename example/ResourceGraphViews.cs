@@ -18,13 +18,7 @@ namespace Example
             Global.app = new Global.App(file);
             SResourceGraph view = ResourceGraphView(file);
             view.GoToID(null, file.getResourceByName("Bob").ID);
-            Bitmap bitmap = new Bitmap(view.Width, view.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                g.Clear(Color.White);
-                PaintResourceGraph(view, g);
-            }
-            bitmap.Save(path);
+            Snapshot(view.Width, view.Height, path, g => PaintResourceGraph(view, g));
         }
 
         /// <summary>
@@ -48,10 +42,7 @@ namespace Example
         {
             foreach (AlveTra.ResourceGraph.ResourceGraphControl side in new AlveTra.ResourceGraph.ResourceGraphControl[] { view.controlLeft, view.controlRight })
             {
-                g.Save();
-                g.TranslateTransform(side.Left, side.Top);
-                side.panel.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, side.Width, side.Height)));
-                g.Restore();
+                PaintAt(g, side.Bounds, side.panel.OnPaint);
             }
         }
     }

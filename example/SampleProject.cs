@@ -40,5 +40,22 @@ namespace Example
             }
             return file;
         }
+
+        /// <summary>Adds the task "User guide" at the end: 3 days, started with Implementation (6SS).</summary>
+        public static Task AddUserGuide(MPPFile file)
+        {
+            Task doc = file.AddTaskAtEnd();
+            doc.SetField((int)kMPP_Field.Name, "User guide", true);
+            doc.SetField((int)kMPP_Field.Duration, "3d", true);
+            doc.SetField((int)kMPP_Field.Predecessors, "6SS", true);
+            return doc;
+        }
+
+        /// <summary>Sets some progress: Requirements done, Specification half done.</summary>
+        public static void SetProgress(MPPFile file)
+        {
+            file.GetTaskById(2).SetField((int)kMPP_Field.PercentComplete, "100", true);
+            file.GetTaskById(3).SetField((int)kMPP_Field.PercentComplete, "50", true);
+        }
     }
 }

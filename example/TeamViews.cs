@@ -19,21 +19,12 @@ namespace Example
         static void TeamPlanner(string path)
         {
             MPPFile file = SampleProject.Build();
-            Task doc = file.AddTaskAtEnd();
-            doc.SetField((int)kMPP_Field.Name, "User guide", true);
-            doc.SetField((int)kMPP_Field.Duration, "3d", true);
-            doc.SetField((int)kMPP_Field.Predecessors, "6SS", true);
+            SampleProject.AddUserGuide(file);
             file.ProjectHeader.StatusDate = SampleProject.Start;
             Global.app = new Global.App(file);
             TColumn.ColumnImages = ColumnImages();
             STeamPlanner view = TeamPlannerView(file);
-            Bitmap bitmap = new Bitmap(view.Width, view.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                g.Clear(Color.White);
-                PaintTeamPlanner(view, g);
-            }
-            bitmap.Save(path);
+            Snapshot(view.Width, view.Height, path, g => PaintTeamPlanner(view, g));
         }
 
         /// <summary>Creates the team planner of the file, lays its parts out (the resources' grid and chart above, the unassigned
@@ -62,21 +53,13 @@ namespace Example
         {
             foreach (GridControl grid in new[] { view.gridControl, view.gridControlUnassigned })
             {
-                g.Save();
-                g.TranslateTransform(grid.Left, grid.Top);
-                g.SetClip(new RectangleF(0, 0, grid.Width, grid.Height));
-                grid.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, grid.Width, grid.Height)));
-                g.Restore();
+                PaintAt(g, grid.Bounds, grid.OnPaint);
             }
             foreach (TeamPlannerControl chart in new[] { view.teamPlannerControl, view.teamPlannerControlUnassigned })
             {
                 foreach (PanelDB panel in new[] { chart.panelHeader, chart.panelTasks })
                 {
-                    g.Save();
-                    g.TranslateTransform(chart.Left + panel.Left, chart.Top + panel.Top);
-                    g.SetClip(new RectangleF(0, 0, panel.Width, panel.Height));
-                    panel.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, panel.Width, panel.Height)));
-                    g.Restore();
+                    PaintAt(g, new Rectangle(chart.Left + panel.Left, chart.Top + panel.Top, panel.Width, panel.Height), panel.OnPaint);
                 }
             }
         }
@@ -113,26 +96,19 @@ namespace Example
             view.GridControl.Bounds = new Rectangle(0, 0, 300, 200);
             planner.Bounds = new Rectangle(304, 0, 796, 200);
             view.Fill(file, "Team Members Planner");
-            Bitmap bitmap = new Bitmap(1100, 200);
             // a paint may ask for another (the grid's rows grow to hold a member's rows of bars): paint again, as a host does
             bool repaint = true;
             view.OnInvalidate = () => repaint = true;
-            for (int pass = 0; repaint && pass < 3; pass++)
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            Snapshot(1100, 200, path, g =>
             {
-                repaint = false;
-                g.Clear(Color.White);
-                g.Save();
-                g.SetClip(view.GridControl.Bounds);
-                view.GridControl.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 300, 200)));
-                g.Restore();
-                g.Save();
-                g.TranslateTransform(planner.Left, planner.Top);
-                g.SetClip(new RectangleF(0, 0, planner.Width, planner.Height));
-                planner.Draw(g);
-                g.Restore();
-            }
-            bitmap.Save(path);
+                for (int pass = 0; repaint && pass < 3; pass++)
+                {
+                    repaint = false;
+                    g.Clear(Color.White);
+                    PaintAt(g, view.GridControl.Bounds, view.GridControl.OnPaint);
+                    PaintAt(g, planner.Bounds, e => planner.Draw(e.Graphics));
+                }
+            });
         }
     }
 }

@@ -15,16 +15,10 @@ namespace Example
         static void Timeline(string path)
         {
             MPPFile file = SampleProject.Build();
-            file.GetTaskById(2).SetField((int)kMPP_Field.PercentComplete, "100", true);
-            file.GetTaskById(3).SetField((int)kMPP_Field.PercentComplete, "50", true);
+            SampleProject.SetProgress(file);
             Global.app = new Global.App(file);
             STimeline view = TimelineView(file, 1, 2, 3, 4, 6, 7, 8);
-            Bitmap bitmap = new Bitmap(view.Width, view.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                view.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, bitmap.Width, bitmap.Height)));
-            }
-            bitmap.Save(path);
+            Snapshot(view.Width, view.Height, path, g => view.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, view.Width, view.Height))));
         }
 
         /// <summary>Creates the timeline view of the file with the tasks of these IDs added, fills it and sizes it.</summary>

@@ -24,13 +24,7 @@ namespace Example
             Global.app = new Global.App(file);
             TColumn.ColumnImages = ColumnImages();
             ScreenControl view = UsageView(file, name);
-            Bitmap bitmap = new Bitmap(view.Width, view.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                g.Clear(Color.White);
-                PaintUsage(view, g);
-            }
-            bitmap.Save(path);
+            Snapshot(view.Width, view.Height, path, g => PaintUsage(view, g));
         }
 
         /// <summary>
@@ -65,18 +59,9 @@ namespace Example
         public static void PaintUsage(ScreenControl view, Graphics g)
         {
             Parts(view, out GridControl grid, out Control panel, out PanelDB header);
-            foreach (Control part in new Control[] { grid, panel, header })
-            {
-                g.Save();
-                g.TranslateTransform(part.Left, part.Top);
-                g.SetClip(new RectangleF(0, 0, part.Width, part.Height));
-                PaintEventArgs e = new PaintEventArgs(g, new Rectangle(0, 0, part.Width, part.Height));
-                if (part == grid)
-                    grid.OnPaint(e);
-                else
-                    part.OnPaint(e);
-                g.Restore();
-            }
+            PaintAt(g, grid.Bounds, grid.OnPaint);
+            PaintAt(g, panel.Bounds, panel.OnPaint);
+            PaintAt(g, header.Bounds, header.OnPaint);
         }
     }
 }
