@@ -37,12 +37,10 @@ public class BoardTests
         return file;
     }
 
-    static SKColor Pixel(STaskBoard board, int x, int y)
+    /// <summary>The board, painted: its pixels.</summary>
+    static SKBitmap Paint(STaskBoard board)
     {
-        Bitmap bitmap = new Bitmap(board.Width, board.Height);
-        using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            board.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, board.Width, board.Height)));
-        return Tests.GraphicsTests.Pixels(bitmap).GetPixel(x, y);
+        return Tests.GraphicsTests.Render(board.Width, board.Height, g => board.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, board.Width, board.Height))));
     }
 
     static void Drag(STaskBoard board, int x, int y, int toX, int toY)
@@ -66,12 +64,13 @@ public class BoardTests
         Task b = file.getTaskByID(2), c = file.getTaskByID(3);
 
         // Not started holds B then C under the "New Task" box (cards from y 134); Next up is empty
-        Assert.Equal(SKColors.White, Pixel(board, 100, 150));
-        Assert.Equal(new SKColor(230, 230, 230), Pixel(board, 350, 100));
+        SKBitmap pixels = Paint(board);
+        Assert.Equal(SKColors.White, pixels.GetPixel(100, 150));
+        Assert.Equal(new SKColor(230, 230, 230), pixels.GetPixel(350, 100));
         Drag(board, 100, 150, 350, 100);
         Assert.Same(file.BoardColumns[1], b.BoardStatus);
         Assert.Equal(0, b.PercentComplete.Percent);
-        Assert.Equal(SKColors.White, Pixel(board, 350, 100));
+        Assert.Equal(SKColors.White, Paint(board).GetPixel(350, 100));
 
         // a column with a fixed percent gives it to the task moved in: Done is 100%
         Drag(board, 100, 150, 830, 250);

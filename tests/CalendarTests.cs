@@ -48,10 +48,7 @@ namespace Tests
         public void BarsCoverTheirDaysWeekByWeekAndAClickSelectsOne()
         {
             SCalendar view = View(0);
-            Bitmap bitmap = new Bitmap(700, 400);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-                view.calendarTable.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 700, 400)));
-            SkiaSharp.SKBitmap pixels = GraphicsTests.Pixels(bitmap);
+            SkiaSharp.SKBitmap pixels = GraphicsTests.Render(700, 400, g => view.calendarTable.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 700, 400))));
 
             // a bar's top edge is 16 px under its week's top: Draft Mon-Wed, Review Thu-Sat and on Mon-Tue of the next week
             Assert.True(Blue(pixels, 120, 15) && Blue(pixels, 380, 15) && Blue(pixels, 600, 15));

@@ -36,9 +36,7 @@ namespace Tests
                 if (row[2] != "")
                     task.SetField(47, row[2], true);
             }
-            Global.app = new Global.App(file);
-            AlveTra.GridControl.TColumn.ColumnImages = new ImageList();
-            AlveTra.GridControl.TColumn.ColumnImages.Images.Add(new Bitmap(14, 14));
+            Host.Open(file);
             SGanttChart chart = new SGanttChart();
             Global.app.activeView = Global.app.upperView = chart;
             chart.View = file.Views["Gantt Chart"];

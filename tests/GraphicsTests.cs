@@ -19,16 +19,25 @@ namespace Tests
             return pixels;
         }
 
+        /// <summary>Draws on a new bitmap of the given size and gives its pixels, read back from its PNG.</summary>
+        internal static SKBitmap Render(int width, int height, Action<Graphics> draw)
+        {
+            Bitmap bitmap = new Bitmap(width, height);
+            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            {
+                draw(g);
+            }
+            return Pixels(bitmap);
+        }
+
         /// <summary>Draws on white and gives the bounds of what is not white.</summary>
         static SKRectI Ink(Action<Graphics> draw)
         {
-            Bitmap bitmap = new Bitmap(120, 80);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            SKBitmap pixels = Render(120, 80, g =>
             {
                 g.Clear(Color.White);
                 draw(g);
-            }
-            SKBitmap pixels = Pixels(bitmap);
+            });
             SKRectI ink = new SKRectI(int.MaxValue, int.MaxValue, int.MinValue, int.MinValue);
             for (int y = 0; y < pixels.Height; y++)
                 for (int x = 0; x < pixels.Width; x++)

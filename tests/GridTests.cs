@@ -37,9 +37,7 @@ public class GridTests
             if (row[3] != "")
                 task.SetField((int)kMPP_Field.Predecessors, row[3], true);
         }
-        Global.app = new Global.App(file);
-        TColumn.ColumnImages = new ImageList();
-        TColumn.ColumnImages.Images.Add(new Bitmap(14, 14));
+        Tests.Host.Open(file);
         sheet = new STaskSheet();
         Global.app.activeView = Global.app.upperView = sheet;
         grid = sheet.gridControl;

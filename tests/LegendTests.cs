@@ -19,19 +19,17 @@ namespace Tests
             {
                 legend.AddItem(titles[i], colours[i]);
             }
-            Bitmap bitmap = new Bitmap(400, 100);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            SKBitmap pixels = GraphicsTests.Render(400, 100, g =>
             {
                 g.Clear(Color.White);
                 legend.Draw(g);
-            }
+            });
 
             int columnWidth;
             using (Graphics g = Measurement.Graphics)
             {
                 columnWidth = (int)Math.Ceiling(titles.Max(t => g.MeasureString(t, new Font("Arial", 11)).Width)) + 26;
             }
-            SKBitmap pixels = GraphicsTests.Pixels(bitmap);
             for (int i = 0; i < titles.Length; i++)
             {
                 // below the 32-pixel title two 22-pixel cells fit in 100 pixels, then a new column starts

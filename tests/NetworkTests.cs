@@ -66,12 +66,8 @@ namespace Tests
             view.panelNetwork_MouseDown(view.panelNetwork, new MouseEventArgs(MouseButtons.Left, 1, click.X, click.Y, 0), click);
             Assert.Same(b, diagram.FocusedTask);
 
-            Bitmap bitmap = new Bitmap(view.panelNetwork.Width, view.panelNetwork.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                view.panelNetwork.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, bitmap.Width, bitmap.Height)));
-            }
-            SKBitmap pixels = GraphicsTests.Pixels(bitmap);
+            SKBitmap pixels = GraphicsTests.Render(view.panelNetwork.Width, view.panelNetwork.Height,
+                g => view.panelNetwork.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, view.panelNetwork.Width, view.panelNetwork.Height))));
             Assert.Equal(SKColors.Red, At(pixels, diagram, 2, 125, 0.5f));       // A: critical border
             Assert.Equal(SKColors.Red, At(pixels, diagram, 2, 258, 36));         // the link A -> B
             Assert.Equal(SKColors.Black, At(pixels, diagram, 3, 240, 40));       // B selected: white inverted
@@ -94,13 +90,11 @@ namespace Tests
             Assert.Equal(2, printable.NumberOfColumns);   // C's box ends at 3 * 350 + 250 = 1300 px: two pages 650 wide
             Assert.Equal(2, printable.NumberOfPages);
 
-            Bitmap bitmap = new Bitmap(850, 1100);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            SKBitmap pixels = GraphicsTests.Render(850, 1100, g =>
             {
                 g.Clear(Color.White);
                 printable.PrintPage(new PrintPageEventArgs(g, page, new RectangleF(0, 0, 850, 1100), printable.PageSettings, LegendType.None), 1);
-            }
-            SKBitmap pixels = GraphicsTests.Pixels(bitmap);
+            });
             Assert.Equal(SKColors.Red, At(pixels, diagram, 4, 125, page.Top + settings.HeaderHeight + 0.5f, page.Left - page.Width));  // C's top, one page left, below the header
         }
     }

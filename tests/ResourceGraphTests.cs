@@ -35,27 +35,32 @@ public class ResourceGraphTests
         return view;
     }
 
-    /// <summary>The right side's colour in period column col at units (1 = 100%) on a scale to 160%, the bars above the 32-pixel peak units row.</summary>
-    static SKColor At(SResourceGraph view, int col, double units)
+    /// <summary>The right side's panel, painted: its pixels.</summary>
+    static SKBitmap Paint(SResourceGraph view)
     {
         PanelResGraph panel = view.controlRight.panel;
-        Bitmap bitmap = new Bitmap(panel.Width, panel.Height);
-        using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            panel.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, panel.Width, panel.Height)));
+        return Tests.GraphicsTests.Render(panel.Width, panel.Height, g => panel.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, panel.Width, panel.Height))));
+    }
+
+    /// <summary>The right side's colour in the painted pixels, in period column col at units (1 = 100%) on a scale to 160%, the bars above the 32-pixel peak units row.</summary>
+    static SKColor At(SKBitmap pixels, SResourceGraph view, int col, double units)
+    {
+        PanelResGraph panel = view.controlRight.panel;
         int x = col * view.resGraph.unit.width + view.resGraph.unit.width / 2, bottom = panel.Height - 32;
-        return Tests.GraphicsTests.Pixels(bitmap).GetPixel(x, bottom - 1 - (int)((bottom - 36) * units * 100 / 160));
+        return pixels.GetPixel(x, bottom - 1 - (int)((bottom - 36) * units * 100 / 160));
     }
 
     [Fact]
     public void GraphShowsPeakUnitsPerDayWithTheOverallocatedPartPink()
     {
         SResourceGraph view = Graph();
+        SKBitmap pixels = Paint(view);
         // the first column is two days before the start: Sat 6 Jan
-        Assert.Equal(SKColors.Blue, At(view, 2, 0.5));
-        Assert.Equal(SKColors.Pink, At(view, 4, 1.25));
-        Assert.Equal(SKColors.Blue, At(view, 5, 0.25));
-        Assert.Equal(SKColors.White, At(view, 5, 0.75));
-        Assert.Equal(SKColors.White, At(view, 0, 0.25));
+        Assert.Equal(SKColors.Blue, At(pixels, view, 2, 0.5));
+        Assert.Equal(SKColors.Pink, At(pixels, view, 4, 1.25));
+        Assert.Equal(SKColors.Blue, At(pixels, view, 5, 0.25));
+        Assert.Equal(SKColors.White, At(pixels, view, 5, 0.75));
+        Assert.Equal(SKColors.White, At(pixels, view, 0, 0.25));
     }
 
     [Fact]
@@ -64,9 +69,10 @@ public class ResourceGraphTests
         SResourceGraph view = Graph();
         while (view.resGraph.unit.bottomUnitsIndex == 3)
             view.ZoomOut();
+        SKBitmap pixels = Paint(view);
         // weeks from Sunday, two before the start's week: the start's week is column 2, its peak 150%
-        Assert.Equal(SKColors.Pink, At(view, 2, 1.25));
-        Assert.Equal(SKColors.White, At(view, 3, 0.25));
+        Assert.Equal(SKColors.Pink, At(pixels, view, 2, 1.25));
+        Assert.Equal(SKColors.White, At(pixels, view, 3, 0.25));
         while (view.CanZoomIn)
             view.ZoomIn();
         Assert.Equal(3, view.resGraph.unit.bottomUnitsIndex);

@@ -26,9 +26,7 @@ public class SheetsTests
                 task.SetField((int)kMPP_Field.Predecessors, row[2], true);
         }
         file.getTaskByID(3).SetField((int)kMPP_Field.ResourceNames, "Ann", true);
-        Global.app = new Global.App(file);
-        TColumn.ColumnImages = new ImageList();
-        TColumn.ColumnImages.Images.Add(new Bitmap(14, 14));
+        Tests.Host.Open(file);
         return file;
     }
 

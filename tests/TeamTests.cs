@@ -37,9 +37,7 @@ namespace Tests
                 if (row[3] != "")
                     task.SetField(49, row[3], true);
             }
-            Global.app = new Global.App(file);
-            AlveTra.GridControl.TColumn.ColumnImages = new ImageList();
-            AlveTra.GridControl.TColumn.ColumnImages.Images.Add(new Bitmap(14, 14));
+            Host.Open(file);
             STeamPlanner view = new STeamPlanner();
             Global.app.activeView = Global.app.upperView = view;
             view.View = file.Views["Team Planner"];
@@ -47,8 +45,7 @@ namespace Tests
             view.teamPlannerControl.Bounds = new Rectangle(0, 0, 600, 150);
             view.teamPlannerControlUnassigned.Bounds = new Rectangle(0, 160, 600, 80);
             view.Fill(file, "Team Planner");
-            Bitmap bitmap = new Bitmap(600, 240);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            SkiaSharp.SKBitmap pixels = GraphicsTests.Render(600, 240, g =>
             {
                 g.Clear(Color.White);
                 foreach (TeamPlannerControl chart in new[] { view.teamPlannerControl, view.teamPlannerControlUnassigned })
@@ -60,11 +57,10 @@ namespace Tests
                     chart.panelTasks.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, chart.Width, chart.panelTasks.Height)));
                     g.Restore();
                 }
-            }
+            });
             ResourceAssignment a = file.GetTaskById(1).ResourceAssignments[0], b = file.GetTaskById(2).ResourceAssignments[0];
             ResourceAssignment c = file.GetAllUnassignedActiveOnly().Cast<ResourceAssignment>().Single(ra => ra.Task.Name == "C");
             Assert.True(b.DrawOffset.Y > a.DrawOffset.Y && b.DrawStart > a.DrawStart);
-            SkiaSharp.SKBitmap pixels = GraphicsTests.Pixels(bitmap);
             Color fill = Color.FromArgb(0x5B, 0x9B, 0xD5);
             foreach (var (ra, chart) in new[] { (a, view.teamPlannerControl), (b, view.teamPlannerControl), (c, view.teamPlannerControlUnassigned) })
             {
@@ -97,9 +93,7 @@ namespace Tests
                 team.TeamCalendar.Assignments.Add(new AssignmentInfo { Id = row[0], TeamTaskId = row[0], Email = row[1] + "@team.example", StartDate = start, FinishDate = start.AddDays(2).Date.AddHours(17) });
             }
             TeamWorkSchedule.Instance = team;
-            Global.app = new Global.App(file);
-            AlveTra.GridControl.TColumn.ColumnImages = new ImageList();
-            AlveTra.GridControl.TColumn.ColumnImages.Images.Add(new Bitmap(14, 14));
+            Host.Open(file);
             var planner = new AlveTra.PMO.TeamMembersPlanner.TeamMembersPlannerControl();
             var view = new AlveTra.PMO.TeamMembersPlanner.STeamMembersPlanner(new AlveTra.GridControl.GridControl(), planner, null);
             Global.app.activeView = Global.app.upperView = view;

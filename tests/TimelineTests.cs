@@ -43,12 +43,7 @@ namespace Tests
 
         static SKBitmap Paint(STimeline view)
         {
-            Bitmap bitmap = new Bitmap(view.Width, view.Height);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                view.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, bitmap.Width, bitmap.Height)));
-            }
-            return GraphicsTests.Pixels(bitmap);
+            return GraphicsTests.Render(view.Width, view.Height, g => view.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, view.Width, view.Height))));
         }
 
         static uint Color(SKBitmap pixels, Task task, int dx, int dy)
@@ -60,7 +55,6 @@ namespace Tests
         public void TasksAreBarsInRowsWhereTheyOverlapAndMilestonesDiamondsBelow()
         {
             STimeline view = View(out MPPFile file);
-            Paint(view);
             SKBitmap pixels = Paint(view);
             Task a = file.GetTaskById(1), b = file.GetTaskById(2), m = file.GetTaskById(3), c = file.GetTaskById(4);
             Assert.Equal(new[] { 1, 1, 1, 2 }, new[] { a.TimelineRow, b.TimelineRow, m.TimelineRow, c.TimelineRow });

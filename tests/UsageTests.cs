@@ -1,7 +1,6 @@
 using System;
 using AlveTra;
 using AlveTra.Gantt_Chart;
-using AlveTra.GridControl;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
 using AlveTra.Screens;
@@ -34,9 +33,7 @@ namespace Tests
                     task.SetField((int)kMPP_Field.Predecessors, row[1], true);
                 task.SetField((int)kMPP_Field.ResourceNames, row[2], true);
             }
-            Global.app = new Global.App(file);
-            TColumn.ColumnImages = new ImageList();
-            TColumn.ColumnImages.Images.Add(new Bitmap(14, 14));
+            Host.Open(file);
             return file;
         }
 
@@ -48,12 +45,7 @@ namespace Tests
             view.Fill(file, name);
             panel.Bounds = new Rectangle(0, 0, 600, 200);
             header.Bounds = new Rectangle(0, 0, 600, view.View.Timescale.Height);
-            Bitmap bitmap = new Bitmap(600, 200);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
-            {
-                panel.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 600, 200)));
-            }
-            return GraphicsTests.Pixels(bitmap);
+            return GraphicsTests.Render(600, 200, g => panel.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 600, 200))));
         }
 
         /// <summary>The text pixels (dark green channel: black or red text on white or yellow; or red only) inside a day's cell of a row.</summary>
@@ -71,14 +63,13 @@ namespace Tests
         static int Ink(string text, Font font, ScreenControl view, PanelDB header, int row, int day, Brush brush = null)
         {
             float w = GanttUnit.GetUnitSize(view.View.Timescale, Global.app.mFile.DatePattern, 100, false, 50);
-            Bitmap bitmap = new Bitmap(600, 200);
-            using (Graphics g = Measurement.Graphics.FromImage(bitmap))
+            SKBitmap pixels = GraphicsTests.Render(600, 200, g =>
             {
                 g.Clear(Color.White);
                 StringFormat sf = new StringFormat { Alignment = StringAlignment.Far, Trimming = StringTrimming.Character, FormatFlags = StringFormatFlags.NoWrap };
                 g.DrawString(text, font, brush ?? Brushes.Black, new RectangleF(day * w - 1, header.Height + row * view.View.MinRowHeight, w, view.View.MinRowHeight), sf);
-            }
-            return Ink(GraphicsTests.Pixels(bitmap), view, header, row, day);
+            });
+            return Ink(pixels, view, header, row, day);
         }
 
         /// <summary>Each task with its assignments under it, row for row with the grid; A's 8h on Monday, nothing on Wednesday.</summary>
