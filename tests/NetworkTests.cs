@@ -14,15 +14,15 @@ namespace Tests
     [Collection("Global")]
     public class NetworkTests
     {
-        /// <summary>A summary "S" over A (3d) and B (2d, after A); C (4d, after B) and D (1d, after A, so with slack) outside it; the view created, filled and laid out.</summary>
-        static SNetworkDiagram View(out NetworkDiagram diagram)
+        /// <summary>A summary "S" over A (3d) and B (2d, after A); C (4d, after B) and D (1d, after A or the given tasks, with slack) outside it; the view created, filled and laid out.</summary>
+        static SNetworkDiagram View(out NetworkDiagram diagram, string dPredecessors = "2")
         {
             Global.lang = new Lang();
             Global.HPPMode = false;
             AlveTra.Common.DrawShape.ScreenGantt.CreateGraphicsPath = () => new GraphicsPath();
             MPPFile file = new MPPFile();
             file.ProjectHeader.StartDate = new DateTime(2024, 1, 8, 8, 0, 0);
-            string[][] rows = { new[] { "S", "", "", "1" }, new[] { "A", "3d", "", "2" }, new[] { "B", "2d", "2", "2" }, new[] { "C", "4d", "3", "1" }, new[] { "D", "1d", "2", "1" } };
+            string[][] rows = { new[] { "S", "", "", "1" }, new[] { "A", "3d", "", "2" }, new[] { "B", "2d", "2", "2" }, new[] { "C", "4d", "3", "1" }, new[] { "D", "1d", dPredecessors, "1" } };
             foreach (string[] row in rows)
             {
                 Task task = file.AddTaskAtEnd();
@@ -72,6 +72,27 @@ namespace Tests
             Assert.Equal(SKColors.Red, At(pixels, diagram, 2, 258, 36));         // the link A -> B
             Assert.Equal(SKColors.Black, At(pixels, diagram, 3, 240, 40));       // B selected: white inverted
             Assert.Equal(new SKColor(224, 255, 255), At(pixels, diagram, 5, 240, 40)); // D: non-critical fill
+        }
+
+        /// <summary>With D after A and B, a double-click on the link A -> D opens that dependency; zoomed out, a double-click
+        /// where the link was opens none.</summary>
+        [Fact]
+        public void ADoubleClickOnALinkOpensItsDependency()
+        {
+            SNetworkDiagram view = View(out NetworkDiagram diagram, "2,3");
+            string opened = null;
+            view.ShowTaskDependencyDialog = (file, predecessor, successor) => opened = predecessor.Name + successor.Name;
+            PointF a = diagram.TaskWithID(2).PositionPixels(new PointF(0, 0), diagram.Zoom);
+            Point link = new Point((int)a.X + 265, (int)a.Y + 130);   // where the link A -> D comes down to D's row
+            foreach (string expected in new[] { "AD", null })
+            {
+                Rectangle bounds = new Rectangle(0, 0, view.panelNetwork.Width, view.panelNetwork.Height);
+                GraphicsTests.Render(bounds.Width, bounds.Height, g => view.panelNetwork.OnPaint(new PaintEventArgs(g, bounds)));
+                opened = null;
+                view.panelNetwork_DoubleClick(view.panelNetwork, new MouseEventArgs(MouseButtons.Left, 2, link.X, link.Y, 0), link);
+                Assert.Equal(expected, opened);
+                view.ZoomOut();
+            }
         }
 
         [Fact]

@@ -778,7 +778,7 @@ namespace Velvario.HPV_Solo.Screens.Network_Diagram
 					{
 						for (var j = 0; j < task.Successors.Count; j++) 
 						{
-							if (task.Successors[j].RelTask.UniqueID == beginTask.UniqueID) 
+							if (task.Successors[j] == NetworkDiagram.allRelations[nearestRelation]) 
 							{
 								endTask = task;
 								break;

@@ -1854,14 +1854,14 @@ namespace Velvario.HPV_Solo.Screens.Network_Diagram
 					MPPRelation tmp = null;
                     foreach (MPPRelation pr in last.MppTask.Predecessors)
 					{
-						tmp = pr.RelTask.Successors.RelationForTask(last.MppTask);
+						if (pr.RelTask == first.MppTask)
+							tmp = pr.RelTask.Successors.RelationForTask(last.MppTask);
 					}
                         
 					if (tmp == null)
 						return;
 
-					if (tmp.RelRegion == null)
-						tmp.RelRegion = AlveTra.Common.DrawShape.ScreenGantt.CreateGraphicsPath();
+					tmp.RelRegion = AlveTra.Common.DrawShape.ScreenGantt.CreateGraphicsPath();
 					
 					GraphicsPath t = (GraphicsPath)tmp.RelRegion;
 					t.AddLine(l1, l1c);
