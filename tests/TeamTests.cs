@@ -18,12 +18,13 @@ namespace Tests
         static readonly DateTime Monday = new DateTime(2024, 1, 8, 8, 0, 0);
 
         /// <summary>A (3d, Ann), then B (2d, Bob), and C (2d, nobody): each assigned task's bar lies in its resource's row
-        /// from its start, C's in the unassigned tasks' chart.</summary>
+        /// from its start, C's in the unassigned tasks' chart; the unassigned lane of the grid names no resource. Bob's bar,
+        /// pressed and dragged a day right as the host forwards the mouse, starts B a day later.</summary>
         [Fact]
         public void TeamPlannerDrawsEachResourcesBarsAndTheUnassignedTasks()
         {
             Global.lang = new Lang();
-            Global.HPPMode = false;
+            Global.HPPMode = true;
             MPPFile file = new MPPFile();
             file.ProjectHeader.StartDate = file.ProjectHeader.StatusDate = Monday;
             string[][] rows = { new[] { "A", "3d", "", "Ann" }, new[] { "B", "2d", "1", "Bob" }, new[] { "C", "2d", "", "" } };
@@ -68,6 +69,18 @@ namespace Tests
                     chart.Top + chart.panelTasks.Top + ra.DrawOffset.Y + ra.DrawHeight / 2);
                 Assert.Equal((uint)fill.ToArgb(), pixel);
             }
+            SkiaSharp.SKBitmap lane = GraphicsTests.Render(200, 80, g => view.gridControlUnassigned.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 200, 80))));
+            Assert.DoesNotContain(lane.Pixels, p => p.Alpha > 0 && p.Red < 128);   // no text: cell 2 is the unscheduled tasks' lane
+
+            TeamPlannerControl upper = view.teamPlannerControl;
+            upper.AddToolTip = (panel, text) => { };
+            upper.RemoveToolTip = () => { };
+            Point press = new Point(b.DrawOffset.X + b.DrawStart + 5, b.DrawOffset.Y + b.DrawHeight / 2), to = new Point(press.X + (int)upper.gantt.Step, press.Y);
+            upper.MousePosition = upper.PointToScreen(new Point(press.X, upper.panelTasks.Top + press.Y));
+            upper.panelTasks_MouseDown(upper.panelTasks, new MouseEventArgs(MouseButtons.Left, 1, press.X, press.Y, 0));
+            upper.panelTasks_MouseMove(upper.panelTasks, new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+            upper.panelTasks_MouseUp(upper.panelTasks, new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+            Assert.Equal(Monday.AddDays(4), (DateTime)file.GetTaskById(2).Start);
         }
 
         /// <summary>Ann's two overlapping assignments in the team's schedule lie in two rows of bars: her grid row grows to hold

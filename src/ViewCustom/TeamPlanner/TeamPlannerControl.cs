@@ -321,6 +321,7 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
                 int i = -1;
                 if (Parent.Name == "panelGantt")
                 {
+                    MouseLoc.Y = MouseLoc.Y - panelTasks.Top;
                     foreach (Resource ri in AllResources)
                     {
                         foreach (ResourceAssignment ra in ri.RollupAssignments.Scheduled)

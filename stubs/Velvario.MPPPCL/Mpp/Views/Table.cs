@@ -39,7 +39,7 @@ namespace Velvario.MPPPCL.Mpp
         {
             { "Entry", new[] { 0, 86, 1, 2, 3, 4, 6, 5 } },
             { "Usage", new[] { 0, 86, 1, 13 } },
-            { "Team Planner", new[] { 0, 86, 1, 144 } } // 144: the resource's unscheduled tasks, which the team planners' grid draws as bars
+            { "Team Planner", new[] { 0, 1, 144 } } // 144: the resource's unscheduled tasks, which the team planners' grid draws as bars (the unassigned lane: cell 2)
         };
 
         public string Name;
