@@ -409,7 +409,7 @@ namespace AlveTra.PMO.TeamMembersPlanner
             {
                 var selectedInfo = SelectedAssignment.ResourceAssignment.Tag as AssignmentInfo;
 
-                var writableItem = Items[0].Assignments.FirstOrDefault(item =>
+                var writableItem = Items.SelectMany(member => member.Assignments).FirstOrDefault(item =>
                 {
                     var info = item.ResourceAssignment.Tag as AssignmentInfo;
                     return selectedInfo.Id == info.Id && selectedInfo.TeamTaskId == info.TeamTaskId;

@@ -84,12 +84,13 @@ namespace Tests
         }
 
         /// <summary>Ann's two overlapping assignments in the team's schedule lie in two rows of bars: her grid row grows to hold
-        /// them (the grid asks the host for another paint), so that Bob's row starts in the grid where his bar lies in the chart.</summary>
+        /// them (the grid asks the host for another paint), so that Bob's row starts in the grid where his bar lies in the chart.
+        /// In HPP mode, Bob's bar moved and then stretched moves and stretches its task in the file.</summary>
         [Fact]
         public void TeamMembersPlannerGrowsAMembersGridRowToHoldHerRowsOfBars()
         {
             Global.lang = new Lang();
-            Global.HPPMode = false;
+            Global.HPPMode = true;
             MPPFile file = new MPPFile();
             file.ProjectHeader.StartDate = Monday;
             Task task = file.AddTaskAtEnd();
@@ -101,13 +102,14 @@ namespace Tests
             team.Projects.Add(new TeamProject { Id = "p", Name = "P", GUID = "local-file" });
             foreach (string[] row in new[] { new[] { "X", "ann", "8" }, new[] { "Y", "ann", "9" }, new[] { "Z", "bob", "8" } })
             {
-                team.Tasks.Add(new TeamTask { Id = row[0], TeamProjectId = "p", Name = row[0] });
+                team.Tasks.Add(new TeamTask { Id = row[0], TeamProjectId = "p", Name = row[0], TaskUniqueId = task.UniqueID });
                 DateTime start = new DateTime(2024, 1, int.Parse(row[2]), 8, 0, 0);
                 team.TeamCalendar.Assignments.Add(new AssignmentInfo { Id = row[0], TeamTaskId = row[0], Email = row[1] + "@team.example", StartDate = start, FinishDate = start.AddDays(2).Date.AddHours(17) });
             }
             TeamWorkSchedule.Instance = team;
+            TeamSchedulingAppInterop.ProjectFile = () => file;
             Host.Open(file);
-            var planner = new AlveTra.PMO.TeamMembersPlanner.TeamMembersPlannerControl();
+            var planner = new AlveTra.PMO.TeamMembersPlanner.TeamMembersPlannerControl { Editable = true };
             var view = new AlveTra.PMO.TeamMembersPlanner.STeamMembersPlanner(new AlveTra.GridControl.GridControl(), planner, null);
             Global.app.activeView = Global.app.upperView = view;
             view.View = file.Views["Team Members Planner"];
@@ -130,7 +132,22 @@ namespace Tests
             int annRowHeight = view.GridControl.TRows[0].Height;
             Assert.Equal(2 * view.View.TPLayout.BarHeightTeamPlanner, annRowHeight);
             Assert.Equal(annRowHeight + 3, view.Items.Single(item => item.Resource.Name == "Bob").Assignments[0].DrawingInfo.Y); // bars lie 3 below their row's top
+
+            // Bob's bar moved a day (20 px) right, then its right end stretched a day: A, Z's task in the file, follows
+            var z = view.Items.Single(item => item.Resource.Name == "Bob").Assignments[0].DrawingInfo;
+            int y = view.View.Timescale.Height + (int)(z.Y + z.Height / 2);
+            foreach (int x in new[] { (int)z.X + 5, (int)(z.X + z.Width) - 3 })
+            {
+                planner.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                planner.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, x + 20, y, 0));
+                planner.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x + 20, y, 0));
+                using (Graphics g = Measurement.Graphics.FromImage(new Bitmap(600, 200)))
+                    planner.Draw(g);
+            }
+            Assert.Equal(Monday.AddDays(1), (DateTime)task.Start);
+            Assert.Equal(Monday.AddDays(3).AddHours(9), (DateTime)task.Finish);
             TeamWorkSchedule.Instance = null;
+            TeamSchedulingAppInterop.ProjectFile = null;
         }
     }
 }

@@ -346,6 +346,8 @@ namespace Velvario.MPPPCL.Mpp
         /// of an automatic task becomes its "start no earlier than" constraint; the percent complete moves the task's board column.</summary>
         bool Store(int field, string value)
         {
+            if (field == 1283 || field == 1284) // the team members planner's start and finish
+                field = field == 1283 ? (int)kMPP_Field.Start : (int)kMPP_Field.Finish;
             try
             {
                 MPXCalendar cal = GetCalendar();
