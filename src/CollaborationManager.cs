@@ -76,6 +76,10 @@ namespace AlveTra
                 {
                     ServerUrl = "https://collaboration.example/collaborationbeta";
                 }
+                if (!String.IsNullOrEmpty(CustomServerUrl))
+                {
+                    ServerUrl = CustomServerUrl;
+                }
             }
             public void Init(CollaborativeGanttChart collaborativeGanttChart,
                              ICollaborationInfo collaborationInfo,
@@ -667,7 +671,7 @@ namespace AlveTra
                     await UpdateUsers();
                     await UpdateFocusCells();
                 }
-                catch (WebException)
+                catch (Exception e) when (e is WebException || e is System.Net.Http.HttpRequestException)
                 {
                     return new Tuple<ConnectResult, JoinMppResult>(ConnectResult.NetworkError, null);
                 }
@@ -730,6 +734,8 @@ namespace AlveTra
             #region singleton
 
             public static bool UseBetaServer = true;
+            /// <summary>The collaboration server's address, when set: it is used instead of the maker's servers.</summary>
+            public static string CustomServerUrl;
             private static volatile CollaborationManager _instance;
             private static readonly object SyncRoot = new object();
 

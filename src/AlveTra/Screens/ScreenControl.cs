@@ -690,6 +690,7 @@ namespace AlveTra.Screens
 
                 if (View.mFile == null) throw new Exception("ScreenControl.Fill: View.mFile is null");
             }
+            mFile.ActiveViewData = View;
 
             //Remove subproject items and external items...depending on the visibility of this kind of items
             ArrayList localAllTasks = (ArrayList)mFile.AllTasks.Clone();
