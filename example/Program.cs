@@ -18,7 +18,7 @@ namespace Example
     /// </summary>
     public static partial class Program
     {
-        static readonly string[] Views = { "legend", "tasksheet", "tasksheet-edit", "resourcesheet", "gantt", "gantt-zoom", "gantt-drag", "network", "calendar", "teamplanner", "teammembers", "taskusage", "resourceusage", "timeline", "taskboard", "bubble", "resourcegraph" };
+        static readonly string[] Views = { "legend", "tasksheet", "tasksheet-edit", "resourcesheet", "gantt", "gantt-zoom", "gantt-drag", "network", "calendar", "teamplanner", "teammembers", "taskusage", "resourceusage", "timeline", "taskboard", "bubble", "resourcegraph", "collab" };
 
         public static int Main(string[] args)
         {
@@ -36,6 +36,10 @@ namespace Example
             else if (args[0] == "taskboard")
             {
                 TaskBoard(args[1]);
+            }
+            else if (args[0] == "collab")
+            {
+                Collab(args[1]);
             }
             else if (args[0] == "bubble")
             {
@@ -175,12 +179,7 @@ namespace Example
             SGanttChart chart = new SGanttChart();
             Global.app.activeView = Global.app.upperView = chart;
             new EditBox().Attach(chart.gridControl);
-            chart.View = file.Views["Gantt Chart"];
-            chart.Fill(file, "Gantt Chart");
-            chart.Size = new Size(1100, 260);
-            chart.UpdateSplitterPosition(420);
-            chart.gridControl.Bounds = new Rectangle(0, 0, 420, 260);
-            chart.ganttControl.Bounds = new Rectangle(424, 0, 676, 260);
+            FillAndLayOut(chart, file);
             AlveTra.Gantt_Chart.GanttControl gantt = chart.ganttControl;
             if (how == "gantt")
             {
@@ -209,6 +208,17 @@ namespace Example
                     testing.DrawOffset.Y - doc.DrawOffset.Y);
             }
             PaintGantt(chart, path);
+        }
+
+        /// <summary>Fills the Gantt chart view of the file and lays out its grid and chart side by side at the splitter.</summary>
+        static void FillAndLayOut(SGanttChart chart, MPPFile file)
+        {
+            chart.View = file.Views["Gantt Chart"];
+            chart.Fill(file, "Gantt Chart");
+            chart.Size = new Size(1100, 260);
+            chart.UpdateSplitterPosition(420);
+            chart.gridControl.Bounds = new Rectangle(0, 0, 420, 260);
+            chart.ganttControl.Bounds = new Rectangle(424, 0, 676, 260);
         }
 
         /// <summary>Presses on a task's bar at x, drags it by (dx, dy) and lets go, as the user's mouse would; repaints after.</summary>

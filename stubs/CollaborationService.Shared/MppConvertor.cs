@@ -1,4 +1,5 @@
 // Stand-in for CollaborationService.Shared.Convertors: puts the server's project model into the open project file.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CollaborationService.Shared.Models;
@@ -56,6 +57,50 @@ namespace CollaborationService.Shared.Convertors
                 mFile.SetResourceNames(t, m.ResourceNames);
             }
             UpdateTaskOtherFields(taskOtherFields, tasks);
+        }
+
+        /// <summary>The file's project as the server sends it: its tasks in outline order (the project summary task left out), with whether it can undo and redo.</summary>
+        public ProjectModel GetProjectModel()
+        {
+            return new ProjectModel
+            {
+                ProjectMetaDataModel = new ProjectMetaDataModel { CanUndo = mFile.undoManager.CanUndo, CanRedo = mFile.undoManager.CanRedo },
+                Tasks = mFile.AllTasks.Cast<Task>().Skip(1).Select(t => new TaskModel
+                {
+                    UniqueID = t.UniqueID,
+                    OutlineLevel = t.OutlineLevel,
+                    Name = t.Name,
+                    Start = DateOf(t.Start),
+                    Finish = DateOf(t.Finish),
+                    Duration = Text(t, kMPP_Field.Duration).TrimEnd('?'),
+                    PercentComplete = t.PercentComplete.Percent,
+                    Milestone = t.Milestone.Bool,
+                    Critical = t.Critical.Bool,
+                    Predecessors = Text(t, kMPP_Field.Predecessors),
+                    ResourceNames = Text(t, kMPP_Field.ResourceNames)
+                }).ToList()
+            };
+        }
+
+        /// <summary>The tasks' texts of the fields a TaskModel does not carry, as the server sends them.</summary>
+        public List<TaskOtherFields> GetTaskOtherFields(IEnumerable<int> fieldTypes)
+        {
+            return mFile.AllTasks.Cast<Task>().Skip(1).Select(t => new TaskOtherFields
+            {
+                UniqueID = t.UniqueID,
+                Fields = fieldTypes.ToDictionary(f => f, f => t.GetTaskFieldText(f, 255, mFile.Lang))
+            }).ToList();
+        }
+
+        string Text(Task task, kMPP_Field field)
+        {
+            return task.GetTaskFieldText((int)field, 255, mFile.Lang);
+        }
+
+        /// <summary>A task's date as the model carries it.</summary>
+        static DateTime DateOf(DateTime date)
+        {
+            return date;
         }
 
         /// <summary>Sets the tasks' other fields from their text, as they come from the server (not sent back, not rescheduled).</summary>

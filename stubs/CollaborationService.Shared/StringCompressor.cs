@@ -15,5 +15,17 @@ namespace CollaborationService.Shared.Utils
             using (StreamReader reader = new StreamReader(zip, Encoding.UTF8))
                 return reader.ReadToEnd();
         }
+
+        /// <summary>The text as GZip-compressed UTF-8 in base64.</summary>
+        public static string CompressString(string text)
+        {
+            MemoryStream compressed = new MemoryStream();
+            using (GZipStream zip = new GZipStream(compressed, CompressionMode.Compress))
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                zip.Write(bytes, 0, bytes.Length);
+            }
+            return Convert.ToBase64String(compressed.ToArray());
+        }
     }
 }

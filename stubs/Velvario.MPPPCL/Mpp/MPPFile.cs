@@ -247,6 +247,9 @@ namespace Velvario.MPPPCL.Mpp
         /// <summary>A new task of one day from the project start, known by its unique ID.</summary>
         Task NewTask()
         {
+            // tasks may have come with their own unique IDs (a collaboration server's project)
+            while (TasksUniqueIDs.Contains(mNextTaskUniqueID))
+                mNextTaskUniqueID++;
             Task task = new Task(this) { UniqueID = mNextTaskUniqueID++ };
             MPXCalendar cal = GetProjectCalendar();
             task.Start = cal.getNextWorkingDate(ProjectHeader.StartDate);

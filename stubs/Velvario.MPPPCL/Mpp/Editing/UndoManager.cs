@@ -71,6 +71,16 @@ namespace Velvario.MPPPCL.Mpp.UndoRedo
             mUndo.Add(new Step { Group = group, Capture = capture, Restore = before ?? capture() });
         }
 
+        public bool CanUndo
+        {
+            get { return mUndo.Count > 0; }
+        }
+
+        public bool CanRedo
+        {
+            get { return mRedo.Count > 0; }
+        }
+
         public bool Undo()
         {
             return Move(mUndo, mRedo);

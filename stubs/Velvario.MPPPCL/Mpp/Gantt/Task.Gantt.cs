@@ -146,6 +146,20 @@ namespace Velvario.MPPPCL.Mpp
             });
         }
 
+        /// <summary>Moves the end of one of the task's gaps (the work after it moves with it), as one undo step; scheduling then sets its finish.</summary>
+        /// <returns>false when there is no such gap or it would end before it starts.</returns>
+        public bool MoveSplit(int gapIndex, DateTime finish)
+        {
+            List<MPXTaskSplit> gaps = Splits;
+            if (gapIndex < 0 || gapIndex >= gaps.Count || finish <= gaps[gapIndex].Start)
+                return false;
+            return ParentFile.Change(this, () =>
+            {
+                gaps[gapIndex].Finish = finish;
+                return true;
+            });
+        }
+
         /// <summary>Days from the progress lines' start of the task to the date its work is complete through (what a progress line at a date points at).</summary>
         public double GetMetricPercentCompleteForDate(DateTime date, ViewData view)
         {
