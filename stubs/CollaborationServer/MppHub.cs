@@ -73,20 +73,25 @@ namespace CollaborationServer
             }
         }
 
-        /// <summary>Makes a change to the caller's project, refills its view, stamps it and tells every user.</summary>
+        /// <summary>Makes a change to the caller's project, refills its view, stamps it and tells every user (also when the
+        /// change throws, as a paste does after the cells it could paste).</summary>
         T Change<T>(Connection caller, Func<Session, T> change)
         {
             Session s = caller.Session;
-            T result;
             lock (s)
             {
-                result = change(s);
-                s.View.Fill(s.File, s.View.Name);
-                DateTime now = DateTime.UtcNow;
-                s.TimeStamp = now > s.TimeStamp ? now : s.TimeStamp.AddTicks(1);
-                Push(s, "updateProject");
+                try
+                {
+                    return change(s);
+                }
+                finally
+                {
+                    s.View.Fill(s.File, s.View.Name);
+                    DateTime now = DateTime.UtcNow;
+                    s.TimeStamp = now > s.TimeStamp ? now : s.TimeStamp.AddTicks(1);
+                    Push(s, "updateProject");
+                }
             }
-            return result;
         }
 
         void Change(Connection caller, Action<Session> change)
