@@ -254,7 +254,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                                 new DateTime(newfinish.Year, newfinish.Month, newfinish.Day, 17, 0, 0);
                         }
 
-                        if (DateTime.Compare(newfinish, task.Finish) == 0)
+                        if (DateTime.Compare(newfinish, task.Finish.Date) == 0)
                         {
                             resizingState = ResizingState.CANNOT_RESIZE;
                             CanResize = false;
@@ -296,7 +296,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
 
                         Task task = Global.app.mFile.GetTaskById(id);
 
-                        if (DateTime.Compare(newstart, task.Start) == 0)
+                        if (DateTime.Compare(newstart, task.Start.Date) == 0)
                         {
                             draggingState = DraggingState.CANNOT_DRAG;
                             Invalidate(true);
@@ -389,8 +389,8 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                         int week = MPPCalendar.GetWeek(MPPCalendar.SelectedTask.Start.Date);
                         DateTime ws = MPPCalendar.GetWeekStart(week);
 
-                        startP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Start);
-                        finishP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Finish);
+                        startP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Start.Date);
+                        finishP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Finish.Date);
                         duration = (finishP <= 7 ? finishP : 7) - startP;
                         preq = true;
                     }
@@ -403,8 +403,8 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                             int week = MPPCalendar.GetWeek(MPPCalendar.SelectedTask.Start.Date);
                             DateTime ws = MPPCalendar.GetWeekStart(week);
 
-                            startP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Start);
-                            finishP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Finish);
+                            startP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Start.Date);
+                            finishP = MPPCalendar.GetDistance(ws, MPPCalendar.SelectedTask.Finish.Date);
                         }
                         width = (int)(ColumnWidth * (finishP - startP));
                     }

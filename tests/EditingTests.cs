@@ -95,7 +95,7 @@ namespace Tests
 
             FillManager.FillForSelection(sheet, new List<object> { a }, new List<object> { b, c }, new List<int> { 29 }, FillType.Fill, Guid.NewGuid(), true);
             Assert.Equal(2, c.Duration.Duration);
-            Assert.Equal(b.Start.AddDays(1).AddHours(9), b.Finish);
+            Assert.Equal(b.Start.Date.AddDays(1).AddHours(9), b.Finish);
             copy.Set(ra + 1, 4, true);
             Assert.Throws<SelectionException>(() => DeleteManager.DeteleForSelection(sheet, copy));
         }
@@ -106,7 +106,7 @@ namespace Tests
             MPPFile file = Project(out Task a, out Task b, out Task c);
             DateTime finish = b.Finish;
             a.SetField(29, "5d");
-            Assert.NotEqual(finish, b.Finish);
+            Assert.NotEqual(finish, b.Finish.Date);
             Assert.True(file.undoManager.Undo());
             Assert.Equal(1, a.Duration.Duration);
             Assert.Equal(finish, b.Finish);

@@ -124,7 +124,7 @@ namespace Tests
             Task c = Named(file, "C");
             chart.gridControl.FocusedCell = chart.gridControl.TRows[chart.AllTasks.IndexOf(c)].Cells[1];
             chart.ScrollToTask();
-            Assert.Equal(c.Start.Date, gantt.gantt.mDate);
+            Assert.Equal(c.Start.Date.Date, gantt.gantt.mDate);
             chart.ZoomOut();
             Assert.Equal(UnitsTypes.Week, gantt.mTimescale.BottomTier.Units);
             Assert.Equal(UnitsTypes.Month, gantt.mTimescale.MiddleTier.Units);
@@ -164,7 +164,7 @@ namespace Tests
             chart.SplitTask();
             Drag(gantt, new Point(b.DrawOffset.X + b.DrawStart + (int)(day * 1.5), Middle(b).Y), (int)day, 0);
             Assert.Single(b.Splits);
-            Assert.Equal(b.Start.Date.AddDays(1), b.Splits[0].Start);
+            Assert.Equal(b.Start.Date.Date.AddDays(1), b.Splits[0].Start);
             Assert.NotEqual((uint)Color.Blue.ToArgb(), PixelAt(Paint(chart), chart, new Point(b.DrawOffset.X + (int)(day * 1.5), Middle(b).Y)));
         }
 

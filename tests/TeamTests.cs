@@ -18,7 +18,7 @@ namespace Tests
         static readonly DateTime Monday = new DateTime(2024, 1, 8, 8, 0, 0);
 
         /// <summary>A (3d, Ann), then B (2d, Bob), and C (2d, nobody): each assigned task's bar lies in its resource's row
-        /// from its start, C's in the unassigned tasks' chart.</summary>
+        /// from its start to the end of its last day (where B's starts), C's in the unassigned tasks' chart.</summary>
         [Fact]
         public void TeamPlannerDrawsEachResourcesBarsAndTheUnassignedTasks()
         {
@@ -60,7 +60,8 @@ namespace Tests
             });
             ResourceAssignment a = file.GetTaskById(1).ResourceAssignments[0], b = file.GetTaskById(2).ResourceAssignments[0];
             ResourceAssignment c = file.GetAllUnassignedActiveOnly().Cast<ResourceAssignment>().Single(ra => ra.Task.Name == "C");
-            Assert.True(b.DrawOffset.Y > a.DrawOffset.Y && b.DrawStart > a.DrawStart);
+            Assert.True(b.DrawOffset.Y > a.DrawOffset.Y);
+            Assert.Equal(b.DrawStart, a.DrawFinish + 1); // a bar stops a pixel short of its end
             Color fill = Color.FromArgb(0x5B, 0x9B, 0xD5);
             foreach (var (ra, chart) in new[] { (a, view.teamPlannerControl), (b, view.teamPlannerControl), (c, view.teamPlannerControlUnassigned) })
             {

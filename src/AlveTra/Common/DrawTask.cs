@@ -50,7 +50,7 @@ namespace AlveTra.Common
             double dayStart = mFile.DateTimeSettings.DefaultStartTimeAsDate.TimeOfDay.TotalDays;
             double dayEnd = mFile.DateTimeSettings.DefaultEndTimeAsDate.TimeOfDay.TotalDays;
             bool round = mView.GLayout.RoundBars && mView.Timescale.BottomTier.Units >= TimescaleUnits.Days;
-            double[] splits = task.Splits.SelectMany(s => new[] { (s.Start - task.Start.Date).TotalDays, (s.Finish - task.Start.Date).TotalDays }).ToArray();
+            double[] splits = task.Splits.SelectMany(s => new[] { (s.Start - task.Start.Date.Date).TotalDays, (s.Finish - task.Start.Date.Date).TotalDays }).ToArray();
             foreach (BarStyleGanttChart mLoop in mView.BarStyles)
             {
                 double mLeft = 0, mRight = 0;

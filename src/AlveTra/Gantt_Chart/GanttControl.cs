@@ -686,9 +686,9 @@ namespace AlveTra.Gantt_Chart
             switch (action)
             {
                 case Gantt.BarAction.MOVING:
-                    return days != 0 && task.SetField((int)kMPP_Field.Start, task.Start.AddDays(days).ToString("s"), true, true, null, false, false);
+                    return days != 0 && task.SetField((int)kMPP_Field.Start, task.Start.Date.AddDays(days).ToString("s"), true, true, null, false, false);
                 case Gantt.BarAction.RESIZE:
-                    DateTime finish = task.Finish.AddDays(days);
+                    DateTime finish = task.Finish.Date.AddDays(days);
                     return days != 0 && finish > task.Start && task.SetField((int)kMPP_Field.Finish, finish.ToString("s"), true, true, null, false, false);
                 case Gantt.BarAction.PROGRESS:
                     int percent = bar.Width <= 0 ? 0 : (int)Math.Round(Math.Max(0, Math.Min(1, (e.X - bar.X) / (double)bar.Width)) * 100);

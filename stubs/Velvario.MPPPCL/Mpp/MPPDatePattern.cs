@@ -96,18 +96,4 @@ namespace Velvario.MPPPCL.Mpp
             return MPPDatePattern.Format(date, Default);
         }
     }
-
-    public static class DateExtensions
-    {
-        /// <summary>The date in one of the field date patterns.</summary>
-        public static string ToString(this DateTime date, int pattern)
-        {
-            return MPPDatePattern.Format(date, pattern);
-        }
-
-        public static string ToShortDate(this DateTime date)
-        {
-            return MPPDatePattern.Format(date, 1);
-        }
-    }
 }

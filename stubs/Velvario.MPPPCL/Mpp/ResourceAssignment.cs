@@ -11,7 +11,7 @@ namespace Velvario.MPPPCL.Mpp
         public Resource Resource;
         /// <summary>Units in percent (100 = full time).</summary>
         public decimal Units = 100;
-        public DateTime Start, Finish;
+        public MPPDate Start, Finish;
         public MPPWork ActualWork;
         public MPPCost Cost;
         public string Notes = "";

@@ -67,7 +67,8 @@ namespace Velvario.MPPPCL.Mpp
         public int ID, UniqueID, OutlineLevel = 1;
         public string Name = "", Notes = "", Hyperlink = "", HyperlinkHref = "", SubprojectFile;
         public MPPBool Summary, Milestone, Active, Critical, Marked, ExternalTask, Agile, GroupBySummary, Recurring;
-        public DateTime Start, Finish, ConstraintDate;
+        public MPPDate Start, Finish;
+        public DateTime ConstraintDate;
         public MPXDuration Duration = new MPXDuration(1, (int)UnitsTypes.Day), ActualDuration, FreeSlack, TotalSlack;
         public MPPPercent PercentComplete;
         public MPPCost Cost;
@@ -119,6 +120,8 @@ namespace Velvario.MPPPCL.Mpp
         public Task(MPPFile file)
         {
             ParentFile = file;
+            Start = new MPPDate(file, DateTime.MinValue);
+            Finish = new MPPDate(file, DateTime.MinValue);
             Summary = new MPPBool(file, false);
             Milestone = new MPPBool(file, false);
             Active = new MPPBool(file, true);

@@ -88,7 +88,8 @@ namespace Velvario.MPPPCL.Mpp
         }
     }
 
-    public class MPPDate
+    /// <summary>A moment: Date holds the date and the time of day.</summary>
+    public class MPPDate : IComparable
     {
         public DateTime Date;
 
@@ -102,9 +103,39 @@ namespace Velvario.MPPPCL.Mpp
             get { return Date.Ticks; }
         }
 
+        public static implicit operator DateTime(MPPDate date)
+        {
+            return date.Date;
+        }
+
+        public static implicit operator MPPDate(DateTime date)
+        {
+            return new MPPDate(null, date);
+        }
+
         public string ToString(int pattern)
         {
             return Date == DateTime.MinValue ? "NA" : MPPDatePattern.Format(Date, pattern);
+        }
+
+        public override string ToString()
+        {
+            return Date.ToString();
+        }
+
+        public string ToShortDate()
+        {
+            return MPPDatePattern.Format(Date, 1);
+        }
+
+        public string ToShortDateString()
+        {
+            return Date.ToShortDateString();
+        }
+
+        public int CompareTo(object other)
+        {
+            return Date.CompareTo(((MPPDate)other).Date);
         }
     }
 

@@ -218,8 +218,8 @@ namespace Velvario.HPV_Solo.Screens.Calendar
 				}
 				else
 				{
-					cTask.Start = GetDistance(weekStart, cTask.MPPTask.Start);
-					cTask.Finish = GetDistance(weekStart, cTask.MPPTask.Finish);
+					cTask.Start = GetDistance(weekStart, cTask.MPPTask.Start.Date);
+					cTask.Finish = GetDistance(weekStart, cTask.MPPTask.Finish.Date);
 					cTask.Duration = ((cTask.Finish <= 7) ? cTask.Finish : 7) - cTask.Start;
 				}
 				

@@ -65,7 +65,7 @@ namespace Velvario.MPPPCL.Mpp
             {
                 if (mMetrics == null)
                     mMetrics = new TaskMetrics();
-                mMetrics.Start = Start.TimeOfDay.TotalDays;
+                mMetrics.Start = Start.Date.TimeOfDay.TotalDays;
                 return mMetrics;
             }
         }
@@ -112,7 +112,7 @@ namespace Velvario.MPPPCL.Mpp
             DateTime? f = task.BarDate(from, showDeadline), t = task.BarDate(to, showDeadline);
             if (task.IsNull || f == null || t == null)
                 return false;
-            DateTime origin = task.Start.Date;
+            DateTime origin = task.Start.Date.Date;
             mLeft = (f.Value - origin).TotalDays * width;
             mRight = (t.Value - origin).TotalDays * width;
             return mRight >= mLeft;
