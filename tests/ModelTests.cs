@@ -96,8 +96,8 @@ namespace Tests
             build.SetField(49, "Ann");
             ResourceAssignment a = build.ResourceAssignments[0];
             Assert.Equal(new[] { 12, 15 }, a.TPDList.Select(t => t.Start.Day).ToArray());
-            Assert.Equal(960, a.TPDList.GetDurationForInterval(Monday, Monday.AddDays(14), false).Duration);
-            Assert.Equal(240, a.TPDList.GetDurationForInterval(Monday.AddDays(7), Monday.AddDays(7).AddHours(4), false).Duration, 6);
+            Assert.Equal(16, a.TPDList.GetDurationForInterval(Monday, Monday.AddDays(14), false).Duration);
+            Assert.Equal(4, a.TPDList.GetDurationForInterval(Monday.AddDays(7), Monday.AddDays(7).AddHours(4), false).Duration, 6);
 
             build.SetField(47, "");
             build.SetField(35, Monday.AddDays(2).ToString());

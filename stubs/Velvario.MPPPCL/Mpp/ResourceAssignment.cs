@@ -64,7 +64,7 @@ namespace Velvario.MPPPCL.Mpp
         /// <summary>Work: the working time of start..finish times the units (none without a resource).</summary>
         public MPPWork Work
         {
-            get { return new MPPWork(ParentFile, Resource == null ? 0 : Calendar.GetWork(Start, Finish) * 60000 * (double)Units / 100, Resource); }
+            get { return new MPPWork(ParentFile, Resource == null ? 0 : Calendar.GetWork(Start, Finish) * 1000 * (double)Units / 100, Resource); }
         }
 
         public string TooltipText

@@ -278,8 +278,8 @@ namespace Velvario.MPPPCL.Mpp
         /// <summary>The task's work: the sum of its assignments' work, or its children's for a summary.</summary>
         MPPWork GetWork()
         {
-            double ms = Summary.Bool ? ChildTasks.Sum(c => c.GetWork().Work) : ResourceAssignments.Sum(a => a.Work.Work);
-            return new MPPWork(ParentFile, ms, null);
+            double work = Summary.Bool ? ChildTasks.Sum(c => c.GetWork().Work) : ResourceAssignments.Sum(a => a.Work.Work);
+            return new MPPWork(ParentFile, work, null);
         }
 
         public Type GetTaskFieldType(int field)

@@ -139,27 +139,27 @@ namespace Velvario.MPPPCL.Mpp
         }
     }
 
-    /// <summary>Work, held in milliseconds.</summary>
+    /// <summary>Work, held in thousandths of a minute (60000 an hour), the unit the usage views multiply their hours by.</summary>
     public class MPPWork
     {
         public double Work;
         Resource mResource;
 
-        public MPPWork(MPPFile file, double milliseconds, Resource resource)
+        public MPPWork(MPPFile file, double work, Resource resource)
         {
-            Work = milliseconds;
+            Work = work;
             mResource = resource;
         }
 
         public TimeSpan Span()
         {
-            return TimeSpan.FromMilliseconds(Work);
+            return TimeSpan.FromMinutes(Work / 1000);
         }
 
         /// <summary>"8h", "30m"; a material resource's work is its quantity with its label.</summary>
         public string ToStringShort(Lang lang)
         {
-            double hours = Work / 3600000.0;
+            double hours = Work / 60000.0;
             if (mResource != null && mResource.IsMaterial())
                 return Math.Round(hours, 2).ToString(CultureInfo.InvariantCulture) + " " + mResource.MaterialLabel;
             return hours >= 1 || hours == 0 ? Math.Round(hours, 2).ToString(CultureInfo.InvariantCulture) + lang.ValueForKey("kUnit_Short_Hour")
@@ -168,7 +168,7 @@ namespace Velvario.MPPPCL.Mpp
 
         public override string ToString()
         {
-            double hours = Work / 3600000.0;
+            double hours = Work / 60000.0;
             return mResource != null && mResource.IsMaterial() ? Math.Round(hours, 2).ToString(CultureInfo.InvariantCulture) + " " + mResource.MaterialLabel
                 : Math.Round(hours, 2).ToString(CultureInfo.InvariantCulture) + " hrs";
         }
@@ -449,7 +449,7 @@ namespace Velvario.MPPPCL.Mpp
             }
         }
 
-        /// <summary>The working time (minutes) falling between start and finish.</summary>
+        /// <summary>The working time (hours) falling between start and finish.</summary>
         public MPXDuration GetDurationForInterval(DateTime start, DateTime finish, bool overallocatedOnly)
         {
             double minutes = 0;
@@ -461,7 +461,7 @@ namespace Velvario.MPPPCL.Mpp
                 if (f > s)
                     minutes += s == tpd.Start && f == tpd.Finish ? tpd.Minutes : mCalendar.GetWork(s, f);
             }
-            return new MPXDuration(minutes, (int)UnitsTypes.Minute);
+            return new MPXDuration(minutes / 60, (int)UnitsTypes.Hour);
         }
 
         public bool GetIntervalOverallocation(DateTime start, DateTime finish)

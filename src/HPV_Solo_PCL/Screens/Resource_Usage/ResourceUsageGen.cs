@@ -390,7 +390,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
                                 }
                                 else
                                 {
-                                    dDuration = new MPPWork(mFile, duration.Duration * 3600000, (MPPPCL.Mpp.Resource)null).ToStringShort(Global.app.Lang);
+                                    dDuration = new MPPWork(mFile, duration.Duration * 60000, (MPPPCL.Mpp.Resource)null).ToStringShort(Global.app.Lang);
                                 }
                                 if (tFont == null)
                                 {

@@ -219,9 +219,9 @@ namespace Velvario.MPPPCL.Mpp
                     a.Start = t.Start;
                     a.Finish = t.Finish;
                 }
-                double ms = t.ChildTasks.Count > 0 ? t.ChildTasks.Sum(c => c.Work == null ? 0 : c.Work.Work) : t.ResourceAssignments.Sum(a => a.Work.Work);
-                t.Work = new MPPWork(this, ms, null);
-                t.RemainingWork = new MPPWork(this, ms * (double)(1 - t.PercentComplete.Percent / 100), null);
+                double work = t.ChildTasks.Count > 0 ? t.ChildTasks.Sum(c => c.Work == null ? 0 : c.Work.Work) : t.ResourceAssignments.Sum(a => a.Work.Work);
+                t.Work = new MPPWork(this, work, null);
+                t.RemainingWork = new MPPWork(this, work * (double)(1 - t.PercentComplete.Percent / 100), null);
             }
             foreach (Resource r in AllResources)
                 r.CalculateRollups(true);
