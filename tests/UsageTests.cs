@@ -72,18 +72,22 @@ namespace Tests
             return Ink(pixels, view, header, row, day);
         }
 
-        /// <summary>Each task with its assignments under it, row for row with the grid; A's 8h on Monday, nothing on Wednesday.</summary>
+        /// <summary>Each task with its assignments under it, row for row with the grid; A's 8h on Monday, nothing on Wednesday;
+        /// C (2d, nobody) has no work.</summary>
         [Fact]
         public void TaskUsageShowsEachRowsWorkPerDay()
         {
             MPPFile file = Project();
+            Task c = file.AddTaskAtEnd();
+            c.SetField((int)kMPP_Field.Duration, "2d", true);
             STaskUsage view = new STaskUsage();
             SKBitmap pixels = Paint(view, file, "Task Usage", view.panelTaskUsage, view.panelHeader);
-            Assert.Equal(5, view.taskUsage.TUInfoCol.Count);
-            for (int i = 0; i < 5; i++)
+            Assert.Equal(6, view.taskUsage.TUInfoCol.Count);
+            for (int i = 0; i < 6; i++)
                 Assert.Same(view.mppTree.TRows[i].Tag, view.taskUsage.TUInfoCol[i].objUsage);
             Assert.Equal(Ink("8h", view.taskUsage.TUInfoCol[0].font, view, view.panelHeader, 0, 0), Ink(pixels, view, view.panelHeader, 0, 0));
             Assert.Equal(0, Ink(pixels, view, view.panelHeader, 0, 2));
+            Assert.Equal(0, Ink(pixels, view, view.panelHeader, 5, 0));
         }
 
         /// <summary>Each resource with its assignments: Ann's 8h on Monday (hours, not minutes), Bob's 12h on Wednesday (150%, red).</summary>

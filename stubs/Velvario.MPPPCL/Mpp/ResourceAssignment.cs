@@ -55,10 +55,10 @@ namespace Velvario.MPPPCL.Mpp
             get { return Resource != null && Resource.ResourceCalendar != null ? Resource.ResourceCalendar : Task.GetCalendar(); }
         }
 
-        /// <summary>The assignment's working time spread over the working days of start..finish on its calendar.</summary>
+        /// <summary>The assignment's working time spread over the working days of start..finish on its calendar (none without a resource).</summary>
         public TPDList TPDList
         {
-            get { return new TPDList(Calendar, Start, Finish, (double)Units); }
+            get { return Resource == null ? new TPDList(Calendar) : new TPDList(Calendar, Start, Finish, (double)Units); }
         }
 
         /// <summary>Work: the working time of start..finish times the units (none without a resource).</summary>

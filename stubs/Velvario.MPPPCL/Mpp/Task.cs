@@ -202,10 +202,16 @@ namespace Velvario.MPPPCL.Mpp
             return System.IO.Path.GetFileName(SubprojectFile ?? "");
         }
 
-        /// <summary>The time-phased working time of the task itself (for a task without assignments).</summary>
+        /// <summary>The time-phased working time of the task: its assignments' days (none for a task without resources).</summary>
         public TPDList TPDList
         {
-            get { return new TPDList(GetCalendar(), Start, Finish, 100); }
+            get
+            {
+                TPDList list = new TPDList(GetCalendar());
+                foreach (ResourceAssignment a in ResourceAssignments)
+                    list.AddRange(a.TPDList);
+                return list;
+            }
         }
 
         public List<ResourceAssignment> ResourceAssignmentsSorted()
