@@ -11,7 +11,7 @@ namespace Velvario.MPPPCL.Mpp
         public Resource Resource;
         /// <summary>Units in percent (100 = full time).</summary>
         public decimal Units = 100;
-        public DateTime Start, Finish;
+        public MPPDate Start, Finish;
         public MPPWork ActualWork;
         public MPPCost Cost;
         public string Notes = "";
@@ -55,16 +55,16 @@ namespace Velvario.MPPPCL.Mpp
             get { return Resource != null && Resource.ResourceCalendar != null ? Resource.ResourceCalendar : Task.GetCalendar(); }
         }
 
-        /// <summary>The assignment's working time spread over the working days of start..finish on its calendar.</summary>
+        /// <summary>The assignment's working time spread over the working days of start..finish on its calendar (none without a resource).</summary>
         public TPDList TPDList
         {
-            get { return new TPDList(Calendar, Start, Finish, (double)Units); }
+            get { return Resource == null ? new TPDList(Calendar) : new TPDList(Calendar, Start, Finish, (double)Units); }
         }
 
         /// <summary>Work: the working time of start..finish times the units (none without a resource).</summary>
         public MPPWork Work
         {
-            get { return new MPPWork(ParentFile, Resource == null ? 0 : Calendar.GetWork(Start, Finish) * 60000 * (double)Units / 100, Resource); }
+            get { return new MPPWork(ParentFile, Resource == null ? 0 : Calendar.GetWork(Start, Finish) * 1000 * (double)Units / 100, Resource); }
         }
 
         public string TooltipText

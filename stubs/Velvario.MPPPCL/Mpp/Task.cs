@@ -67,7 +67,8 @@ namespace Velvario.MPPPCL.Mpp
         public int ID, UniqueID, OutlineLevel = 1;
         public string Name = "", Notes = "", Hyperlink = "", HyperlinkHref = "", SubprojectFile;
         public MPPBool Summary, Milestone, Active, Critical, Marked, ExternalTask, Agile, GroupBySummary, Recurring;
-        public DateTime Start, Finish, ConstraintDate;
+        public MPPDate Start, Finish;
+        public DateTime ConstraintDate;
         public MPXDuration Duration = new MPXDuration(1, (int)UnitsTypes.Day), ActualDuration, FreeSlack, TotalSlack;
         public MPPPercent PercentComplete;
         public MPPCost Cost;
@@ -119,6 +120,8 @@ namespace Velvario.MPPPCL.Mpp
         public Task(MPPFile file)
         {
             ParentFile = file;
+            Start = new MPPDate(file, DateTime.MinValue);
+            Finish = new MPPDate(file, DateTime.MinValue);
             Summary = new MPPBool(file, false);
             Milestone = new MPPBool(file, false);
             Active = new MPPBool(file, true);
@@ -199,10 +202,16 @@ namespace Velvario.MPPPCL.Mpp
             return System.IO.Path.GetFileName(SubprojectFile ?? "");
         }
 
-        /// <summary>The time-phased working time of the task itself (for a task without assignments).</summary>
+        /// <summary>The time-phased working time of the task: its assignments' days (none for a task without resources).</summary>
         public TPDList TPDList
         {
-            get { return new TPDList(GetCalendar(), Start, Finish, 100); }
+            get
+            {
+                TPDList list = new TPDList(GetCalendar());
+                foreach (ResourceAssignment a in ResourceAssignments)
+                    list.AddRange(a.TPDList);
+                return list;
+            }
         }
 
         public List<ResourceAssignment> ResourceAssignmentsSorted()
@@ -275,8 +284,8 @@ namespace Velvario.MPPPCL.Mpp
         /// <summary>The task's work: the sum of its assignments' work, or its children's for a summary.</summary>
         MPPWork GetWork()
         {
-            double ms = Summary.Bool ? ChildTasks.Sum(c => c.GetWork().Work) : ResourceAssignments.Sum(a => a.Work.Work);
-            return new MPPWork(ParentFile, ms, null);
+            double work = Summary.Bool ? ChildTasks.Sum(c => c.GetWork().Work) : ResourceAssignments.Sum(a => a.Work.Work);
+            return new MPPWork(ParentFile, work, null);
         }
 
         public Type GetTaskFieldType(int field)

@@ -88,7 +88,8 @@ namespace Velvario.MPPPCL.Mpp
         }
     }
 
-    public class MPPDate
+    /// <summary>A moment: Date holds the date and the time of day.</summary>
+    public class MPPDate : IComparable
     {
         public DateTime Date;
 
@@ -102,33 +103,63 @@ namespace Velvario.MPPPCL.Mpp
             get { return Date.Ticks; }
         }
 
+        public static implicit operator DateTime(MPPDate date)
+        {
+            return date.Date;
+        }
+
+        public static implicit operator MPPDate(DateTime date)
+        {
+            return new MPPDate(null, date);
+        }
+
         public string ToString(int pattern)
         {
             return Date == DateTime.MinValue ? "NA" : MPPDatePattern.Format(Date, pattern);
         }
+
+        public override string ToString()
+        {
+            return Date.ToString();
+        }
+
+        public string ToShortDate()
+        {
+            return MPPDatePattern.Format(Date, 1);
+        }
+
+        public string ToShortDateString()
+        {
+            return Date.ToShortDateString();
+        }
+
+        public int CompareTo(object other)
+        {
+            return Date.CompareTo(((MPPDate)other).Date);
+        }
     }
 
-    /// <summary>Work, held in milliseconds.</summary>
+    /// <summary>Work, held in thousandths of a minute (60000 an hour), the unit the usage views multiply their hours by.</summary>
     public class MPPWork
     {
         public double Work;
         Resource mResource;
 
-        public MPPWork(MPPFile file, double milliseconds, Resource resource)
+        public MPPWork(MPPFile file, double work, Resource resource)
         {
-            Work = milliseconds;
+            Work = work;
             mResource = resource;
         }
 
         public TimeSpan Span()
         {
-            return TimeSpan.FromMilliseconds(Work);
+            return TimeSpan.FromMinutes(Work / 1000);
         }
 
         /// <summary>"8h", "30m"; a material resource's work is its quantity with its label.</summary>
         public string ToStringShort(Lang lang)
         {
-            double hours = Work / 3600000.0;
+            double hours = Work / 60000.0;
             if (mResource != null && mResource.IsMaterial())
                 return Math.Round(hours, 2).ToString(CultureInfo.InvariantCulture) + " " + mResource.MaterialLabel;
             return hours >= 1 || hours == 0 ? Math.Round(hours, 2).ToString(CultureInfo.InvariantCulture) + lang.ValueForKey("kUnit_Short_Hour")
@@ -137,7 +168,7 @@ namespace Velvario.MPPPCL.Mpp
 
         public override string ToString()
         {
-            double hours = Work / 3600000.0;
+            double hours = Work / 60000.0;
             return mResource != null && mResource.IsMaterial() ? Math.Round(hours, 2).ToString(CultureInfo.InvariantCulture) + " " + mResource.MaterialLabel
                 : Math.Round(hours, 2).ToString(CultureInfo.InvariantCulture) + " hrs";
         }
@@ -418,7 +449,7 @@ namespace Velvario.MPPPCL.Mpp
             }
         }
 
-        /// <summary>The working time (minutes) falling between start and finish.</summary>
+        /// <summary>The working time (hours) falling between start and finish.</summary>
         public MPXDuration GetDurationForInterval(DateTime start, DateTime finish, bool overallocatedOnly)
         {
             double minutes = 0;
@@ -430,7 +461,7 @@ namespace Velvario.MPPPCL.Mpp
                 if (f > s)
                     minutes += s == tpd.Start && f == tpd.Finish ? tpd.Minutes : mCalendar.GetWork(s, f);
             }
-            return new MPXDuration(minutes, (int)UnitsTypes.Minute);
+            return new MPXDuration(minutes / 60, (int)UnitsTypes.Hour);
         }
 
         public bool GetIntervalOverallocation(DateTime start, DateTime finish)
