@@ -15,7 +15,7 @@ namespace Example
 
         public void Attach(GridControl grid)
         {
-            grid.OnShowEditControl = (cell, key) => { Cell = cell; Text = cell.Text; };
+            grid.OnShowEditControl = (cell, key) => { if (cell.EditControlType != TCell.InputType.None) { Cell = cell; Text = cell.Text; } };
             grid.ExistEditControl = () => Cell != null;
             grid.GetTextEditControl = () => Cell != null ? Text : null;
             grid.CheckEditControlValue = () => true;

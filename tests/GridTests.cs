@@ -160,6 +160,11 @@ public class GridTests
         Assert.Equal(new[] { "Phase", "Ship" }, Shown());
         sheet.ExpandAll();
         Assert.Equal(4, Shown().Length);
+        ClickRow(1);
+        Key(Keys.Alt | Keys.OemMinus, shift: true);
+        Assert.Equal(new[] { "Phase", "Ship" }, Shown());
+        Key(Keys.Alt | Keys.Oemplus, shift: true);
+        Assert.Equal(4, Shown().Length);
         sheet.ShowLevel(1);
         Assert.Equal(new[] { "Phase", "Ship" }, Shown());
     }
@@ -220,6 +225,12 @@ public class GridTests
         ScreenControl.FindTasks_Status.ReplaceWith = "o";
         Assert.Equal(2, sheet.ReplaceAllWith());
         Assert.Equal(new[] { "Phose", "Droft", "Receipt", "Ship" }, Names());
+        ScreenControl.FindTasks_Status.FindWhat = "o";
+        Click(Cell(4, kMPP_Field.Name));
+        sheet.FindTasks_Initiate();
+        sheet.FindTasks_status.Direction = ScreenControl.FindTasks_Status.EDirection.Up;
+        Assert.True(sheet.FindTasks_FindNext());
+        Assert.Equal(new[] { Row(2) }, grid.SelectedRows.Cast<TRow>());
     }
 
     [Fact]

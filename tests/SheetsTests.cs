@@ -2,6 +2,7 @@ using System.Linq;
 using AlveTra;
 using AlveTra.GridControl;
 using AlveTra.PseudoDrawing;
+using AlveTra.PseudoInteractions;
 using Velvario.HPV_Solo.Screens.Resource_Sheet;
 using Velvario.HPV_Solo.Screens.Task_Sheet;
 using Velvario.MPPPCL.Mpp;
@@ -65,15 +66,41 @@ public class SheetsTests
     }
 
     [Fact]
-    public void ResourceSheetShowsTheResources()
+    public void ResourceSheetShowsTheResourcesAndThePlannerEditionEditsThem()
     {
         MPPFile file = Project();
+        Global.HPPMode = true;
         SResourceSheet sheet = new SResourceSheet();
+        Global.app.activeView = sheet;
+        GridControl grid = sheet.gridControl;
+        string editText = null;
+        grid.OnShowEditControl = (cell, key) => editText = cell.Text;
+        grid.ExistEditControl = () => editText != null;
+        grid.GetTextEditControl = () => editText;
+        grid.CheckEditControlValue = () => true;
+        grid.OnHideEditControl = () => editText = null;
         sheet.View = file.Views["Resource Sheet"];
         sheet.Fill(file, "Resource Sheet");
+        Paint(grid);
         Resource ann = file.getResourceByName("Ann");
 
-        Assert.Equal(new object[] { ann }, sheet.gridControl.TRows.Select(r => r.Tag));
-        Assert.Equal("Ann", CellText(sheet.gridControl, ann, kMPP_Field.ResourceName));
+        Assert.Equal(new object[] { ann }, grid.TRows.Select(r => r.Tag));
+        Assert.Equal("Ann", CellText(grid, ann, kMPP_Field.ResourceName));
+
+        // a click selects the cell, a second opens the host's box, Enter stores its text; "lots" is no max units
+        foreach (string[] edit in new[] { new[] { "1", "Anna" }, new[] { "4", "50%" }, new[] { "4", "lots" } })
+        {
+            Point p = grid.GetCellLocation(grid.TRows[0].Cells.First(c => c.PColumn.FieldType == int.Parse(edit[0])));
+            for (int click = 0; click < 2; click++)
+            {
+                grid.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X + 20, p.Y + 5, 0));
+                grid.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, p.X + 20, p.Y + 5, 0));
+            }
+            editText = edit[1];
+            grid.EditControl_KeyDown(null, new KeyEventArgs(Keys.Return));
+        }
+        Assert.Equal("Anna", ann.Name);
+        Assert.Equal("50%", CellText(grid, ann, kMPP_Field.MaxUnits));
+        Global.HPPMode = false;
     }
 }

@@ -774,7 +774,7 @@ namespace AlveTra.GridControl
 
             if (KeyControl == false)
             {
-                if ((keyData & Keys.Shift) == Keys.Shift)
+                if ((keyData & (Keys.Shift | Keys.Alt)) == Keys.Shift)
                 {
                     KeyShift = true;
                     keyData ^= Keys.Shift;

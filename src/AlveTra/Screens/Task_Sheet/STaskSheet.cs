@@ -295,8 +295,8 @@ namespace Velvario.HPV_Solo.Screens.Task_Sheet
                         object tag = (Task)PRow.Tag;
                         if (this.FindTasks_DoesThisTaskMatches(tag, this.View.ItemsType))
                         {
-                            this.gridControl.TRows[this.FindTasks_status.Index].Selected = false;
-                            PRow.Selected = true;
+                            gridControl.KeyControl = false;
+                            gridControl.SelectRow(PRow, true);
                             gridControl.FocusedCell = PRow.Cells[1];
                             vScrollBar.Value = Math.Max(vScrollBar.Minimum, gridControl.GetRowVisibleIndex(i) - 1);
                             Invalidate(true);

@@ -327,8 +327,8 @@ namespace Velvario.HPV_Solo.Screens.Resource_Sheet
                         object Tag = row.Tag;
                         if (FindTasks_DoesThisTaskMatches(Tag, View.ItemsType))
                         {
-                            gridControl.TRows[FindTasks_status.Index].Selected = false;
-                            row.Selected = true;
+                            gridControl.KeyControl = false;
+                            gridControl.SelectRow(row, true);
                             gridControl.FocusedCell = row.Cells[1];
 
                             vScrollBar.Value = Math.Max(vScrollBar.Minimum, gridControl.GetRowVisibleIndex(index) - 1);

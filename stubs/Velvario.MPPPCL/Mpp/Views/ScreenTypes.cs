@@ -12,11 +12,11 @@ namespace Velvario.MPPPCL.Mpp
         Network = 2, NetworkDiagram = Network, Network_Diagram = Network, PERT = Network,
         PERTSummary, PERTEntry, PERTCost, PERTChart, PERTAnalysis,
         /// <summary>Tasks with their assignments beneath.</summary>
-        TaskUsage = 10, Task_Usage = TaskUsage, TASK_USAGE = TaskUsage, Usage = TaskUsage, AssignmentView = TaskUsage, Assignment = TaskUsage,
+        TaskUsage = 10, Task_Usage = TaskUsage, TASK_USAGE = TaskUsage, Usage = TaskUsage, AssignmentView = TaskUsage,
         /// <summary>Resources with their assignments beneath.</summary>
         ResourceUsage = 11, Resource_Usage = ResourceUsage, RESOURCE_NAME_ASSIGNMENT_USAGE = ResourceUsage, ASSIGNMENT_USAGE = ResourceUsage,
         TeamUsage = ResourceUsage, MultiResourceAssignments = ResourceUsage,
-        ResourceGrid = 12, Resource_Sheet = ResourceGrid,
+        ResourceGrid = 12, Resource_Sheet = ResourceGrid, Assignment = ResourceGrid,
         ResourceGantt, Graph,
         Calendar = 15, Calendar_View = Calendar,
         Timeline = 16, ModifiedGanttForTimeLine = Timeline,
