@@ -76,6 +76,15 @@ public class BoardTests
         Drag(board, 100, 150, 830, 250);
         Assert.Same(file.BoardColumns[3], c.BoardStatus);
         Assert.Equal(100, c.PercentComplete.Percent);
+
+        // "New Task", a name typed in the host's box, "Add": the new card heads the emptied Not started
+        Global.app.activeView = board;
+        board.HideAddTaskTextBox = add => { if (add) board.AddNewTask("F"); };
+        Drag(board, 100, 100, 100, 100);
+        Paint(board);
+        Drag(board, 220, 220, 220, 220);
+        Assert.Equal(SKColors.White, Paint(board).GetPixel(100, 150));
+        Assert.Same(file.BoardColumns[0], file.getTaskByID(6).BoardStatus);
         Global.HPPMode = false;
     }
 

@@ -353,6 +353,7 @@ namespace Velvario.HPV_Solo.src.Screens.Task_Board
 
             Task task = View.InsertTask(View.GetVisibleTasks().Count);
             task.SetField((int)HPField.TaskName, taskName, true);
+            task.Agile = new MPPBool(mppFile, true);
             task.BoardStatus = mppFile.BoardColumns.GetByUniqueId(0);
             task.BoardStatusColumnOrderingId = 0;
             task.NextAvailableBoardStatusColumnOrderingId = 0;
