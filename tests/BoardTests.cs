@@ -102,5 +102,15 @@ public class BoardTests
         Assert.Equal(new[] { "Late", "On schedule", "Complete", "Future task" }, groups.Select(g => g.Name));
         Assert.Equal(new[] { "Complete", "Future task", "Future task", "Late", "On schedule" }, new[] { "A", "B", "C", "D", "E" }.Select(groupOf));
         Assert.Equal("#31752f", groups[2].CustomColors.Background);
+        Assert.Equal(new[] { 1, 1, 1, 2 }, groups.Select(g => g.TotalNumberOfSubtasks));
+        Assert.Equal("6d", groups[3].Duration);
+
+        // by progress the 0% and 100% rules colour the groups and their tasks; by risk, with no risk field, each level has its colour
+        view.SwitchToGroup("ProgressGroup");
+        data = JsonConvert.DeserializeObject<SBubbleView.JsonData>(view.GetJsonData());
+        Assert.Equal(new[] { "#31752f", "#0078d4", "#31752f" }, new[] { "A", "B", "Finished (100%)" }.Select(n => data.Tasks.Single(t => t.Name == n).CustomColors.Background));
+        view.SwitchToGroup("RiskGroup");
+        data = JsonConvert.DeserializeObject<SBubbleView.JsonData>(view.GetJsonData());
+        Assert.Equal(new[] { "#ffdd32", "#ffa432", "#c5303f" }, data.Tasks.Select(t => t.CustomColors.Background));
     }
 }

@@ -13,7 +13,8 @@ namespace Velvario.MPPPCL.Mpp
     public class RiskManagement
     {
         public bool Enabled;
-        public int RiskFieldId = (int)kMPP_Field.None;
+        /// <summary>The custom field of the risk levels; -1 when the project has none.</summary>
+        public int RiskFieldId = -1;
 
         /// <summary>The risk levels, lowest first, a project has before it defines its own.</summary>
         public string[] GetDefaultRiskLevels()

@@ -261,7 +261,7 @@ namespace Velvario.MPPPCL.Mpp
             ShiftLevels(new List<Task> { task }, level - task.OutlineLevel);
         }
 
-        /// <summary>Parent and child links from the outline levels, summaries flagged and their dates rolled up.</summary>
+        /// <summary>Parent and child links from the outline levels, summaries flagged and their dates and % complete (by duration) rolled up.</summary>
         internal void BuildOutline()
         {
             Task[] stack = new Task[64];
@@ -287,9 +287,10 @@ namespace Velvario.MPPPCL.Mpp
                     t.Start = t.ChildTasks.Min(c => c.Start);
                     t.Finish = t.ChildTasks.Max(c => c.Finish);
                     t.Duration = new MPXDuration(t.GetCalendar().GetWork(t.Start, t.Finish) / 480, (int)UnitsTypes.Day);
+                    double minutes = t.ChildTasks.Sum(c => c.Duration.TotalMinutes);
+                    if (minutes > 0)
+                        t.PercentComplete = new MPPPercent(this, Math.Round(t.ChildTasks.Sum(c => c.Duration.TotalMinutes * (double)c.PercentComplete.Percent) / minutes));
                 }
-                if (t.ParentTask != null)
-                    t.ParentItem.Clear();
             }
             ProjectHeader.FinishDate = ProjectTask.Finish;
         }

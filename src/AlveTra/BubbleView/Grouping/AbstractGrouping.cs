@@ -15,7 +15,7 @@ namespace AlveTra.BubbleView.Grouping
         public readonly string UniqueId, Name;
         public readonly int Id, Field;
         public bool IsRiskGrouping;
-        protected readonly List<Group> mGroups = new List<Group>();
+        protected readonly List<Group> m_Groups = new List<Group>();
 
         protected AbstractGrouping(string uniqueId, int id, string name, int field)
         {
@@ -27,7 +27,7 @@ namespace AlveTra.BubbleView.Grouping
 
         public void AddGroup(Group group)
         {
-            mGroups.Add(group);
+            m_Groups.Add(group);
         }
 
         /// <summary>
@@ -38,29 +38,25 @@ namespace AlveTra.BubbleView.Grouping
         {
             List<Task> result = new List<Task>();
             HashSet<Task> placed = new HashSet<Task>();
-            for (int i = 0; i < mGroups.Count; i++)
-            {
-                Group group = mGroups[i];
+            for (int i = 0; i < m_Groups.Count; i++) {
+                Group group = m_Groups[i];
                 List<Task> members = tasks.Where(t => t != file.ProjectTask && !placed.Contains(t) && group.Predicate(t)).ToList();
-                Task groupTask = new Task(file)
-                {
+                Task groupTask = new Task(file) {
                     UniqueID = -(i + 1), Name = group.Name, IsGroup = true,
                     Summary = new MPPBool(file, true), GroupBySummary = new MPPBool(file, true),
                     Start = file.ProjectTask.Start, Finish = file.ProjectTask.Start
                 };
                 groupTask.ParentItem["Bubble View"] = null;
                 group.OnCreateGroupTask?.Invoke(groupTask);
-                if (members.Count > 0)
-                {
+                if (members.Count > 0) {
                     RollUp(groupTask, members);
-                }
-                else
-                {
+                } else {
                     group.OnInitEmptyGroupTask?.Invoke(groupTask);
                 }
+                groupTask.ChildTasks.AddRange(members);
+                groupTask.Duration = new MPXDuration(groupTask.GetCalendar().GetWork(groupTask.Start, groupTask.Finish) / 480, (int)UnitsTypes.Day);
                 result.Add(groupTask);
-                foreach (Task t in members)
-                {
+                foreach (Task t in members) {
                     t.ParentItem["Bubble View"] = groupTask;
                     placed.Add(t);
                     result.Add(t);

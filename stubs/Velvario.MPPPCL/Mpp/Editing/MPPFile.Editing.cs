@@ -209,7 +209,7 @@ namespace Velvario.MPPPCL.Mpp
             return to >= from ? cal.GetWork(from, to) : -cal.GetWork(to, from);
         }
 
-        /// <summary>Brings the assignments to their tasks' dates, the tasks' work to their assignments', and each resource's rows and overallocation up to date.</summary>
+        /// <summary>Brings the assignments to their tasks' dates and % complete (actual work), the tasks' work to their assignments', and each resource's rows and overallocation up to date.</summary>
         public void reprocessResourceData()
         {
             foreach (Task t in AllTasks.Cast<Task>().Reverse())
@@ -218,6 +218,7 @@ namespace Velvario.MPPPCL.Mpp
                 {
                     a.Start = t.Start;
                     a.Finish = t.Finish;
+                    a.ActualWork = new MPPWork(this, a.Work.Work * (double)t.PercentComplete.Percent / 100, a.Resource);
                 }
                 double ms = t.ChildTasks.Count > 0 ? t.ChildTasks.Sum(c => c.Work == null ? 0 : c.Work.Work) : t.ResourceAssignments.Sum(a => a.Work.Work);
                 t.Work = new MPPWork(this, ms, null);

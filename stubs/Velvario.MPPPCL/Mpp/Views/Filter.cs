@@ -47,6 +47,7 @@ namespace Velvario.MPPPCL.Mpp
             return i > 0 && double.TryParse(text.Substring(0, i), NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : (double?)null;
         }
 
+        /// <summary>As numbers when both texts are numbers ("100%" equals "100"), else as text.</summary>
         internal static int Compare(string a, string b)
         {
             double? x = Number(a), y = Number(b);
@@ -57,8 +58,8 @@ namespace Velvario.MPPPCL.Mpp
         {
             switch (test)
             {
-                case FormatTestType.EqualText: return string.Equals(text, value1, StringComparison.CurrentCultureIgnoreCase);
-                case FormatTestType.NotEqualText: return !string.Equals(text, value1, StringComparison.CurrentCultureIgnoreCase);
+                case FormatTestType.EqualText: return Compare(text, value1) == 0;
+                case FormatTestType.NotEqualText: return Compare(text, value1) != 0;
                 case FormatTestType.Contains: return text.IndexOf(value1 ?? "", StringComparison.CurrentCultureIgnoreCase) >= 0;
                 case FormatTestType.IsGreaterThan: return Compare(text, value1) > 0;
                 case FormatTestType.IsLessThan: return Compare(text, value1) < 0;
