@@ -76,6 +76,15 @@ public class BoardTests
         Drag(board, 100, 150, 830, 250);
         Assert.Same(file.BoardColumns[3], c.BoardStatus);
         Assert.Equal(100, c.PercentComplete.Percent);
+
+        // "New Task", a name typed in the host's box, "Add": the new card heads the emptied Not started
+        Global.app.activeView = board;
+        board.HideAddTaskTextBox = add => { if (add) board.AddNewTask("F"); };
+        Drag(board, 100, 100, 100, 100);
+        Paint(board);
+        Drag(board, 220, 220, 220, 220);
+        Assert.Equal(SKColors.White, Paint(board).GetPixel(100, 150));
+        Assert.Same(file.BoardColumns[0], file.getTaskByID(6).BoardStatus);
         Global.HPPMode = false;
     }
 
@@ -93,5 +102,15 @@ public class BoardTests
         Assert.Equal(new[] { "Late", "On schedule", "Complete", "Future task" }, groups.Select(g => g.Name));
         Assert.Equal(new[] { "Complete", "Future task", "Future task", "Late", "On schedule" }, new[] { "A", "B", "C", "D", "E" }.Select(groupOf));
         Assert.Equal("#31752f", groups[2].CustomColors.Background);
+        Assert.Equal(new[] { 1, 1, 1, 2 }, groups.Select(g => g.TotalNumberOfSubtasks));
+        Assert.Equal("6d", groups[3].Duration);
+
+        // by progress the 0% and 100% rules colour the groups and their tasks; by risk, with no risk field, each level has its colour
+        view.SwitchToGroup("ProgressGroup");
+        data = JsonConvert.DeserializeObject<SBubbleView.JsonData>(view.GetJsonData());
+        Assert.Equal(new[] { "#31752f", "#0078d4", "#31752f" }, new[] { "A", "B", "Finished (100%)" }.Select(n => data.Tasks.Single(t => t.Name == n).CustomColors.Background));
+        view.SwitchToGroup("RiskGroup");
+        data = JsonConvert.DeserializeObject<SBubbleView.JsonData>(view.GetJsonData());
+        Assert.Equal(new[] { "#ffdd32", "#ffa432", "#c5303f" }, data.Tasks.Select(t => t.CustomColors.Background));
     }
 }
