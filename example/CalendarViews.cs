@@ -40,7 +40,6 @@ namespace Example
             view.Size = new Size(996, 640);
             view.vScrollBar.Bounds = new Rectangle(980, 60, 16, 580);
             view.SetWidth();
-            view.calendarTable.Resize += view.calendarTable.CalendarTable_Resize;
             view.calendarTable.Bounds = new Rectangle(0, 60, view.calendarTable.Width, 580);
             view.ZoomOut();
             return view;

@@ -133,6 +133,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
         {
             Name = "CalendarTable";
             Size = new Size(0, 0);
+            this.Resize += new EventHandler(this.CalendarTable_Resize);
         }
 
         public void OnPaint(PaintEventArgs e)

@@ -33,7 +33,6 @@ namespace Tests
             view.Fill(file, "Calendar");
             view.Size = new Size(716, 400);
             view.SetWidth();
-            view.calendarTable.Resize += view.calendarTable.CalendarTable_Resize;
             view.calendarTable.Size = new Size(700, 400);
             return view;
         }
