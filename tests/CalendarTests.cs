@@ -46,7 +46,7 @@ namespace Tests
         [Fact]
         public void BarsCoverTheirDaysWeekByWeekAndAClickSelectsOne()
         {
-            SCalendar view = View(0);
+            SCalendar view = View(1);
             SkiaSharp.SKBitmap pixels = GraphicsTests.Render(700, 400, g => view.calendarTable.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 700, 400))));
 
             // a bar's top edge is 16 px under its week's top: Draft Mon-Wed, Review Thu-Sat and on Mon-Tue of the next week
@@ -56,6 +56,12 @@ namespace Tests
 
             view.calendarTable.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 150, 120, 0));
             Assert.Equal("Review", ((Task)view.GetSelectedItems()[0]).Name);
+
+            // weeks of 40 px show one sub-row: P2 (Mon-Tue 17:00) is hidden, so a "..." marker shows on Mon and Tue only
+            view.calendarTable.Size = new Size(700, 160);
+            pixels = GraphicsTests.Render(700, 160, g => view.calendarTable.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 700, 160))));
+            Assert.True(pixels.GetPixel(107, 8).Red < 80 && pixels.GetPixel(207, 8).Red < 80);
+            Assert.False(pixels.GetPixel(307, 8).Red < 80 || pixels.GetPixel(407, 8).Red < 80);
         }
 
         /// <summary>Presses at (x0, y0), moves twice to (x1, y1) and lets go there.</summary>
@@ -98,10 +104,10 @@ namespace Tests
             // the project ends in January: one page, no blank one after it
             Assert.Equal(1, Print(0).NumberOfPages);
 
-            // January, then the overflow list of the week of 7 Jan (tasks from the 8th row on)
+            // January, then the overflow list of the week of 7 Jan (tasks from the 9th row on: the 8th is drawn)
             CalendarPrintComputations pages = Print(10);
             Assert.Equal(2, pages.NumberOfPages);
-            Assert.Equal(4, ((PageInfoCalendar)pages.PagesInfo[1]).overflows.Count);
+            Assert.Equal(3, ((PageInfoCalendar)pages.PagesInfo[1]).overflows.Count);
         }
     }
 }

@@ -673,10 +673,10 @@ namespace Velvario.HPV_Solo.Screens.Calendar
 							SelectedTask = cTask.MPPTask;
 						}
 					}
-					if (cTask.SubRow >= maxSubRow)
+					if (cTask.SubRow > maxSubRow)
 					{
 						int start1 = (int) Math.Floor(cTask.Start);
-						int finish1 = (int) Math.Floor(cTask.Finish);
+						int finish1 = (int) Math.Ceiling(cTask.Finish) - 1;
 						if (finish1 > 6) finish1 = 6; // in case task finishes on next week
 						
 						for (int i = start1; i <= finish1; i++)
@@ -729,7 +729,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
 			{
 				foreach (CTask cTask in WeekTasks[week])
 				{
-					if (cTask.SubRow >= maxSubRow)
+					if (cTask.SubRow > maxSubRow)
 					{
 						if (!overflows.Contains(cTask.ID))
 						{
