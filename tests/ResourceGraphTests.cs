@@ -61,6 +61,15 @@ public class ResourceGraphTests
         Assert.Equal(SKColors.Blue, At(pixels, view, 5, 0.25));
         Assert.Equal(SKColors.White, At(pixels, view, 5, 0.75));
         Assert.Equal(SKColors.White, At(pixels, view, 0, 0.25));
+
+        // Go to Tue 9 Jan: its 150% is the first column; Ctrl+Right scrolls a day on: Wed 150%, Thu 50%
+        view.GoToDate(new DateTime(2024, 1, 9));
+        Assert.Equal(SKColors.Pink, At(Paint(view), view, 0, 1.25));
+        view.ProcessDialogKey(AlveTra.PseudoInteractions.Keys.Control | AlveTra.PseudoInteractions.Keys.Right);
+        pixels = Paint(view);
+        Assert.Equal(SKColors.Pink, At(pixels, view, 0, 1.25));
+        Assert.Equal(SKColors.Blue, At(pixels, view, 1, 0.25));
+        Assert.Equal(SKColors.White, At(pixels, view, 1, 0.75));
     }
 
     [Fact]

@@ -991,7 +991,8 @@ namespace Velvario.HPV_Solo.Screens.Resource_Graph
         /// </summary>
         public override void GoToDate(DateTime mDate)
         {
-            this.controlRight.panel.resGraph.unit.hDate = mDate;
+            this.controlRight.panel.resGraph.unit.hDate = mDate.Date.Add(this.mppFile.EarliestStart.TimeOfDay);
+            this.resGraph.Generate(this.controlRight.panel.ClientSize.Width, this.controlRight.panel.ClientSize.Height, false);
             this.controlRight.panel.Refresh();
             this.RightScrollWasChanged?.Invoke(this.hScrollBarRight.Value);
             this.Invalidate(true);
