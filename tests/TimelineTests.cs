@@ -63,13 +63,27 @@ namespace Tests
             Assert.Equal(0xFF8CB6E8u, Color(pixels, a, a.DrawFinish - a.DrawStart - 3, 32));
             Assert.Equal(0xFFD3E5FAu, Color(pixels, c, c.DrawFinish - c.DrawStart - 3, 30));
             Assert.Equal(0xFFD3E5FAu, Color(pixels, m, 0, 2));
+
+            // the host's tooltip over A is built from the task
+            string tip = null;
+            view.AddToolTip = (panel, text) => tip = text;
+            view.OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, 0, 0, 0), new Point(a.DrawOffset.X + a.DrawStart + 5, a.DrawOffset.Y + 5));
+            Assert.StartsWith("A\n", tip);
+
+            // a date range from Wed 10 Jan to B's finish: B ends at the panel's end; C, done through Mon 8 Jan, shows none done
+            c.SetField((int)kMPP_Field.PercentComplete, "25", true);
+            view.View.StartDate = new DateTime(2024, 1, 10, 8, 0, 0);
+            view.View.FinishDate = new DateTime(2024, 1, 12, 17, 0, 0);
+            view.SetDateRange();
+            pixels = Paint(view);
+            Assert.Equal(view.mainPanel.Location.X + view.mainPanel.Width, b.DrawOffset.X + b.DrawFinish);
+            Assert.Equal(0xFFD3E5FAu, Color(pixels, c, 3, 30));
         }
 
         [Fact]
         public void AMilestoneCalloutMovesWithTheMouseButSnapsBackWhenDroppedAboveTheMilestones()
         {
             STimeline view = View(out MPPFile file);
-            Paint(view);
             Paint(view);
             Task m = file.GetTaskById(3);
             Point callout = new Point(m.DrawOffset.X + m.DrawStart, m.DrawOffset.Y + 55);

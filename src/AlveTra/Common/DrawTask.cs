@@ -41,9 +41,14 @@ namespace AlveTra.Common
                 task.DrawFinish = (int)mRight;
                 task.DrawOffset = ConvertMPP.MPPPoint(new Point((int)mOffset.X, (int)mOffset.Y));
                 task.DrawHeight = (int)mSize.Height;
+                // the share of the visible part that is done: the whole bar's done part, cut to the view's dates
+                double taskLeft, taskRight;
+                task.SetDrawStartFinish(out taskLeft, out taskRight, task.Start, task.Finish, mSize.Width, mView);
+                double doneRight = taskLeft + (taskRight - taskLeft) * (double)task.PercentComplete.Percent / 100;
+                decimal percent = mRight > mLeft ? (decimal)((Math.Min(Math.Max(doneRight, mLeft), mRight) - mLeft) * 100 / (mRight - mLeft)) : task.PercentComplete.Percent;
                 DrawShape.ScreenTimeline.Bar(g, style, task.TimelineOffset, task.DrawStart, task.DrawFinish, mOffset, (int)mSize.Height, mSize.Width, task.Name,
                     milestone ? task.Start.ToString(mDatePattern) : task.Start.ToString(mDatePattern) + " - " + task.Finish.ToString(mDatePattern),
-                    mRow == 1, false, task.DrawBorders, mDrawText, milestone, task.PercentComplete.Percent, isPrinting);
+                    mRow == 1, false, task.DrawBorders, mDrawText, milestone, percent, isPrinting);
                 return;
             }
             var TextStyles = mView.TextStyles;

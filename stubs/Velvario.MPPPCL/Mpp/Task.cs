@@ -96,7 +96,7 @@ namespace Velvario.MPPPCL.Mpp
         public int DrawStart, DrawFinish, DrawHeight, LeftBarTextLength, RightBarTextLength, TimelineRow;
         public MPPPoint DrawOffset;
         public MPPPoint? TimelineOffset;
-        public string TimelineTooltip;
+        public string TimelineTooltip = string.Empty;
         /// <summary>The views (by name) in which the task is highlighted.</summary>
         public List<string> Highlighted = new List<string>();
         /// <summary>Per view name: the colour (ARGB) of the task's links.</summary>

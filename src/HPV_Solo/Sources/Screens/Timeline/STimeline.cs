@@ -878,10 +878,6 @@ namespace Velvario.HPV_Solo.Sources.Screens.Timeline
         private int CalculateEntireProjectWidth()
         {
             int tm = 100;
-            if (startDate != Global.app.mFile.EarliestStart || finishDate != Global.app.mFile.ProjectHeader.FinishDate)
-            {
-                tm = 90;
-            }
 
             float step = AlveTra.Gantt_Chart.GanttUnit.GetStep(mTimescale, mFile.DatePattern, mTimescale.BottomTier.Units, mTimescale.Size, mTimescale.BottomTier.Count, mTimescale.BottomTier.Units == mTimescale.MiddleTier.Units && mTimescale.BottomTier.Count == mTimescale.MiddleTier.Count, tm);
 

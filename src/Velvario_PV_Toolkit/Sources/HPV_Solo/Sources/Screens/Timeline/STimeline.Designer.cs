@@ -124,6 +124,11 @@ namespace Velvario.HPV_Solo.Sources.Screens.Timeline
             timescalePanel.Location = new Point(panelLeft + panelX, panelsY + panelTop);
             mainPanel.Location = new Point(panelLeft + panelX, timescalePanel.Location.Y + timescalePanel.Height);
             milestonesPanel.Location = new Point(panelLeft + panelX, mainPanel.Location.Y + mainPanel.Height);
+            if (AllTasks.Count != 0)
+            {
+                // places the milestones (their DrawStart and DrawOffset) for this paint before their callouts are laid out
+                milestonesPanel.mGantt.Draw(AlveTra.PseudoDrawing.Measurement.Graphics.FromImage(new Bitmap(1, 1)), milestonesPanel.mGantt.panelTasks.Height);
+            }
 
             if (shouldRecalculateSizes || isResizing)
             {
