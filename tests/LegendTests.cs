@@ -13,7 +13,7 @@ namespace Tests
         public void LegendDrawsEachItemsColourWhereItsColumnPutsIt()
         {
             ViewLegendControl legend = new ViewLegendControl { Width = 400, Height = 100 };
-            string[] titles = { "Critical", "Task", "Milestone", "Summary task" };
+            string[] titles = { "Critical", "Task", "Milestone", "Project Summary" };
             Color[] colours = { Color.Red, Color.Blue, Color.Lime, Color.Navy };
             for (int i = 0; i < titles.Length; i++)
             {
@@ -37,6 +37,9 @@ namespace Tests
                 Assert.Equal(new SKColor(159, 159, 159), pixels.GetPixel(x, y));
                 Assert.Equal(new SKColor((uint)colours[i].ToArgb()), pixels.GetPixel(x + 10, y + 10));
             }
+            // "Project Summary" is wider than 100 px: it is drawn on one line in its column's width, so text shows right of 100 px
+            int right = 16 + columnWidth + 8 + 26 + 100;
+            Assert.Contains(Enumerable.Range(0, 20 * 22), k => pixels.GetPixel(right + k % 20, 58 + k / 20).Red < 128);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace AlveTra.PMO.Legend.Renderers
                 Font,
                 Brushes.Black,
                 ViewLegendControl.ItemWidth + 6, 0,
-                100, itemMetrics.Height,
+                itemMetrics.Width - ViewLegendControl.ItemWidth - 6, itemMetrics.Height,
                 new StringFormat
                 {
                     LineAlignment = StringAlignment.Center,
