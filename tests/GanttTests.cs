@@ -96,6 +96,14 @@ namespace Tests
             int rowHeight = Math.Max(chart.View.MinRowHeight, chart.View.GLayout.BarHeight);
             Assert.Equal(2 * rowHeight, c.DrawOffset.Y - a.DrawOffset.Y);
             Assert.True(c.DrawOffset.X > a.DrawOffset.X + a.DrawFinish);
+
+            // green bars and purple links, which stay so when the views refresh
+            chart.SetBarColor(MPPColor.FromArgb(unchecked((int)0xFF00FF00)), MPPColor.FromArgb(unchecked((int)0xFF800080)));
+            Global.app.RefreshItems(chart.View.Name);
+            bitmap = Paint(chart);
+            Task b = Named(file, "B");
+            Assert.Equal(0xFF00FF00u, PixelAt(bitmap, chart, Middle(c)));
+            Assert.Equal(0xFF800080u, PixelAt(bitmap, chart, new Point(b.DrawOffset.X + b.DrawFinish + 5, Middle(b).Y + 1)));
             int y = a.DrawOffset.Y;
             chart.ScrollVTo(1);
             Paint(chart);
@@ -182,7 +190,9 @@ namespace Tests
             box.Coordinates.Add(new Point(40, 20));
             view.Drawings.Add(box);
             Bitmap bitmap = Paint(chart);
+            Task b = Named(file, "B");
             Assert.Equal((uint)Color.Red.ToArgb(), PixelAt(bitmap, chart, Middle(c)));
+            Assert.Equal((uint)Color.Red.ToArgb(), PixelAt(bitmap, chart, new Point(b.DrawOffset.X + b.DrawFinish + 5, Middle(b).Y + 1)));
             ProgressLineDataItem item = (ProgressLineDataItem)view.ProgressLines.ProgressLineDates[line];
             Assert.True(item.Visible);
             Assert.Equal((uint)Color.Red.ToArgb(), PixelAt(bitmap, chart, new Point((int)item.Left, 120)));

@@ -158,10 +158,6 @@ namespace AlveTra.Gantt_Chart
                     SetHorizontal(date);
                     vScroll = scroll;
                 }
-                foreach (Task task in AllTasks)
-                {
-                    task.SetLinksColor(mFile, mView.Name);
-                }
             }
             panelHeader.Invalidate(true);
             panelTasks.Invalidate(true);

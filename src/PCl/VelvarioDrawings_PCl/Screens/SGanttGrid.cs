@@ -1258,6 +1258,7 @@ namespace AlveTra.Screens
                     item => item.Style_Name == "Task" || item.Style_Name == Global.lang.ValueForKey("kFRMTableMore_Task"));
             if (bar != null)
             {
+                bar.Color_RGB = true;
                 bar.Middle_Color = (colorLink.A << 24) + (colorLink.B << 16) + (colorLink.G << 8) + colorLink.R;
                 foreach (Task mTask in this.AllTasks)
                 {

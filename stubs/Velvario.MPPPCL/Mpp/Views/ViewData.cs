@@ -228,7 +228,7 @@ namespace Velvario.MPPPCL.Mpp
         }
         #endregion
 
-        /// <summary>Shows or hides the critical-task bars.</summary>
+        /// <summary>Shows or hides the critical-task bars; the tasks' links take the colour of their bars again.</summary>
         public void ToggleCriticalPath()
         {
             BarStyleGanttChart critical = BarStyles.OfType<BarStyleGanttChart>().FirstOrDefault(b => b.Style_Name == "Critical");
@@ -236,6 +236,8 @@ namespace Velvario.MPPPCL.Mpp
                 BarStyles.Remove(critical);
             else
                 BarStyles.Insert(BarStyles.IndexOf(BarStyles.OfType<BarStyleGanttChart>().FirstOrDefault(b => b.Style_Name == "Task")) + 1, DefaultViews.CriticalBar());
+            foreach (Task task in mFile.AllTasks)
+                task.SetLinksColor(mFile, Name);
         }
 
         #region Item text styles
