@@ -70,8 +70,8 @@ namespace CollaborationService.Shared.Convertors
                     UniqueID = t.UniqueID,
                     OutlineLevel = t.OutlineLevel,
                     Name = t.Name,
-                    Start = DateOf(t.Start),
-                    Finish = DateOf(t.Finish),
+                    Start = t.Start,
+                    Finish = t.Finish,
                     Duration = Text(t, kMPP_Field.Duration).TrimEnd('?'),
                     PercentComplete = t.PercentComplete.Percent,
                     Milestone = t.Milestone.Bool,
@@ -95,12 +95,6 @@ namespace CollaborationService.Shared.Convertors
         string Text(Task task, kMPP_Field field)
         {
             return task.GetTaskFieldText((int)field, 255, mFile.Lang);
-        }
-
-        /// <summary>A task's date as the model carries it.</summary>
-        static DateTime DateOf(DateTime date)
-        {
-            return date;
         }
 
         /// <summary>Sets the tasks' other fields from their text, as they come from the server (not sent back, not rescheduled).</summary>
