@@ -22,9 +22,16 @@ namespace Example
 
         public static int Main(string[] args)
         {
+            string print = null;
+            if (args.Length == 3 && args[0] == "print")
+            {
+                print = args[2];
+                args = new[] { args[1], null };
+            }
             if (args.Length < 2 || Array.IndexOf(Views, args[0]) < 0)
             {
                 Console.WriteLine("usage: dotnet run --project example -- <view> <out.png>");
+                Console.WriteLine("       dotnet run --project example -- print <view> <out.png>");
                 Console.WriteLine("views: " + string.Join(", ", Views));
                 return args.Length == 0 ? 0 : 1;
             }
@@ -76,6 +83,10 @@ namespace Example
             else
             {
                 Sheet(args[0].StartsWith("tasksheet") ? "Task Sheet" : "Resource Sheet", args[1], args[0] == "tasksheet-edit");
+            }
+            if (print != null)
+            {
+                Print(Global.app.activeView, print);
             }
             return 0;
         }

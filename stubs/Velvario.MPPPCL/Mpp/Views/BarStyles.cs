@@ -48,11 +48,16 @@ namespace Velvario.MPPPCL.Mpp
 
     /// <summary>
     /// A team planner bar style. Bar_Type: 1 scheduled, 2 actual work, 3 overallocation, 4 external,
-    /// 5 past, 6 manually scheduled, 7 auto scheduled. Colours are ARGB.
+    /// 5 past, 6 manually scheduled, 7 auto scheduled. Colours are ARGB. The print legend reads it as a Gantt bar style
+    /// without a name, which it leaves out.
     /// </summary>
-    public class BarStyleTeamPlanner
+    public class BarStyleTeamPlanner : BarStyleGanttChart
     {
-        public int Bar_Type, Fill_Color, Border_Color;
+        public int Fill_Color, Border_Color;
+
+        public BarStyleTeamPlanner() : base("", 0, 0, 0, 35, 36)
+        {
+        }
     }
 
     public class BarStyleTeamPlannerEx : BarStyleTeamPlanner

@@ -72,12 +72,12 @@ namespace Velvario.MPPPCL.Mpp
         Font, Pattern, FontAndPattern
     }
 
-    /// <summary>Which dates a timescale view prints.</summary>
+    /// <summary>Which dates a timescale view prints: the whole project (the dates of the items the view shows), or a range of dates.</summary>
     public enum PageSetupTimescaleType
     {
         Entire, EntireProject = Entire, DurationOfTheProject = Entire, PAGE_SETUP_TIMESCALE_IS_ALL_TASKS_PROJECT = Entire, ProjectMinMaxDates = Entire,
-        DateRange,
-        VisibleItems, VISIBLE_DATE_WHEN_PRESSING_PRINT_BUTTON = VisibleItems
+        VisibleItems = Entire, VISIBLE_DATE_WHEN_PRESSING_PRINT_BUTTON = Entire,
+        DateRange
     }
 
     public enum BordersType

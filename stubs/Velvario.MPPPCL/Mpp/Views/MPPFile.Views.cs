@@ -100,6 +100,8 @@ namespace Velvario.MPPPCL.Mpp
                 new[] { 6, unchecked((int)0xFF8ED1A9), unchecked((int)0xFF358254) }, new[] { 2, unchecked((int)0xFF794E1F), unchecked((int)0xFF794E1F) }, new[] { 4, unchecked((int)0xFFBFBFBF), unchecked((int)0xFF7F7F7F) } };
             foreach (int[] s in tp)
                 planner.BarStyles.Add(new BarStyleTeamPlanner { Bar_Type = s[0], Fill_Color = s[1], Border_Color = s[2] });
+            planner.GLayout.LinkType = LinkTypeEnum.NONE; // a team planner shows neither links nor progress lines
+            planner.ProgressLines = null;
             // the team members' assignments in all the team's projects; the app knows it by this Guid (AlveTra.Utils.TeamMembersPlannerGuid)
             Add(file, "Team Members Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resPlanner).Guid = new Guid("5b1c0a7e-3d2f-4e8a-9c61-7f04d2b8e913");
             Add(file, "Task Board", ScreenTypes.TaskBoard, ClassType.Task, entry);
