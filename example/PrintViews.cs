@@ -8,7 +8,7 @@ namespace Example
     public static partial class Program
     {
         /// <summary>
-        /// Prints the view as a host does, with a header and a footer set on it: builds its print settings, starts the job on a
+        /// Prints the view as a host does, with a header, a footer and a legend text set on it: builds its print settings, starts the job on a
         /// Letter page, prints each page that is not blank into its own PNG (out-1.png, out-2.png, ...) and ends the job.
         /// </summary>
         static void Print(ScreenControl view, string path)
@@ -19,6 +19,7 @@ namespace Example
             view.View.Header_RTF_Center = "&[Project Title]";
             view.View.Header_RTF_Right = "&[View]";
             view.View.Footer_RTF_Center = "Page &[Page] of &[Pages]";
+            view.View.Legend_RTF_Left = "Project: &[Project Title]\nDate: &[Date]";
             view.PageSettings = new AdvancedPrintSettings(SettingType.View, view.View.ScreenType, view.View);
             IPrintable printable = (IPrintable)view;
             if (!printable.HasDataToPrint)

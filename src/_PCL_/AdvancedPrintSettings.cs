@@ -454,6 +454,7 @@ namespace AlveTra
             {
                 if (IsHeader)
                 {
+                    if (Hdr_Image == null) Hdr_Image = new Bitmap(_width, _height);
                     if (Hdr_Image != null)
                     {
                         if (Hdr_Graphics == null) Hdr_Graphics = AlveTra.PseudoDrawing.Measurement.Graphics.FromImage(Hdr_Image);
@@ -462,6 +463,7 @@ namespace AlveTra
                 }
                 else
                 {
+                    if (Ftr_Image == null) Ftr_Image = new Bitmap(_width, _height);
                     if (Ftr_Image != null)
                     {
                         if (Ftr_Graphics == null) Ftr_Graphics = AlveTra.PseudoDrawing.Measurement.Graphics.FromImage(Ftr_Image);
@@ -505,7 +507,11 @@ namespace AlveTra
         private int FormatRangeOnGraphics(Graphics g, RichTextBox _txt, int _width, int _height, int _textHeight, bool MeasureOnly)
         {
             int Res = 0;
-            Bitmap bmp = new Bitmap(_width, _height);
+            StringFormat format = new StringFormat();
+            format.Alignment = _txt == txtTempCenter ? StringAlignment.Center : _txt == txtTempRight ? StringAlignment.Far : StringAlignment.Near;
+            Res = Math.Min(_height, (int)Math.Ceiling(g.MeasureString(_txt.Text, PrintLegendFont, _width, format).Height));
+            if (!MeasureOnly)
+                g.DrawString(_txt.Text, PrintLegendFont, Brushes.Black, new RectangleF(0, 0, _width, _height), format);
             return Res;
         }
         private void UpdateFields(RichTextBox _txt, MPPFile file)
@@ -798,6 +804,7 @@ namespace AlveTra
             UpdateFields(txtTempCenter, file);
             UpdateFields(txtTempRight, file);
 
+            if (g == null) g = Lgd_Graphics = AlveTra.PseudoDrawing.Measurement.Graphics.FromImage(Lgd_Image = new Bitmap(_width, _height));
             if (g == null) return;
 
             if (_left == "" && _center == "" && _right == "") return;
@@ -876,6 +883,8 @@ namespace AlveTra
             e.Graphics.SetClip(e.PageBounds);
             Current_Page = FirstPageNumber + index;
             Total_Pages = doc.NumberOfPages;
+            DrawHF(null, mFile, ViewData.Header_RTF_Left, ViewData.Header_RTF_Center, ViewData.Header_RTF_Right, (int)e.MarginBounds.Width, HeaderHeight, true);
+            DrawHF(null, mFile, ViewData.Footer_RTF_Left, ViewData.Footer_RTF_Center, ViewData.Footer_RTF_Right, (int)e.MarginBounds.Width, FooterHeight, false);
 
             if (Borders == BordersType.AllPages)
                 e.Graphics.DrawRectangle(Pens.Silver, e.MarginBounds);

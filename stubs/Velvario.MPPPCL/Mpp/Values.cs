@@ -106,6 +106,12 @@ namespace Velvario.MPPPCL.Mpp
         {
             return Date == DateTime.MinValue ? "NA" : MPPDatePattern.Format(Date, pattern);
         }
+
+        /// <summary>The date in the default date pattern, as "Mon 1/8/24".</summary>
+        public override string ToString()
+        {
+            return ToString(new OptionsViewDate().Default);
+        }
     }
 
     /// <summary>Work, held in milliseconds.</summary>

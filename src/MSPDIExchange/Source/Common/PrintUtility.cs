@@ -205,7 +205,7 @@ namespace AlveTra
                 float ScaleFactor = ((float)printSettings.FitToZoom.Y) / 100;
                 if (LegendWidth > 0)
                 {
-
+                    printSettings.DrawLegend(null, view.mFile, view.Legend_RTF_Left, view.Legend_RTF_Center, view.Legend_RTF_Right, LegendWidth, (int)rect.Height);
                     if (printSettings.Lgd_Image != null)
                     {
                         g.DrawImage(printSettings.Lgd_Image, new RectangleF(rect.Left, rect.Top, LegendWidth, (Global.Platform == Global.PlatformID.WindowsPhone) && (LegendWidth < rect.Height) ? LegendWidth : rect.Height));
@@ -254,6 +254,7 @@ namespace AlveTra
                 g.DrawRectangle(PseudoDrawing.Pens.Black, rect);
                 AdvancedPrintSettings printSettings = (AdvancedPrintSettings)view.AdvancedPrintSettings;
                 printSettings.MeasureTextHeight(view);
+                printSettings.DrawLegend(null, view.mFile, view.Legend_RTF_Left, view.Legend_RTF_Center, view.Legend_RTF_Right, (int)rect.Width, (int)rect.Height);
                 if (printSettings.Lgd_Image != null)
                 {
                     g.DrawImage(printSettings.Lgd_Image, new Rectangle(rect.Left, rect.Top + 1, rect.Width, rect.Height));
