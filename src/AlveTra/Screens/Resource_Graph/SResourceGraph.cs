@@ -1002,10 +1002,12 @@ namespace Velvario.HPV_Solo.Screens.Resource_Graph
         #region IPrintable implementation
         void IPrintable.PrintStart(RectangleF UsefullPageSize)
         {
+            PrintStart(new Rectangle(UsefullPageSize.X, UsefullPageSize.Y, UsefullPageSize.Width, UsefullPageSize.Height));
         }
 
         void IPrintable.PrintEnd()
         {
+            PrintEnd();
         }
         #endregion
     }

@@ -609,6 +609,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Sheet
                 if (_GridTimescaleViewsPrintComputations == null)
                 {
                     Point adjustTo = new Point();
+                    this.PageSettings.PrintLegend = LegendType.None; // a sheet prints no legend: no page for it
                     MPPFile mFile = this.gridControl.mFile;
                     DateTime projectStrat = (mFile.PageSetupTimescaleType == PageSetupTimescaleType.Entire) ? mFile.EarliestStart : mFile.PageSetupTimescaleDateRangeStart;
                     DateTime projectFinish = (mFile.PageSetupTimescaleType == PageSetupTimescaleType.Entire) ? mFile.ProjectHeader.FinishDate : mFile.PageSetupTimescaleDateRangeFinish;

@@ -413,7 +413,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
             DateTime    PrintingDate = PrintDate.AddDays(-1 * PrintDate.Day + 1);
             PrintingDate = calendarTable != null && calendarTable.MPPCalendar != null ? PrintingDate.AddDays(calendarTable.MPPCalendar.ShiftedDayOfWeek(PrintingDate) * -1) : PrintingDate.AddDays(-1 * (int)PrintingDate.DayOfWeek);
             DateTime    endDate = PrintDate.AddDays(-1 * PrintDate.Day);
-            endDate = endDate.AddMonths(1);
+            endDate = endDate.AddDays(1).AddMonths(1).AddDays(-1);
             DateTime    PrintingDateT = PrintingDate;
             PointF      DrawPos = new PointF(Start.X + 10 + 1,Start.Y + 22 + PageIndent + 1);
 
