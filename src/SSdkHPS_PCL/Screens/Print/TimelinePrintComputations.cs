@@ -73,7 +73,7 @@ namespace Velvario.HPV_Solo.Screens.Print
                  * For middle column: pageWidth
                  * For last column: PrintableTimelineWidth - (NoOfColumn-1)*pageWidth - extraRightPadding - FinishDateStringWidth - 5(extra for safeguard)
                  */
-                if (colIndex == 0)
+                if (colIndex == 0 && NumberOfColumns > 1)
                 {
                     info.ContainerWidth = PageSize.Width - TimelineScreen.extraLeftPadding
                                             - TimelineScreen.StartDateStringWidth - 5f;

@@ -93,6 +93,7 @@ namespace Velvario.MPPPCL.Mpp
             for (int i = 0; i < 14; i++)
                 network.BoxStyles.Add(new BoxStyleNetworkDiagram { Color = i == 0 || i == 13 ? 1 : 5 });
             ViewData timeline = Add(file, "Timeline", ScreenTypes.Timeline, ClassType.Task, entry);
+            timeline.Timescale.Show = 1; // one tier: the timeline's band
             timeline.BarStyles.Add(new BarStyleTimeline { Fill_Color = unchecked((int)0xFFD3E5FA), Percent_Fill_Color = unchecked((int)0xFF8CB6E8), Text_Color = unchecked((int)0xFF000000) });
             ViewData planner = Add(file, "Team Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resPlanner);
             // 0xAABBGGRR, as DrawShape.ScreenTeamPlanner.GetColor reads them

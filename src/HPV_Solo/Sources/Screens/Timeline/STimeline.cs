@@ -1228,6 +1228,7 @@ namespace Velvario.HPV_Solo.Sources.Screens.Timeline
             }
 
             mainPanel.mGantt.Print(g, startPoint, new AlveTra.PseudoDrawing.SizeF((float)mainPanel.Width, (float)(mainPanel.Height + timescalePanel.Height)), scrollShiftPoint, _startDate, -1);
+            g.Clip = new AlveTra.Rectangle(new AlveTra.PseudoDrawing.Point((int)originalStartPoint.X, (int)originalStartPoint.Y), new AlveTra.PseudoDrawing.Size((int)pageWidth - 1, (int)pageHeight)); // the last page's bounds end the timescale and bars, not the callouts and the Finish label
 
             //Draw Main Panel border. Without it, it was buggy for showing when a task in between panels
             g.DrawRectangle(borderPen, new Rectangle(startPoint.X, startPoint.Y + timescalePanel.Height, (float)mainPanel.Width, (float)mainPanel.Height));
@@ -1270,7 +1271,7 @@ namespace Velvario.HPV_Solo.Sources.Screens.Timeline
             using (var i = new AlveTra.PseudoDrawing.Bitmap(1, 1))
                 using(var g = AlveTra.PseudoDrawing.Measurement.Graphics)
             {
-                ;
+                OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, Width, Height))); // lays the timeline out as the screen does: sizes, timescale, rows
             }
             
         }
