@@ -14,10 +14,12 @@ namespace Example
 {
     /// <summary>
     /// Plays the host: builds a sample project, creates a view, fills it, paints it and writes a PNG.
-    /// Run as: dotnet run --project example -- &lt;view&gt; &lt;out.png&gt;
+    /// Run as: dotnet run --project example -- &lt;view&gt; &lt;out.png&gt;, or print &lt;view&gt; &lt;out.png&gt; to print the view's pages.
     /// </summary>
     public static partial class Program
     {
+        /// <summary>The views that are no printable view (IPrintable) of the project.</summary>
+        static readonly string[] NotPrinted = { "legend", "taskboard", "bubble" };
         static readonly string[] Views = { "legend", "tasksheet", "tasksheet-edit", "resourcesheet", "gantt", "gantt-zoom", "gantt-drag", "network", "calendar", "teamplanner", "teammembers", "taskusage", "resourceusage", "timeline", "taskboard", "bubble", "resourcegraph" };
 
         public static int Main(string[] args)
@@ -28,7 +30,7 @@ namespace Example
                 print = args[2];
                 args = new[] { args[1], null };
             }
-            if (args.Length < 2 || Array.IndexOf(Views, args[0]) < 0)
+            if (args.Length < 2 || Array.IndexOf(Views, args[0]) < 0 || (print != null && Array.IndexOf(NotPrinted, args[0]) >= 0))
             {
                 Console.WriteLine("usage: dotnet run --project example -- <view> <out.png>");
                 Console.WriteLine("       dotnet run --project example -- print <view> <out.png>");

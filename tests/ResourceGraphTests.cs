@@ -90,5 +90,11 @@ public class ResourceGraphTests
         IPrintable printable = view;
         Assert.Equal(1, printable.NumberOfPages);
         Assert.False(printable.IsPageBlank(0));
+        printable.PrintEnd();
+
+        // the next print job counts its pages anew: A now runs 60 days
+        Global.app.mFile.getTaskByID(1).SetField((int)kMPP_Field.Duration, "60d", true);
+        printable.PrintStart(PrintEngine.GetUsefulAreaOfThePage(printable.PageSettings));
+        Assert.True(printable.NumberOfPages > 1);
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using AlveTra;
+using SkiaSharp;
 using AlveTra.GridControl;
 using AlveTra.PseudoDrawing;
 using Velvario.HPV_Solo.Screens.Resource_Sheet;
@@ -75,5 +76,71 @@ public class SheetsTests
 
         Assert.Equal(new object[] { ann }, sheet.gridControl.TRows.Select(r => r.Tag));
         Assert.Equal("Ann", CellText(sheet.gridControl, ann, kMPP_Field.ResourceName));
+    }
+
+    /// <summary>
+    /// Prints a task sheet of n tasks as a host does, with the company at the header's left and the page at the footer's
+    /// centre: builds the view's print settings, starts the job on its page and prints each page that is not blank, then ends
+    /// the job. The pages printed, and the first one's ink in the header and footer bands (left and right ends, -1 if none).
+    /// </summary>
+    static int Print(int tasks, out int[] header, out int[] footer)
+    {
+        Global.lang = new Lang();
+        MPPFile file = new MPPFile();
+        for (int i = 0; i < tasks; i++)
+            file.AddTaskAtEnd().SetField((int)kMPP_Field.Name, "T" + i, true);
+        file.ProjectHeader.Company = "Velvet Works";
+        Tests.Host.Open(file);
+        STaskSheet sheet = new STaskSheet();
+        sheet.View = file.Views["Task Sheet"];
+        sheet.Fill(file, "Task Sheet");
+        sheet.View.Header_RTF_Left = "&[Company]";
+        sheet.View.Footer_RTF_Center = "Page &[Page] of &[Pages]";
+        sheet.PageSettings = new AdvancedPrintSettings(SettingType.View, sheet.View.ScreenType, sheet.View);
+        IPrintable printable = sheet;
+        RectangleF page = PrintEngine.GetUsefulAreaOfThePage(printable.PageSettings);
+        printable.PrintStart(page);
+        int printed = 0, bands = sheet.PageSettings.HeaderHeight;
+        header = footer = null;
+        for (int i = 0; i < printable.NumberOfPages; i++)
+        {
+            if (printable.IsPageBlank(i))
+                continue;
+            SKBitmap pixels = Tests.GraphicsTests.Render((int)(page.Right + page.Left), (int)(page.Bottom + page.Top), g =>
+            {
+                g.Clear(Color.White);
+                printable.PrintPage(new PrintPageEventArgs(g, page, new RectangleF(0, 0, page.Right + page.Left, page.Bottom + page.Top), printable.PageSettings, LegendType.None), i);
+            });
+            if (printed++ == 0)
+            {
+                header = Ink(pixels, page, (int)page.Top + 1, (int)page.Top + bands);
+                footer = Ink(pixels, page, (int)page.Bottom - bands + 1, (int)page.Bottom);
+            }
+        }
+        printable.PrintEnd();
+        return printed;
+    }
+
+    static int[] Ink(SKBitmap pixels, RectangleF page, int top, int bottom)
+    {
+        int[] ends = { -1, -1 };
+        for (int x = (int)page.Left + 1; x < page.Right - 1; x++)
+            for (int y = top; y < bottom; y++)
+                if (pixels.GetPixel(x, y).Red < 128)
+                {
+                    ends[0] = ends[0] < 0 ? x : ends[0];
+                    ends[1] = x;
+                }
+        return ends;
+    }
+
+    [Fact]
+    public void PrintingGivesPagesForTheRowsWithTheHeaderAndFooterTextOnEach()
+    {
+        Assert.Equal(1, Print(10, out int[] header, out int[] footer));
+        Assert.Equal(3, Print(70, out _, out _));
+        Assert.InRange(header[0], 60, 70);                      // "Velvet Works" at the left
+        Assert.InRange(header[1] - header[0], 40, 150);
+        Assert.InRange((footer[0] + footer[1]) / 2, 540, 560);  // "Page 1 of 1" centred on the page
     }
 }

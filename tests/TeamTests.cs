@@ -18,7 +18,7 @@ namespace Tests
         static readonly DateTime Monday = new DateTime(2024, 1, 8, 8, 0, 0);
 
         /// <summary>A (3d, Ann), then B (2d, Bob), and C (2d, nobody): each assigned task's bar lies in its resource's row
-        /// from its start, C's in the unassigned tasks' chart.</summary>
+        /// from its start, C's in the unassigned tasks' chart; a print's first page has the bars.</summary>
         [Fact]
         public void TeamPlannerDrawsEachResourcesBarsAndTheUnassignedTasks()
         {
@@ -68,6 +68,14 @@ namespace Tests
                     chart.Top + chart.panelTasks.Top + ra.DrawOffset.Y + ra.DrawHeight / 2);
                 Assert.Equal((uint)fill.ToArgb(), pixel);
             }
+
+            // printed as a host prints it, the first page holds the bars too
+            view.PageSettings = new AdvancedPrintSettings(SettingType.View, view.View.ScreenType, view.View);
+            IPrintable printable = view;
+            RectangleF page = PrintEngine.GetUsefulAreaOfThePage(printable.PageSettings);
+            printable.PrintStart(page);
+            SkiaSharp.SKBitmap printed = GraphicsTests.Render(1100, 850, g => printable.PrintPage(new PrintPageEventArgs(g, page, new RectangleF(0, 0, 1100, 850), printable.PageSettings, LegendType.None), 0));
+            Assert.Contains(new SkiaSharp.SKColor((uint)fill.ToArgb()), printed.Pixels);
         }
 
         /// <summary>Ann's two overlapping assignments in the team's schedule lie in two rows of bars: her grid row grows to hold
