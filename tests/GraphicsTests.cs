@@ -38,9 +38,15 @@ namespace Tests
                 g.Clear(Color.White);
                 draw(g);
             });
+            return Ink(pixels, new SKRectI(0, 0, pixels.Width, pixels.Height));
+        }
+
+        /// <summary>The bounds of what is not white in the area of the pixels (left above right if nothing is).</summary>
+        internal static SKRectI Ink(SKBitmap pixels, SKRectI area)
+        {
             SKRectI ink = new SKRectI(int.MaxValue, int.MaxValue, int.MinValue, int.MinValue);
-            for (int y = 0; y < pixels.Height; y++)
-                for (int x = 0; x < pixels.Width; x++)
+            for (int y = area.Top; y < area.Bottom; y++)
+                for (int x = area.Left; x < area.Right; x++)
                     if (pixels.GetPixel(x, y) != SKColors.White)
                         ink = new SKRectI(Math.Min(ink.Left, x), Math.Min(ink.Top, y), Math.Max(ink.Right, x + 1), Math.Max(ink.Bottom, y + 1));
             return ink;

@@ -81,9 +81,9 @@ public class SheetsTests
     /// <summary>
     /// Prints a task sheet of n tasks as a host does, with the company at the header's left and the page at the footer's
     /// centre: builds the view's print settings, starts the job on its page and prints each page that is not blank, then ends
-    /// the job. The pages printed, and the first one's ink in the header and footer bands (left and right ends, -1 if none).
+    /// the job. The pages printed, and the bounds of the first one's ink in the header and footer bands.
     /// </summary>
-    static int Print(int tasks, out int[] header, out int[] footer)
+    static int Print(int tasks, out SKRectI header, out SKRectI footer)
     {
         Global.lang = new Lang();
         MPPFile file = new MPPFile();
@@ -101,7 +101,7 @@ public class SheetsTests
         RectangleF page = PrintEngine.GetUsefulAreaOfThePage(printable.PageSettings);
         printable.PrintStart(page);
         int printed = 0, bands = sheet.PageSettings.HeaderHeight;
-        header = footer = null;
+        header = footer = SKRectI.Empty;
         for (int i = 0; i < printable.NumberOfPages; i++)
         {
             if (printable.IsPageBlank(i))
@@ -113,34 +113,21 @@ public class SheetsTests
             });
             if (printed++ == 0)
             {
-                header = Ink(pixels, page, (int)page.Top + 1, (int)page.Top + bands);
-                footer = Ink(pixels, page, (int)page.Bottom - bands + 1, (int)page.Bottom);
+                header = Tests.GraphicsTests.Ink(pixels, new SKRectI((int)page.Left + 2, (int)page.Top + 2, (int)page.Right - 2, (int)page.Top + bands - 2));
+                footer = Tests.GraphicsTests.Ink(pixels, new SKRectI((int)page.Left + 2, (int)page.Bottom - bands + 2, (int)page.Right - 2, (int)page.Bottom - 2));
             }
         }
         printable.PrintEnd();
         return printed;
     }
 
-    static int[] Ink(SKBitmap pixels, RectangleF page, int top, int bottom)
-    {
-        int[] ends = { -1, -1 };
-        for (int x = (int)page.Left + 1; x < page.Right - 1; x++)
-            for (int y = top; y < bottom; y++)
-                if (pixels.GetPixel(x, y).Red < 128)
-                {
-                    ends[0] = ends[0] < 0 ? x : ends[0];
-                    ends[1] = x;
-                }
-        return ends;
-    }
-
     [Fact]
     public void PrintingGivesPagesForTheRowsWithTheHeaderAndFooterTextOnEach()
     {
-        Assert.Equal(1, Print(10, out int[] header, out int[] footer));
+        Assert.Equal(1, Print(10, out SKRectI header, out SKRectI footer));
         Assert.Equal(3, Print(70, out _, out _));
-        Assert.InRange(header[0], 60, 70);                      // "Velvet Works" at the left
-        Assert.InRange(header[1] - header[0], 40, 150);
-        Assert.InRange((footer[0] + footer[1]) / 2, 540, 560);  // "Page 1 of 1" centred on the page
+        Assert.InRange(header.Left, 60, 70);    // "Velvet Works" at the left
+        Assert.InRange(header.Width, 40, 150);
+        Assert.InRange(footer.MidX, 540, 560);  // "Page 1 of 1" centred on the page
     }
 }

@@ -87,5 +87,28 @@ namespace Tests
             view.OnMouseUp(left);
             Assert.Equal(47, m.TimelineOffset.Value.Y - m.DrawOffset.Y);
         }
+
+        /// <summary>Printed as a host prints, before any paint: the print lays the timeline out as a paint does, so the Start
+        /// label prints left of the bars, the bars lie right under the timescale's one band and the Finish label right of them.</summary>
+        [Fact]
+        public void PrintingBeforeAnyPaintGivesTheTimelineWithItsStartAndFinishLabels()
+        {
+            STimeline view = View(out MPPFile file);
+            view.PageSettings = new AdvancedPrintSettings(SettingType.View, view.View.ScreenType, view.View);
+            IPrintable printable = view;
+            RectangleF page = PrintEngine.GetUsefulAreaOfThePage(printable.PageSettings);
+            printable.PrintStart(page);
+            Assert.Equal(1, printable.NumberOfPages);
+            SKBitmap pixels = GraphicsTests.Render(1100, 850, g =>
+            {
+                g.Clear(AlveTra.PseudoDrawing.Color.White);
+                printable.PrintPage(new PrintPageEventArgs(g, page, new RectangleF(0, 0, 1100, 850), printable.PageSettings, LegendType.None), 0);
+            });
+            float top = page.Top + view.PageSettings.HeaderHeight + 16, bars = page.Left + 1 + view.StartDateStringWidth + 5 + view.extraLeftPadding;
+            // "Start" and its date left of the bars, A's bar right under the band, "Finish" and its date right of the bars
+            Assert.True(GraphicsTests.Ink(pixels, new SKRectI((int)page.Left, (int)top + 4, (int)bars - 5, (int)top + 24)).Width > 40);
+            Assert.Equal(0xFF8CB6E8u, (uint)pixels.GetPixel((int)bars + 30, (int)top + 3));
+            Assert.True(GraphicsTests.Ink(pixels, SKRectI.Create((int)bars + view.projectWidth + 10, (int)top + 4, 60, 20)).Width > 40);
+        }
     }
 }
