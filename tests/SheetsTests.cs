@@ -1,5 +1,6 @@
 using System.Linq;
 using AlveTra;
+using SkiaSharp;
 using AlveTra.GridControl;
 using AlveTra.PseudoDrawing;
 using AlveTra.PseudoInteractions;
@@ -102,5 +103,58 @@ public class SheetsTests
         Assert.Equal("Anna", ann.Name);
         Assert.Equal("50%", CellText(grid, ann, kMPP_Field.MaxUnits));
         Global.HPPMode = false;
+    }
+
+    /// <summary>
+    /// Prints a task sheet of n tasks as a host does, with the company at the header's left and the page at the footer's
+    /// centre: builds the view's print settings, starts the job on its page and prints each page that is not blank, then ends
+    /// the job. The pages printed, and the bounds of the first one's ink in the header and footer bands.
+    /// </summary>
+    static int Print(int tasks, out SKRectI header, out SKRectI footer)
+    {
+        Global.lang = new Lang();
+        MPPFile file = new MPPFile();
+        for (int i = 0; i < tasks; i++)
+            file.AddTaskAtEnd().SetField((int)kMPP_Field.Name, "T" + i, true);
+        file.ProjectHeader.Company = "Velvet Works";
+        Tests.Host.Open(file);
+        STaskSheet sheet = new STaskSheet();
+        sheet.View = file.Views["Task Sheet"];
+        sheet.Fill(file, "Task Sheet");
+        sheet.View.Header_RTF_Left = "&[Company]";
+        sheet.View.Footer_RTF_Center = "Page &[Page] of &[Pages]";
+        sheet.PageSettings = new AdvancedPrintSettings(SettingType.View, sheet.View.ScreenType, sheet.View);
+        IPrintable printable = sheet;
+        RectangleF page = PrintEngine.GetUsefulAreaOfThePage(printable.PageSettings);
+        printable.PrintStart(page);
+        int printed = 0, bands = sheet.PageSettings.HeaderHeight;
+        header = footer = SKRectI.Empty;
+        for (int i = 0; i < printable.NumberOfPages; i++)
+        {
+            if (printable.IsPageBlank(i))
+                continue;
+            SKBitmap pixels = Tests.GraphicsTests.Render((int)(page.Right + page.Left), (int)(page.Bottom + page.Top), g =>
+            {
+                g.Clear(Color.White);
+                printable.PrintPage(new PrintPageEventArgs(g, page, new RectangleF(0, 0, page.Right + page.Left, page.Bottom + page.Top), printable.PageSettings, LegendType.None), i);
+            });
+            if (printed++ == 0)
+            {
+                header = Tests.GraphicsTests.Ink(pixels, new SKRectI((int)page.Left + 2, (int)page.Top + 2, (int)page.Right - 2, (int)page.Top + bands - 2));
+                footer = Tests.GraphicsTests.Ink(pixels, new SKRectI((int)page.Left + 2, (int)page.Bottom - bands + 2, (int)page.Right - 2, (int)page.Bottom - 2));
+            }
+        }
+        printable.PrintEnd();
+        return printed;
+    }
+
+    [Fact]
+    public void PrintingGivesPagesForTheRowsWithTheHeaderAndFooterTextOnEach()
+    {
+        Assert.Equal(1, Print(10, out SKRectI header, out SKRectI footer));
+        Assert.Equal(3, Print(70, out _, out _));
+        Assert.InRange(header.Left, 60, 70);    // "Velvet Works" at the left
+        Assert.InRange(header.Width, 40, 150);
+        Assert.InRange(footer.MidX, 540, 560);  // "Page 1 of 1" centred on the page
     }
 }

@@ -19,7 +19,8 @@ namespace Tests
 
         /// <summary>A (3d, Ann), then B (2d, Bob), and C (2d, nobody): each assigned task's bar lies in its resource's row
         /// from its start to the end of its last day (where B's starts), C's in the unassigned tasks' chart; the unassigned lane
-        /// of the grid names no resource. Bob's bar, pressed and dragged a day right as the host forwards the mouse, starts B a day later.</summary>
+        /// of the grid names no resource; a print's first page has the bars. Bob's bar, pressed and dragged a day right as the host
+        /// forwards the mouse, starts B a day later.</summary>
         [Fact]
         public void TeamPlannerDrawsEachResourcesBarsAndTheUnassignedTasks()
         {
@@ -72,6 +73,15 @@ namespace Tests
             }
             SkiaSharp.SKBitmap lane = GraphicsTests.Render(200, 80, g => view.gridControlUnassigned.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 200, 80))));
             Assert.DoesNotContain(lane.Pixels, p => p.Alpha > 0 && p.Red < 128);   // no text: cell 2 is the unscheduled tasks' lane
+
+
+            // printed as a host prints it, the first page holds the bars too
+            view.PageSettings = new AdvancedPrintSettings(SettingType.View, view.View.ScreenType, view.View);
+            IPrintable printable = view;
+            RectangleF page = PrintEngine.GetUsefulAreaOfThePage(printable.PageSettings);
+            printable.PrintStart(page);
+            SkiaSharp.SKBitmap printed = GraphicsTests.Render(1100, 850, g => printable.PrintPage(new PrintPageEventArgs(g, page, new RectangleF(0, 0, 1100, 850), printable.PageSettings, LegendType.None), 0));
+            Assert.Contains(new SkiaSharp.SKColor((uint)fill.ToArgb()), printed.Pixels);
 
             TeamPlannerControl upper = view.teamPlannerControl;
             upper.AddToolTip = (panel, text) => { };

@@ -93,6 +93,7 @@ namespace Velvario.MPPPCL.Mpp
             for (int i = 0; i < 14; i++)
                 network.BoxStyles.Add(new BoxStyleNetworkDiagram { Color = i == 0 || i == 13 ? 1 : 5 });
             ViewData timeline = Add(file, "Timeline", ScreenTypes.Timeline, ClassType.Task, entry);
+            timeline.Timescale.Show = 1; // one tier: the timeline's band
             timeline.BarStyles.Add(new BarStyleTimeline { Fill_Color = unchecked((int)0xFFD3E5FA), Percent_Fill_Color = unchecked((int)0xFF8CB6E8), Text_Color = unchecked((int)0xFF000000) });
             ViewData planner = Add(file, "Team Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resPlanner);
             // 0xAABBGGRR, as DrawShape.ScreenTeamPlanner.GetColor reads them
@@ -100,6 +101,8 @@ namespace Velvario.MPPPCL.Mpp
                 new[] { 6, unchecked((int)0xFF8ED1A9), unchecked((int)0xFF358254) }, new[] { 2, unchecked((int)0xFF794E1F), unchecked((int)0xFF794E1F) }, new[] { 4, unchecked((int)0xFFBFBFBF), unchecked((int)0xFF7F7F7F) } };
             foreach (int[] s in tp)
                 planner.BarStyles.Add(new BarStyleTeamPlanner { Bar_Type = s[0], Fill_Color = s[1], Border_Color = s[2] });
+            planner.GLayout.LinkType = LinkTypeEnum.NONE; // a team planner shows neither links nor progress lines
+            planner.ProgressLines = null;
             // the team members' assignments in all the team's projects; the app knows it by this Guid (AlveTra.Utils.TeamMembersPlannerGuid)
             Add(file, "Team Members Planner", ScreenTypes.TeamPlanner, ClassType.Resource, resPlanner).Guid = new Guid("5b1c0a7e-3d2f-4e8a-9c61-7f04d2b8e913");
             Add(file, "Task Board", ScreenTypes.TaskBoard, ClassType.Task, entry);
