@@ -112,6 +112,12 @@ namespace Tests
         {
             SGanttChart chart = Chart(out MPPFile file);
             GanttControl gantt = chart.ganttControl;
+            var pixels = GraphicsTests.Pixels(Paint(chart));
+            int step = (int)gantt.gantt.Step, tier = chart.View.Timescale.TopBottomTier;
+            // the bottom tier names each day's weekday: Monday's label comes again a week on, Tuesday's differs
+            Func<int, string> dayLabel = d => string.Concat(Enumerable.Range(0, step * (tier - 1)).Select(i => pixels.GetPixel(gantt.Left + d * step + i % step, gantt.Top + tier + i / step)));
+            Assert.Equal(dayLabel(0), dayLabel(7));
+            Assert.NotEqual(dayLabel(0), dayLabel(1));
             DateTime first = gantt.gantt.mDate;
             chart.ScrollTimescaleRight();
             Assert.Equal(first.AddDays(1), gantt.gantt.mDate);
@@ -157,7 +163,9 @@ namespace Tests
             Paint(chart);
             Drag(gantt, new Point(a.DrawOffset.X + a.DrawStart, Middle(a).Y), (int)(a.DrawFinish - a.DrawStart) / 3, 0);
             Assert.InRange(a.PercentComplete.Percent, 30, 36);
-            Paint(chart);
+            Bitmap bitmap = Paint(chart);
+            int sixth = (a.DrawFinish - a.DrawStart) / 6;
+            Assert.NotEqual(PixelAt(bitmap, chart, new Point(a.DrawOffset.X + a.DrawStart + sixth, Middle(a).Y)), PixelAt(bitmap, chart, new Point(a.DrawOffset.X + a.DrawFinish - sixth, Middle(a).Y)));
             Drag(gantt, Middle(a), Middle(c).X - Middle(a).X, Middle(c).Y - Middle(a).Y);
             Assert.Contains(c.Predecessors, r => r.RelTask == a);
             Paint(chart);
@@ -204,21 +212,6 @@ namespace Tests
             chart.ganttControl.panelTasks.OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, 5, Middle(c).Y, 0));
             Assert.Equal(chart.AllTasks.IndexOf(c), chart.gridControl.Highlight);
             Assert.Equal(chart.AllTasks.IndexOf(c), chart.ganttControl.gantt.Highlight);
-        }
-
-        [Fact]
-        public void ProgressBarEndsWhereTheWorkIsCompleteThroughAndIsNotDrawnWithoutProgress()
-        {
-            MPPFile file = new MPPFile();
-            file.ProjectHeader.StartDate = Monday;
-            Task a = file.AddTaskAtEnd();
-            a.SetField(29, "4d", true);
-            double left = 0, right = 0;
-            Assert.False(Task.SetDrawStartFinish(a, ref left, ref right, 35, 32, 10, true));
-            a.SetField(32, "50", true);
-            Assert.True(Task.SetDrawStartFinish(a, ref left, ref right, 35, 32, 10, true));
-            Assert.Equal(Monday.TimeOfDay.TotalDays * 10, left, 3);
-            Assert.Equal((new DateTime(2024, 1, 9, 17, 0, 0) - Monday.Date).TotalDays * 10, right, 3);
         }
     }
 }

@@ -122,6 +122,11 @@ public class GridTests
         Type(Cell(4, kMPP_Field.Predecessors), "4");
         Assert.Equal("3", T(4).GetTaskFieldText((int)kMPP_Field.Predecessors, 255, file.Lang));
         Assert.Equal("A task cannot be its own predecessor (task 4).", message);
+        Type(Cell(2, kMPP_Field.Predecessors), "4");
+        Assert.Equal("The link to task 4 would make a loop of links (a circular relationship).", message);
+        Type(Cell(4, kMPP_Field.Predecessors), "2SS+1d");
+        Assert.Equal("2SS+1d", Cell(4, kMPP_Field.Predecessors).Text);
+        Assert.Equal("Tue 1/9/24", Cell(4, kMPP_Field.Start).Text);
     }
 
     [Fact]

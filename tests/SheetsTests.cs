@@ -75,5 +75,6 @@ public class SheetsTests
 
         Assert.Equal(new object[] { ann }, sheet.gridControl.TRows.Select(r => r.Tag));
         Assert.Equal("Ann", CellText(sheet.gridControl, ann, kMPP_Field.ResourceName));
+        Assert.Equal("100%", CellText(sheet.gridControl, ann, kMPP_Field.MaxUnits));
     }
 }
