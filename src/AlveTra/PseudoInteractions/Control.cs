@@ -19,17 +19,11 @@ namespace AlveTra.PseudoInteractions
         /// <summary>Called when the control takes the focus</summary>
         public Action OnFocus;
 
-        public event EventHandler<PaintEventArgs> Paint;
         public event EventHandler Resize;
-        public event EventHandler Click;
         public event EventHandler DoubleClick;
         public event EventHandler<MouseEventArgs> MouseDown;
         public event EventHandler<MouseEventArgs> MouseMove;
         public event EventHandler<MouseEventArgs> MouseUp;
-        public event EventHandler<MouseEventArgs> MouseWheel;
-        public event KeyEventHandler KeyDown;
-        public event KeyEventHandler KeyUp;
-        public event EventHandler<KeyPressEventArgs> KeyPress;
 
         /// <summary>The mouse buttons held down, set by the host</summary>
         public static MouseButtons MouseButtons { get; set; }
@@ -178,17 +172,11 @@ namespace AlveTra.PseudoInteractions
 
         public virtual void OnPaint(PaintEventArgs e)
         {
-            Paint?.Invoke(this, e);
         }
 
         public virtual void OnResize(EventArgs e)
         {
             Resize?.Invoke(this, e);
-        }
-
-        public virtual void OnClick(EventArgs e)
-        {
-            Click?.Invoke(this, e);
         }
 
         public virtual void OnDoubleClick(EventArgs e)
@@ -209,26 +197,6 @@ namespace AlveTra.PseudoInteractions
         public virtual void OnMouseUp(MouseEventArgs e)
         {
             MouseUp?.Invoke(this, e);
-        }
-
-        public virtual void OnMouseWheel(MouseEventArgs e)
-        {
-            MouseWheel?.Invoke(this, e);
-        }
-
-        public virtual void OnKeyDown(KeyEventArgs e)
-        {
-            KeyDown?.Invoke(this, e);
-        }
-
-        public virtual void OnKeyUp(KeyEventArgs e)
-        {
-            KeyUp?.Invoke(this, e);
-        }
-
-        public virtual void OnKeyPress(KeyPressEventArgs e)
-        {
-            KeyPress?.Invoke(this, e);
         }
     }
 }
