@@ -87,6 +87,7 @@ public class SheetsTests
 
         Assert.Equal(new object[] { ann }, grid.TRows.Select(r => r.Tag));
         Assert.Equal("Ann", CellText(grid, ann, kMPP_Field.ResourceName));
+        Assert.Equal("100%", CellText(grid, ann, kMPP_Field.MaxUnits));
 
         // a click selects the cell, a second opens the host's box, Enter stores its text; "lots" is no max units
         foreach (string[] edit in new[] { new[] { "1", "Anna" }, new[] { "4", "50%" }, new[] { "4", "lots" } })
