@@ -127,7 +127,8 @@ namespace Velvario.HPV_Solo.Sources.Screens.Timeline
             if (AllTasks.Count != 0)
             {
                 // places the milestones (their DrawStart and DrawOffset) for this paint before their callouts are laid out
-                milestonesPanel.mGantt.Draw(AlveTra.PseudoDrawing.Measurement.Graphics.FromImage(new Bitmap(1, 1)), milestonesPanel.mGantt.panelTasks.Height);
+                using (Graphics measure = Measurement.Graphics)
+                    milestonesPanel.mGantt.Draw(measure, milestonesPanel.mGantt.panelTasks.Height);
             }
 
             if (shouldRecalculateSizes || isResizing)
