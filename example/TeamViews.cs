@@ -83,7 +83,7 @@ namespace Example
                 DateTime start = new DateTime(2024, 1, int.Parse(row[2]), 8, 0, 0);
                 team.TeamCalendar.Assignments.Add(new AssignmentInfo { Id = row[0], TeamTaskId = row[0], Email = row[1] + "@team.example", StartDate = start, FinishDate = start.AddDays(int.Parse(row[3]) - 1).Date.AddHours(17) });
             }
-            team.TeamCalendar.Holidays.Add(new UPSClient_PCL.Models.TemplateOptions.Holiday { Name = "Day off", Email = "bob@team.example", StartDate = new DateTime(2024, 1, 12), EndDate = new DateTime(2024, 1, 12) });
+            team.TeamCalendar.Holidays.Add(new UPSClient_PCL.Models.TemplateOptions.Holiday { Name = "Day off", Email = "ann@team.example", StartDate = new DateTime(2024, 1, 12), EndDate = new DateTime(2024, 1, 12) });
             TeamWorkSchedule.Instance = team;
             Global.app = new Global.App(file);
             TColumn.ColumnImages = ColumnImages();
