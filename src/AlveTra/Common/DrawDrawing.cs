@@ -122,7 +122,7 @@ namespace AlveTra.Common
                         case 0:
                             //TopRight
                             coords[0].X = TopLeftOffset.X;
-                            coords[0].Y = TopLeftOffset.Y - (int)drawing.SizeHeight;
+                            coords[0].Y = TopLeftOffset.Y - (int)(drawing.SizeHeight * Zoom.Y / 100.0);
                             g.FillPie(brush, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 90, 90);
                             if (drawing.Line_Line > 0)
                                 g.DrawArc(pen, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 90, 90);
@@ -139,7 +139,7 @@ namespace AlveTra.Common
 
                         case 2:
                             //BottomLeft
-                            coords[0].X = TopLeftOffset.X - (int)drawing.SizeWidth;
+                            coords[0].X = TopLeftOffset.X - (int)(drawing.SizeWidth * Zoom.X / 100.0);
                             coords[0].Y = TopLeftOffset.Y;
                             g.FillPie(brush, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 270, 90);
                             if (drawing.Line_Line > 0)
@@ -148,8 +148,8 @@ namespace AlveTra.Common
 
                         case 3:
                             //TopLeft
-                            coords[0].X = TopLeftOffset.X - (int)drawing.SizeWidth;
-                            coords[0].Y = TopLeftOffset.Y - (int)drawing.SizeHeight;
+                            coords[0].X = TopLeftOffset.X - (int)(drawing.SizeWidth * Zoom.X / 100.0);
+                            coords[0].Y = TopLeftOffset.Y - (int)(drawing.SizeHeight * Zoom.Y / 100.0);
                             g.FillPie(brush, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 0, 90);
                             if (drawing.Line_Line > 0)
                                 g.DrawArc(pen, new AlveTra.RectangleF(coords[0].X, coords[0].Y, coords[1].X, coords[1].Y), 0, 90);
