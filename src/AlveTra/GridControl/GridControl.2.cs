@@ -43,6 +43,8 @@ namespace AlveTra.GridControl
                         if (tasks.Contains(mFile.ProjectTask) || mFile.ProjectTask == null)
                         {
                             ShowMessageBox?.Invoke(mFile.Lang.ValueForKeyNewLine("kIndentOutdent_ProjectSummary_Error"), Global.ProductName);
+                            RestoreSelection();
+                            m_IsInIndentOutdent = false;
                             return;
                         }
                     }
@@ -57,15 +59,25 @@ namespace AlveTra.GridControl
             else
             {
                 if (FocusedCell == null)
+                {
+                    RestoreSelection();
+                    m_IsInIndentOutdent = false;
                     return;
+                }
                 var t = (Task)FocusedCell.PRow.Tag;
                 if (t == null)
+                {
+                    RestoreSelection();
+                    m_IsInIndentOutdent = false;
                     return;
+                }
                 if (mFile.ProjectHeader.ShowProjectSummaryTask)
                 {
                     if (t == mFile.ProjectTask || mFile.ProjectTask == null)
                     {
                         ShowMessageBox?.Invoke(mFile.Lang.ValueForKeyNewLine("kIndentOutdent_ProjectSummary_Error"), Global.ProductName);
+                        RestoreSelection();
+                        m_IsInIndentOutdent = false;
                         return;
                     }
                 }
@@ -855,7 +867,7 @@ namespace AlveTra.GridControl
                 if (Global.app.mFile.AutoFilterActive)
                 {
                     c.RightButton.FieldType = c.FieldType;
-                    FocusedCell.PColumn.RightButton.Dispose();
+                    c.RightButton.Dispose();
                 }
                 AutoFilter aut = Global.app.upperView.View.AutoFilter;
 
@@ -1097,7 +1109,7 @@ namespace AlveTra.GridControl
 
             foreach (var tr in TRows)
             {
-                if (currentVisible == vi)
+                if (tr.Visible && currentVisible == vi)
                     return index;
 
                 if (tr.Visible)
