@@ -86,6 +86,7 @@ namespace AlveTra.GridControl
 					if (keepOldCellGroup)
 					{
 						cell.OldCellGroup.Add(cell);
+						_selectedCells.Remove(cell);
 					}
 				}
 			}
