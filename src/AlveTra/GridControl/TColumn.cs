@@ -418,7 +418,7 @@ namespace AlveTra.GridControl
 									mFont = new Font(mFont.Name, mFont.Size - 2, mFont.Style);
 								}
 							}
-							if (Global.app.activeView.View != null)
+							if (Global.app.upperView.View != null)
 							{
 								var columnAutoFilter = Global.app.upperView.View.AutoFilter.Columns[FieldType] as ColumnAutoFilter;
 								if (columnAutoFilter != null &&
@@ -508,6 +508,7 @@ namespace AlveTra.GridControl
 				if(RightButton != null)
 				{
 					RightButton.Dispose();
+					RightButton = null;
 				}
 			}
 		}
@@ -524,7 +525,7 @@ namespace AlveTra.GridControl
 			this.Cells.Clear();
 			if (imageList != null)
 			{
-				imageList.Dispose();
+				imageList = null;
 			}
 			if (mFont != null)
 			{
