@@ -44,7 +44,7 @@ namespace AlveTra
             float y = e.MarginBounds.Top, lineHeight = e.Graphics.MeasureString("Xg", font).Height;
             foreach (string line in lines)
             {
-                string[] parts = line.Split('\t');
+                string[] parts = line.Split(new[] { '\t' }, 2);
                 e.Graphics.DrawString(parts[0], font, Brushes.Black, e.MarginBounds.Left, y);
                 e.Graphics.DrawString(parts[1], font, Brushes.Black, e.MarginBounds.Left + 40 * zoom.X / 100f, y);
                 y += lineHeight;
