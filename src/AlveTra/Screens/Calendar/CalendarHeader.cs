@@ -45,7 +45,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
 
             for (int i = 0; i < 7; i++)
             {
-                columns[i] = Columns[i];
+                columns[i] = Columns[i + 1];
             }
             SetLanguage(false);
         }
@@ -159,7 +159,8 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                 for (int i = 1; i < Columns.Count; i++)
                     Columns[i].TextAlign = StringAlignment.Center;
 
-                Columns.RemoveAt(0);
+                if (Columns[0].Tag < 0)
+                    Columns.RemoveAt(0);
             }
 
             Width = ColumnWidth * Columns.Count;
@@ -234,7 +235,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
             Height = Size.Height;
             ColumnWidth = Width / 7;
 
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < 7 && i < Columns.Count; i++)
             {
                 AlveTra.Rectangle rect = new AlveTra.Rectangle(i * ColumnWidth, 1, ColumnWidth, Height);
 
