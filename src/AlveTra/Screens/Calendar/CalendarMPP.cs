@@ -534,7 +534,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
 		{
 			SolidBrush highlightBackColor;
 						
-			if(Global.app.upperView.View.BarStyles!=null && Global.app.upperView.View.BarStyles.Count>0)
+			if(Global.app.upperView.View.BarStyles!=null && Global.app.upperView.View.BarStyles.Count>5)
 			{
 				highlightBackColor = new SolidBrush(ScreenGantt.GetColor(((BarStyleCalendar)Global.app.upperView.View.BarStyles[5]).Color));
 			}
