@@ -1852,6 +1852,10 @@ namespace AlveTra.Screens
                 foreach (TRow row in all)
                 {
                     object toPreserveTag = row.Tag;
+                    if (row.Tag2 != null && useTag2)
+                    {
+                        toPreserveTag = row.Tag2;
+                    }
 
                     string text = String.Empty;
                     if (toPreserveTag is Task)
