@@ -1062,7 +1062,10 @@ namespace Velvario.HPV_Solo.Screens.Task_Usage
                     vScrollBarTaskUsage.Value = Math.Max(vScrollBarTaskUsage.Minimum, index - 1);
                     mppTree.Invalidate(true);
                 }
-                index++;
+                if (row.Visible)
+                {
+                    index++;
+                }
             }
         }
 
