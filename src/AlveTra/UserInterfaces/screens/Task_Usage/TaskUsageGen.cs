@@ -716,7 +716,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Usage
                     if (TUInfoCol[i].levelCollapsed > 1)
                     {
                         c--;
-                        TUInfoCol[i].isVisible = true;
+                        TUInfoCol[i].isVisible = false;
                     }
                     else
                     {
@@ -947,8 +947,8 @@ namespace Velvario.HPV_Solo.Screens.Task_Usage
             Cache = new TUCachedColumns(mFile, Screen);
 
             panelHeader.Height = mTimescale.Height;
+            panelUsage.Height = panelUsage.Height + panelUsage.Top - mTimescale.Height;
             panelUsage.Top = mTimescale.Height;
-            panelUsage.Height = panelUsage.Height - mTimescale.Height;
 
             panelHeader.Invalidate(true);
             panelUsage.Invalidate(true);
