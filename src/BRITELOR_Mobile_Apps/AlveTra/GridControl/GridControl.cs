@@ -962,6 +962,7 @@ namespace AlveTra.GridControl
                     if (!list.Contains(rowIndex))
                     {
                         list.Add(rowIndex);
+                        visList.Add(rowIndex);
                     }
                 }
 
