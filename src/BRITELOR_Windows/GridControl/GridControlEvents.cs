@@ -488,7 +488,7 @@ namespace AlveTra.GridControl
                                 else
                                 {
                                     rowNum = GetEmptyRowAt(e.Y);
-                                    if (!TRowsEmpty[rowNum].Selected)
+                                    if (rowNum != -1 && !TRowsEmpty[rowNum].Selected)
                                     {
                                         SelectRow(TRowsEmpty[rowNum], true);
                                     }
@@ -513,7 +513,7 @@ namespace AlveTra.GridControl
                                 {
                                     rowNum = GetEmptyRowAt(e.Y);
                                     int colNum = GetColumnAt(e.X);
-                                    if (colNum != -1)
+                                    if (rowNum != -1 && colNum != -1)
                                     {
                                         Highlight = -1;
                                         if (!TRowsEmpty[rowNum].Cells[colNum].Selected)
@@ -1025,10 +1025,10 @@ namespace AlveTra.GridControl
             {
                 if ((TRows.Count > 0))
                 {
-                    keyData &= ~Keys.Control;
+                    Keys ctrlKeyData = keyData & ~Keys.Control;
                     TCell newCell = null;
 
-                    switch (keyData)
+                    switch (ctrlKeyData)
                     {
                         case Keys.End:
                             if ((FocusedCell != null))
