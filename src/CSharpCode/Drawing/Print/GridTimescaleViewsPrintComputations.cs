@@ -107,13 +107,13 @@ namespace AlveTra
 			{
 				float htgf=HeightToFill;
 				ArrayList visibleRows=new ArrayList();
-				while(htgf<PageSize.Height && j<GridControl.TRows.Count)
+				while((htgf<PageSize.Height || visibleRows.Count==0) && j<GridControl.TRows.Count)
 				{
 					TRow row=GridControl.TRows[j];
 					if(row.Visible)
 					{
 						float newHeight=row.Height*Zoom.Y/100.0f;
-						if(htgf + newHeight > PageSize.Height)
+						if(htgf + newHeight > PageSize.Height && visibleRows.Count > 0)
 							break;
 						htgf+=newHeight;
 						visibleRows.Add(j);
@@ -271,7 +271,7 @@ namespace AlveTra
                     
                     PageInfoGridTimescale pageGInTimescale = new PageInfoGridTimescale();
                     pageGInTimescale.PageIndex = this.PagesInfo.Count;
-                    pageGInTimescale.ColumnIndex = pageGInTimescale.PageIndex % NumberOfColumns;
+                    pageGInTimescale.ColumnIndex = NumberOfColumns == 0 ? 0 : pageGInTimescale.PageIndex % NumberOfColumns;
                     pageGInTimescale.Zoom = Zoom;
                     pageGInTimescale.IncludesLegend = true;
                     PagesInfo.Add(pageGInTimescale);
@@ -281,7 +281,7 @@ namespace AlveTra
                     PageInfoGridTimescale pageGInTimescale2 = new PageInfoGridTimescale();
                     
                     pageGInTimescale2.PageIndex = this.PagesInfo.Count;
-                    pageGInTimescale2.ColumnIndex = pageGInTimescale2.PageIndex % NumberOfColumns;
+                    pageGInTimescale2.ColumnIndex = NumberOfColumns == 0 ? 0 : pageGInTimescale2.PageIndex % NumberOfColumns;
                     pageGInTimescale2.Zoom = Zoom;
                     pageGInTimescale2.IncludesLegend = true;
                     PagesInfo.Add(pageGInTimescale2);
@@ -466,7 +466,7 @@ namespace AlveTra
                     return GetFineTunnedYZoom(newZoom, biggestZoom, fitToHeigt, gridControl, pageSize);
                 if (i > fitToHeigt)
                     return SearchBestY(lowestZoom, newZoom, fitToHeigt, gridControl, pageSize);
-                return SearchBestY(newZoom, biggestZoom, fitToHeigt, gridControl, pageSize);
+                return newZoom == lowestZoom ? lowestZoom : SearchBestY(newZoom, biggestZoom, fitToHeigt, gridControl, pageSize);
             }
             return 10;
         }
