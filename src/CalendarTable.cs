@@ -179,6 +179,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                 SelectedDay = DateTime.MinValue;
             }
 
+            if (MPPCalendar != null)
             foreach (Task task in Global.app.activeView.View.AllTasks)
             {
                 if (task.ID == MPPCalendar.mSelectedID)
@@ -190,9 +191,9 @@ namespace Velvario.HPV_Solo.Screens.Calendar
 
             Refresh();
 
-            ((ScreenControl)Parent).RaiseSelectionChanged((ScreenControl)Parent, MPPCalendar.selectedTask);
+            ((ScreenControl)Parent).RaiseSelectionChanged((ScreenControl)Parent, MPPCalendar?.selectedTask);
 
-            if (Global.HPPMode && MPPCalendar.SelectedTask != null && !MPPCalendar.SelectedTask.IsFixed)
+            if (Global.HPPMode && MPPCalendar?.SelectedTask != null && !MPPCalendar.SelectedTask.IsFixed)
             {
                 if (!CanResize)
                 {
