@@ -49,6 +49,10 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                         Name = m_Cal_24Hours;
                     }
                     calendars.Add(Name + ((_cal.UniqueID == ProjectCalendar) ? " (" + m_ProjCal + ")" : ""));
+                    if (_cal.UniqueID == CurrentCalendar)
+                    {
+                        SelectedCalendar = pos;
+                    }
                     pos++;
                 }
             }
