@@ -308,7 +308,7 @@ namespace AlveTra
                 {
                     return Task.Run(() =>
                     {
-                        if ((DateTime.Now - _timeStampLastRequest).TotalSeconds >= 10)
+                        if ((DateTime.Now - _timeStampLastRequest).TotalSeconds >= SecondsForInactivity)
                         {
                             _timerCheckTimeStamp.Stop();
                             ShowDialogForAutoCloseSession();
