@@ -350,7 +350,7 @@ namespace AlveTra.GridControl
                     mImage.Dispose();
                 Images.Clear();
             }
-            if (mFont != null)
+            if (mFont != null && mFont != FontArial)
                 mFont.Dispose();
         }
 
@@ -883,7 +883,7 @@ namespace AlveTra.GridControl
         /// </summary>
         public void EnlargeTheRowToFitLargeFonts(bool InvalidateScreenControl)
         {
-            if (PRow.ParentGrid.ScreenControlParent.CanResizeRowsInGrid && string.IsNullOrEmpty(Text) == false)
+            if (PRow.ParentGrid.ScreenControlParent != null && PRow.ParentGrid.ScreenControlParent.CanResizeRowsInGrid && string.IsNullOrEmpty(Text) == false)
             {
                 int cellWidth = Width - ((UseIndent) ? Indent : 0) - 2 - 1;
                 int rowHeight = m_CellHeightHelper.GetCellHeight(PColumn.FieldType, Text, mFont, cellWidth > 0 ? cellWidth : 0, PColumn.ContentWrapping);
@@ -2090,8 +2090,8 @@ namespace AlveTra.GridControl
                     {
                         var resource = (Resource)cellTag;
 
-                        Text = PRow.GetText(PColumn.FieldType, PColumn.Fixed);
                         bool endEdit = resource.SetField(PColumn.FieldType, newText);
+                        Text = PRow.GetText(PColumn.FieldType, PColumn.Fixed);
                         Global.app.changesWereMade = endEdit;
                         if (PColumn.FieldType == (int)kMPP_Field.ResourceName & endEdit && Global.UPSGetTeamMembers != null)
                         {
