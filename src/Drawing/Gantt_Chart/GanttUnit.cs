@@ -106,6 +106,7 @@ namespace AlveTra.Gantt_Chart
           else
             //Need to subtract back an entire week
             newDate = mDate.AddDays(mWeekStartDay - Convert.ToInt32(newDate.DayOfWeek) - 7);
+          newDate = new DateTime(newDate.Year, newDate.Month, newDate.Day, 0, 0, 0);
           break;
 
         case UnitsTypes.TenDays:
