@@ -966,15 +966,16 @@ namespace AlveTra.GridControl
         private int GetEmptyRowStart(int index)
         {
             int current = GetRowStart(TRows.Count - 1);
-            if (TRows.Count > 0)
+            if (TRows.Count > 0 && vScrollBar_Value < TRows.Count)
             {
                 TRow r = TRows[TRows.Count - 1];
                 if (r.Visible)
                     current += r.Height;
             }
-            if (index > vScrollBar_Value)
+            int start = Math.Max(0, vScrollBar_Value - TRows.Count);
+            if (index > start)
             {
-                for (int i = vScrollBar_Value; i < index; i++)
+                for (int i = start; i < index; i++)
                 {
                     if (i < 0)
                         continue;
