@@ -90,7 +90,7 @@ namespace Velvario.HPV_Solo.src.Screens.Task_Board
                 if (taskToCheck.BoardStatusColumnOrderingId == 0 ||
                     taskToCheck.NextAvailableBoardStatusColumnOrderingId == 0 ||
                     taskToCheck.BoardStatusColumnOrderingId > taskToCheck.NextAvailableBoardStatusColumnOrderingId ||
-                    Math.Abs(taskToCheckBoardStatusColumnOrderingId - taskToCheck.BoardStatusColumnOrderingId) <= Threshold )
+                    Math.Abs(columnTasks[i - 1].BoardStatusColumnOrderingId - taskToCheck.BoardStatusColumnOrderingId) <= Threshold )
                 {
                     BalanceOrderingIds(columnTasks);
                     return;
@@ -105,7 +105,7 @@ namespace Velvario.HPV_Solo.src.Screens.Task_Board
         public override void MoveTaskBetween(Task task, Task aboveTask, Task belowTask)
         {
             task.BoardStatusColumnOrderingId = aboveTask.BoardStatusColumnOrderingId + ((belowTask.BoardStatusColumnOrderingId - aboveTask.BoardStatusColumnOrderingId) / 2);
-            task.NextAvailableBoardStatusColumnOrderingId = task.BoardStatusColumnOrderingId;
+            task.NextAvailableBoardStatusColumnOrderingId = (task.BoardStatusColumnOrderingId + belowTask.BoardStatusColumnOrderingId) / 2;
         }
 
         public override void MoveTaskFirst(Task task, Task firstTask)
@@ -199,7 +199,7 @@ namespace Velvario.HPV_Solo.src.Screens.Task_Board
                 if (taskToCheck.SprintColumnOrderingId == 0 ||
                     taskToCheck.NextAvailableSprintColumnOrderingId == 0 ||
                     taskToCheck.SprintColumnOrderingId > taskToCheck.NextAvailableSprintColumnOrderingId ||
-                    Math.Abs(taskToCheckSprintColumnOrderingId - taskToCheck.SprintColumnOrderingId) <= Threshold)
+                    Math.Abs(columnTasks[i - 1].SprintColumnOrderingId - taskToCheck.SprintColumnOrderingId) <= Threshold)
                 {
                     BalanceOrderingIds(columnTasks);
                     return;
@@ -214,7 +214,7 @@ namespace Velvario.HPV_Solo.src.Screens.Task_Board
         public override void MoveTaskBetween(Task task, Task aboveTask, Task belowTask)
         {
             task.SprintColumnOrderingId = aboveTask.SprintColumnOrderingId + ((belowTask.SprintColumnOrderingId - aboveTask.SprintColumnOrderingId) / 2);
-            task.NextAvailableSprintColumnOrderingId = task.SprintColumnOrderingId;
+            task.NextAvailableSprintColumnOrderingId = (task.SprintColumnOrderingId + belowTask.SprintColumnOrderingId) / 2;
         }
 
         public override void MoveTaskFirst(Task task, Task firstTask)
