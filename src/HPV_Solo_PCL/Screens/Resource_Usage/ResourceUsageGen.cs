@@ -886,10 +886,10 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
             {
                 int lVisible = count;
                 index = FindVisibleIndex(index);
-                if ((index + count) > RUInfoCol.Count)
+                if ((index + count) >= RUInfoCol.Count)
                 {
-
-                    count = (RUInfoCol.Count - index);
+                    lVisible = (RUInfoCol.Count - index - 1);
+                    count = (RUInfoCol.Count - index - 1);
                 }
 
                 for (int i = (index + 1); (i <= (index + count)); i++)
@@ -928,9 +928,10 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
             {
                 int lVisible = count;
                 index = FindVisibleIndex(index);
-                if ((index + count) > RUInfoCol.Count)
+                if ((index + count) >= RUInfoCol.Count)
                 {
-                    count = (RUInfoCol.Count - index);
+                    lVisible = (RUInfoCol.Count - index - 1);
+                    count = (RUInfoCol.Count - index - 1);
                 }
 
                 for (int i = (index + 1); (i < ((index + count) + 1)); i++)
@@ -1040,8 +1041,8 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
             panelHeader.mDraw.SetDate(Date);
             SetHorizontal();
             panelHeader.Height = mTimescale.Height;
+            panelUsage.Height -= mTimescale.Height - panelUsage.Top;
             panelUsage.Top = mTimescale.Height;
-            panelUsage.Height -= mTimescale.Height;
             panelHeader.Invalidate(true);
             panelUsage.Invalidate(true);
             ScrollHTo(value);
