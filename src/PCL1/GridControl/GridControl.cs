@@ -458,7 +458,7 @@ namespace AlveTra.GridControl
 
                 SelectedColumns.Add(mColumn);
                 mColumn.Selected = true;
-                cellstart = TRowsEmpty[TRowsEmpty.Count - 1].Cells[TColumns.IndexOf(mColumn)];
+                cellstart = TRowsEmpty.Count > 0 ? TRowsEmpty[TRowsEmpty.Count - 1].Cells[TColumns.IndexOf(mColumn)] : (firstCell ?? cellstart);
                 Invalidate(true);
             }
 
