@@ -298,6 +298,7 @@ namespace AlveTra.PMO.TeamMembersPlanner.Renderers
       g.FillRectangle(brush, x, y, width, height);
       var assignmentInfo = assignment.ResourceAssignment.Tag as AssignmentInfo;
       var taskInfo = TeamWorkSchedule.Instance.GetTaskById(assignmentInfo.TeamTaskId);
+      if (taskInfo == null) return;
       var projectInfo = TeamWorkSchedule.Instance.GetProjectById(taskInfo.TeamProjectId);
       if (taskInfo.PercentComplete > 0)
       {
