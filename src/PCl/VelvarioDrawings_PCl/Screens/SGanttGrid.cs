@@ -536,7 +536,7 @@ namespace AlveTra.Screens
                 if (row.Visible)
                 {
                     Task task = (row.Tag as Task);
-                    if (task.VisibleID == mID)
+                    if (task != null && task.VisibleID == mID)
                     {
                         this.gridControl.KeyControl = false;
                         this.gridControl.SelectRow(row, true);
