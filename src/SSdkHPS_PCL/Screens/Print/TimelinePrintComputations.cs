@@ -105,7 +105,7 @@ namespace Velvario.HPV_Solo.Screens.Print
 
                 PagesInfo.Add(info);
                 prnPage = new PrintPageEventArgs(dummyG, bounds, bounds, printerSettings, Velvario.MPPPCL.Mpp.LegendType.None);
-                prnPage.HasMorePages = !(pageIndex == NumberOfPages - 1);
+                prnPage.HasMorePages = pageIndex < NumberOfPages - 1;
                 pageIndex++;
                 if (colIndex == NumberOfColumns - 1)
                 {
