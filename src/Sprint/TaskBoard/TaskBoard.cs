@@ -1650,7 +1650,7 @@ namespace Velvario.HPV_Solo.src.Screens.Task_Board
                 if (comparison == 0)
                 {
                     // use start date as next sorting criterion
-                    if (t1.ScheduledStart == null)
+                    if (t1.ScheduledStart == null || t2.ScheduledStart == null)
                     {
                         comparison = t1.Start.Date.CompareTo(t2.Start.Date);
                     }
