@@ -120,7 +120,9 @@ namespace AlveTra.PMO.TeamMembersPlanner
 
             var units = (View.Timescale.ShowBottomTier ? View.Timescale.BottomTier.Units : View.Timescale.MiddleTier.Units);
 
-            int step = GanttUnit.UnitsDif(CurrentDate, newDate, units);
+            int count = (View.Timescale.ShowBottomTier ? View.Timescale.BottomTier.Count : View.Timescale.MiddleTier.Count);
+
+            int step = GanttUnit.UnitsDifCount(CurrentDate, newDate, units, count);
 
             ScrollToHorizontal(HScrollBar.Value + step);
         }
