@@ -449,7 +449,7 @@ namespace AlveTra.Common
             {
                 double newWidth;
                 x = task.ProgressLineStart.MetricStart(mView.ProgressLines.ProgressLinesRelationTo.Value) * mWidth;
-                newWidth = (float)(((float)(x / mUnitSize) + (((int)(x / mUnitSize) == (x / mUnitSize)) ? 0 : 1)) * mUnitSize);
+                newWidth = (float)(Math.Ceiling(x / mUnitSize) * mUnitSize);
                 height = (float)newWidth;
             }
             return new PointF((float)(task.ProgressLineStart.Middle.X + height), task.ProgressLineStart.Middle.Y);
