@@ -609,6 +609,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
                     TRow row = grid.TRows[r];
                     if (row.Visible) {
                         object tag = row.Tag;
+                        if (row.Tag2 != null) tag = row.Tag2;
                         if (FindTasks_DoesThisTaskMatches(tag, View.ItemsType)) {
                             grid.TRows[FindTasks_status.Index].Selected = false;
                             row.Selected = true;
@@ -1072,14 +1073,14 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
                             Invalidate(true);
                         }
                     }
+                    i2++;
                 }
-                i2++;
             }
         }
 
         public override void GoToDate(System.DateTime mDate)
         {
-            hScrollBar_Scroll(hScrollBar, new ScrollEventArgs(ScrollEventType.ThumbPosition, Math.Max(hScrollBar.Minimum, Math.Min(hScrollBar.Maximum, GanttUnit.UnitsDifCount(mppFile.EarliestStart, mDate,
+            hScrollBar_Scroll(hScrollBar, new ScrollEventArgs(ScrollEventType.ThumbPosition, Math.Max(hScrollBar.Minimum, Math.Min(hScrollBar.Maximum - hScrollBar.LargeChange + 1, GanttUnit.UnitsDifCount(mppFile.EarliestStart, mDate,
                 resUsage.mTimescale.BottomTier.Units, resUsage.mTimescale.BottomTier.Count)))));
         }
     }
