@@ -85,6 +85,7 @@ namespace AlveTra.GridControl
 
                 Remove(mColumn);
                 Insert(IndexOf(afterColumn), mColumn);
+                mTable.Columns.Insert(IndexOf(mColumn), mColumn.GetColumnBase());
 
             }
         }
