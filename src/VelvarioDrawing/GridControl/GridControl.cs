@@ -155,7 +155,9 @@ namespace AlveTra.GridControl
                                         for (var x = 0; x <= i; x++)
                                             SelectRow(TRowsEmpty[x], true);
                                         
-                                        if (e.Y <= TColumns.Height)
+                                        if (i == -1)
+                                            EnsureVisible(TRows[TRows.Count - 1]);
+                                        else if (e.Y <= TColumns.Height)
                                         {
                                             EnsureVisible(i > 0 ? TRowsEmpty[i - 1] : TRowsEmpty[i]);
                                             //   if we are scrolling into empty area, we need to also adjust regular rows
