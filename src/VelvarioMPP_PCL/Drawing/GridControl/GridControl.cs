@@ -505,7 +505,14 @@ namespace AlveTra.GridControl
             }
             if (tr.Tag != null && tr.Tag is Velvario.MPPPCL.Mpp.Resource)
             {
-                (tr.Tag as Velvario.MPPPCL.Mpp.Resource).CollapsedInResourceUsage = false;
+                if ((tr.Tag as Velvario.MPPPCL.Mpp.Resource).IsGroup)
+                {
+                    (tr.Tag as Velvario.MPPPCL.Mpp.Resource).Collapsed = false;
+                }
+                else
+                {
+                    (tr.Tag as Velvario.MPPPCL.Mpp.Resource).CollapsedInResourceUsage = false;
+                }
             }
 
             vScrollBar_Value_Real = mVScrollBar_Value_Real;
