@@ -88,7 +88,7 @@ namespace AlveTra.Collaborative_Gantt_Chart {
                         }
                         else {
                             int nowRowsCount = gridControl.TRows.Count;
-                            int newFocusedCellTaskInRowsIndex = latestRowsCount - nowRowsCount + focusedCellTaskInRowsIndex;
+                            int newFocusedCellTaskInRowsIndex = Math.Min(latestRowsCount - nowRowsCount + focusedCellTaskInRowsIndex, gridControl.TRowsEmpty.Count - 1);
                             if (newFocusedCellTaskInRowsIndex >= 0) {
                                 gridControl.FocusedCell = gridControl.TRowsEmpty[newFocusedCellTaskInRowsIndex].Cells[focusedCellColumnIndex];
 
