@@ -304,6 +304,8 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
                     this.OnShowTaskInfoDialog(ra.Task);
             }
 
+            if (gantt == null) return;
+
             gantt.Action = Gantt.BarAction.DEFAULT;
             m_SelectedResourceAssignment = null;
             gantt.FirstTask = new Rectangle();
@@ -540,6 +542,7 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
 
         public void panelTasks_MouseUp(object sender, EventArgs e)
         {
+            if (gantt == null) return;
             switch (gantt.Action)
             {
                 case Gantt.BarAction.MOVE:
@@ -640,7 +643,7 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
 
         public void panelTasks_MouseMove(object sender, MouseEventArgs e)
         {
-            gantt.MouseLocation = e.Location;
+            if (gantt != null) gantt.MouseLocation = e.Location;
            
             TipRA = GetAssignment();
 
