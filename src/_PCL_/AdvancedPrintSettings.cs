@@ -540,7 +540,7 @@ namespace AlveTra
                             catch { _txt.Rtf = _txt.Rtf.Replace(key, "File name not available"); }
                             break;
                         case "File Name and Path":
-                            try { _txt.Rtf = _txt.Rtf.Replace(key, Global.GetFullName(f.mFileName)); }
+                            try { _txt.Rtf = _txt.Rtf.Replace(key, Global.GetFullName(f.mFileName).Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}")); }
                             catch { _txt.Rtf = _txt.Rtf.Replace(key, "File path not available"); }
                             break;
                         case "Saved Date":
