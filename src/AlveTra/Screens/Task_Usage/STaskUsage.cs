@@ -506,7 +506,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Usage
                     {
                         continue;
                     }
-                    object task = row.Tag;
+                    object task = row.Tag2 ?? row.Tag;
                     if (FindTasks_DoesThisTaskMatches(task, this.View.ItemsType) == true)
                     {
                         grid.TRows[FindTasks_status.Index].Selected = false;
