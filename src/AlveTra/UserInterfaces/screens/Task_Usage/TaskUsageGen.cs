@@ -709,7 +709,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Usage
                 int i, c = count;
                 index = FindVisibleIndex(index);
 
-                if (index + count > TUInfoCol.Count) { count = TUInfoCol.Count - index; }
+                if (index + count >= TUInfoCol.Count) { c = count = TUInfoCol.Count - index - 1; }
                 for (i = index + 1; i <= index + count && i < TUInfoCol.Count; i++)
                 {
                     TUInfoCol[i].levelCollapsed++;
@@ -837,7 +837,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Usage
             {
                 index = FindVisibleIndex(index);
 
-                if (index + count > TUInfoCol.Count) { count = TUInfoCol.Count - index; }
+                if (index + count >= TUInfoCol.Count) { c = count = TUInfoCol.Count - index - 1; }
                 for (i = index + 1; i < index + count + 1; i++)
                 {
                     TUInfoCol[i].levelCollapsed--;
