@@ -64,6 +64,37 @@ namespace Tests
             Assert.False(pixels.GetPixel(307, 8).Red < 80 || pixels.GetPixel(407, 8).Red < 80);
         }
 
+        [Fact]
+        public void TheTablePaintsWithFewerThanSixBarStyles()
+        {
+            SCalendar view = View(0);
+            view.View.BarStyles.RemoveAt(5);
+            SkiaSharp.SKBitmap pixels = GraphicsTests.Render(700, 400, g => view.calendarTable.OnPaint(new PaintEventArgs(g, new Rectangle(0, 0, 700, 400))));
+            Assert.True(Blue(pixels, 120, 15));
+        }
+
+        [Fact]
+        public void AClickBeforeTheProjectIsProcessedSelectsNothing()
+        {
+            View(0);
+            SCalendar view = new SCalendar();
+            bool told = false;
+            view.SelectionChanged += (sender, items) => told = items == null;
+            view.calendarTable.Size = new Size(700, 400);
+            view.calendarTable.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 150, 120, 0));
+            Assert.True(told);
+        }
+
+        [Fact]
+        public void TheHeaderPaintsWhenScrolledAndShowsTheWholeWeekWhenScrolledBack()
+        {
+            CalendarHeader header = View(0).calendarHeader;
+            header.SetScroll(2);
+            GraphicsTests.Render(700, 24, g => header.DrawHeader(new PaintEventArgs(g, new Rectangle(0, 0, 700, 24))));
+            header.SetScroll(0);
+            Assert.Equal(7, header.Columns.Count);
+        }
+
         /// <summary>Presses at (x0, y0), moves twice to (x1, y1) and lets go there.</summary>
         static void Drag(CalendarTable table, int x0, int y0, int x1, int y1)
         {
