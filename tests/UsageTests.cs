@@ -104,5 +104,26 @@ namespace Tests
             Assert.Equal(Ink("12h", rows[3].font, view, view.panelHeader, 3, 2, Brushes.Red), Ink(pixels, view, view.panelHeader, 3, 2));
             Assert.True(Ink(pixels, view, view.panelHeader, 3, 2, true) > 10);
         }
+
+        /// <summary>With A's and Ann's rows collapsed, C is the fifth row shown in the task usage and Cy the fourth in the resource usage:
+        /// going to them scrolls the row above them to the top.</summary>
+        [Fact]
+        public void GoToIDCountsOnlyTheRowsShown()
+        {
+            MPPFile file = Project();
+            Task c = file.AddTaskAtEnd();
+            c.SetField((int)kMPP_Field.Duration, "2d", true);
+            c.SetField((int)kMPP_Field.ResourceNames, "Cy", true);
+            STaskUsage tasks = new STaskUsage();
+            Paint(tasks, file, "Task Usage", tasks.panelTaskUsage, tasks.panelHeader);
+            tasks.mppTree.TRows[0].Expanded = false;
+            tasks.GoToID(null, 3);
+            Assert.Equal(3, tasks.vScrollBarTaskUsage.Value);
+            SResourceUsage resources = new SResourceUsage();
+            Paint(resources, file, "Resource Usage", resources.panelResUsage, resources.panelHeader);
+            resources.mppTree.TRows[0].Expanded = false;
+            resources.GoToID(null, 3);
+            Assert.Equal(2, resources.vScrollBar.Value);
+        }
     }
 }
