@@ -158,4 +158,21 @@ public class SheetsTests
         Assert.InRange(header.Width, 40, 150);
         Assert.InRange(footer.MidX, 540, 560);  // "Page 1 of 1" centred on the page
     }
+
+    /// <summary>A page with room under the column titles for half a row: each row prints on a page of its own.</summary>
+    [Fact]
+    public void PrintingGivesARowTallerThanThePageAPageOfItsOwn()
+    {
+        MPPFile file = Project();
+        STaskSheet sheet = new STaskSheet();
+        sheet.View = file.Views["Task Sheet"];
+        sheet.Fill(file, "Task Sheet");
+        sheet.PageSettings = new AdvancedPrintSettings(SettingType.View, sheet.View.ScreenType, sheet.View);
+        sheet.PageSettings.PrintLegend = LegendType.None;
+        GridControl grid = sheet.gridControl;
+        SizeF page = new SizeF(2000, grid.TColumns.Height + grid.TRows[0].Height / 2f);
+        GridTimescaleViewsPrintComputations pages = new GridTimescaleViewsPrintComputations(grid, true, null, file.EarliestStart, file.EarliestStart, new Point(100, 100), -1f, -1, sheet.PageSettings, page);
+        pages.Compute();
+        Assert.Equal(3, pages.NumberOfPages);
+    }
 }
