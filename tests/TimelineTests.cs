@@ -124,5 +124,16 @@ namespace Tests
             Assert.Equal(0xFF8CB6E8u, (uint)pixels.GetPixel((int)bars + 30, (int)top + 3));
             Assert.True(GraphicsTests.Ink(pixels, SKRectI.Create((int)bars + view.projectWidth + 10, (int)top + 4, 60, 20)).Width > 40);
         }
+
+        /// <summary>A page with no width leaves no page count: the layout gives one page and ends.</summary>
+        [Fact]
+        public void PrintLayoutOnAPageWithNoWidthEnds()
+        {
+            STimeline view = View(out MPPFile file);
+            view.PageSettings = new AdvancedPrintSettings(SettingType.View, view.View.ScreenType, view.View);
+            var pages = new Velvario.HPV_Solo.Screens.Print.TimelinePrintComputations(view, new SizeF(0, 600), file.EarliestStart, file.ProjectHeader.FinishDate);
+            Assert.True(System.Threading.Tasks.Task.Run(pages.Compute).Wait(5000));
+            Assert.Single(pages.PagesInfo);
+        }
     }
 }
