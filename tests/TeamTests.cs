@@ -94,6 +94,20 @@ namespace Tests
             Assert.Equal(Monday.AddDays(4), (DateTime)file.GetTaskById(2).Start);
         }
 
+        /// <summary>With no project open, the mouse moved, released and double-clicked over the team planner's chart does nothing.</summary>
+        [Fact]
+        public void TeamPlannerWithNoProjectIgnoresTheMouse()
+        {
+            Global.lang = new Lang();
+            Host.Open(new MPPFile());
+            TeamPlannerControl chart = new STeamPlanner().teamPlannerControl;
+            chart.AddToolTip = (panel, text) => { };
+            chart.RemoveToolTip = () => { };
+            chart.panelTasks_MouseMove(chart.panelTasks, new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
+            chart.panelTasks_MouseUp(chart.panelTasks, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+            chart.panelTasks_DoubleClick(chart.panelTasks, EventArgs.Empty);
+        }
+
         /// <summary>Ann's two overlapping assignments in the team's schedule lie in two rows of bars: her grid row grows to hold
         /// them (the grid asks the host for another paint), so that Bob's row starts in the grid where his bar lies in the chart.
         /// In HPP mode, Bob's bar moved and then stretched moves and stretches its task in the file.</summary>
@@ -159,6 +173,34 @@ namespace Tests
             Assert.Equal(Monday.AddDays(3).AddHours(9), (DateTime)task.Finish);
             TeamWorkSchedule.Instance = null;
             TeamSchedulingAppInterop.ProjectFile = null;
+        }
+
+        /// <summary>Bob's bar, selected, paints though the team's schedule doesn't hold its task.</summary>
+        [Fact]
+        public void TeamMembersPlannerPaintsASelectedBarWhoseTeamTaskIsUnknown()
+        {
+            Global.lang = new Lang();
+            MPPFile file = new MPPFile();
+            file.ProjectHeader.StartDate = Monday;
+            file.AddTaskAtEnd().SetField(49, "Bob", true);
+            file.getResourceByName("Bob").EmailAddress = "bob@team.example";
+            TeamWorkSchedule team = new TeamWorkSchedule();
+            team.TeamCalendar.Assignments.Add(new AssignmentInfo { Id = "Z", TeamTaskId = "Z", Email = "bob@team.example", StartDate = Monday, FinishDate = Monday.AddHours(9) });
+            TeamWorkSchedule.Instance = team;
+            Host.Open(file);
+            var planner = new AlveTra.PMO.TeamMembersPlanner.TeamMembersPlannerControl();
+            var view = new AlveTra.PMO.TeamMembersPlanner.STeamMembersPlanner(new AlveTra.GridControl.GridControl(), planner, null);
+            Global.app.activeView = Global.app.upperView = view;
+            view.View = file.Views["Team Members Planner"];
+            view.GridControl.ScreenControlParent = view;
+            view.GridControl.Parent = new Panel { Name = "panelGrid" };
+            planner.Bounds = new Rectangle(0, 0, 600, 200);
+            view.Fill(file, "Team Members Planner");
+            planner.SelectedAssignment = view.Items.Single().Assignments[0];
+            using (Graphics g = Measurement.Graphics.FromImage(new Bitmap(600, 200)))
+                planner.Draw(g);
+            Assert.NotNull(planner.SelectedAssignment.DrawingInfo);
+            TeamWorkSchedule.Instance = null;
         }
     }
 }
