@@ -88,6 +88,20 @@ public class BoardTests
         Global.HPPMode = false;
     }
 
+    /// <summary>C moved between A and B, then left last (B moved away): D moved to the end goes after C.</summary>
+    [Fact]
+    public void ACardMovedToTheEndGoesAfterACardMovedBetweenTwo()
+    {
+        MPPFile file = Project();
+        Task a = file.getTaskByID(1), b = file.getTaskByID(2), c = file.getTaskByID(3), d = file.getTaskByID(4);
+        BoardStatusColumnOrderingId ids = new BoardStatusColumnOrderingId();
+        ids.SetFirstTask(a);
+        ids.MoveTaskLast(b, a);
+        ids.MoveTaskBetween(c, a, b);
+        ids.MoveTaskLast(d, c);
+        Assert.True(d.BoardStatusColumnOrderingId > c.BoardStatusColumnOrderingId);
+    }
+
     [Fact]
     public void BubbleViewGroupsTheTasksByStatusAtFirst()
     {
