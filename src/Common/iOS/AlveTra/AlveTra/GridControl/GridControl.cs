@@ -786,6 +786,8 @@ namespace AlveTra.GridControl
                             if (taskList.Contains(mFile.ProjectTask) || mFile.ProjectTask == null)
                             {
                                 ShowMessageBox?.Invoke(mFile.Lang.ValueForKeyNewLine("kIndentOutdent_ProjectSummary_Error"), Global.ProductName);
+                                RestoreSelection(false);
+                                m_IsInIndentOutdent = false;
                                 return;
                             }
                         }
@@ -799,16 +801,28 @@ namespace AlveTra.GridControl
                 }
                 else
                 {
-                    if (FocusedCell == null) return;
+                    if (FocusedCell == null)
+                    {
+                        RestoreSelection(false);
+                        m_IsInIndentOutdent = false;
+                        return;
+                    }
 
                     Task task = (Task)FocusedCell.PRow.Tag;
-                    if (task == null) return;
+                    if (task == null)
+                    {
+                        RestoreSelection(false);
+                        m_IsInIndentOutdent = false;
+                        return;
+                    }
 
                     if (mFile.ProjectHeader.ShowProjectSummaryTask)
                     {
                         if (task == mFile.ProjectTask || mFile.ProjectTask == null)
                         {
                             ShowMessageBox?.Invoke(mFile.Lang.ValueForKeyNewLine("kIndentOutdent_ProjectSummary_Error"), Global.ProductName);
+                            RestoreSelection(false);
+                            m_IsInIndentOutdent = false;
                             return;
                         }
                     }
