@@ -868,6 +868,7 @@ namespace AlveTra.GridControl
                 {
                     c.RightButton.FieldType = c.FieldType;
                     c.RightButton.Dispose();
+                    c.RightButton = null;
                 }
                 AutoFilter aut = Global.app.upperView.View.AutoFilter;
 
