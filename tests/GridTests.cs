@@ -213,6 +213,20 @@ public class GridTests
         Assert.Equal(new[] { Row(2) }, grid.SelectedRows.Cast<TRow>());
     }
 
+    /// <summary>A host may fill the grid with no blank rows below the tasks.</summary>
+    [Fact]
+    public void WithoutBlankRowsAColumnIsSelectedAndRowsAreDraggedBelowTheLast()
+    {
+        grid.EmptyRowsCount = 0;
+        sheet.Fill(file, "Task Sheet");
+        Paint();
+        Mouse(grid.OnMouseDown, grid.GetColumnStart(Column(kMPP_Field.Finish).ColumnIndex) + 20, 5);
+        Assert.Equal(new[] { Column(kMPP_Field.Finish) }, grid.SelectedColumns);
+        Mouse(grid.OnMouseDown, 5, grid.GetCellLocation(Row(3).Cells[0]).Y + 5);
+        Mouse(grid.OnMouseMove, 5, grid.GetCellLocation(Row(4).Cells[0]).Y + Row(4).Height + 30);
+        Assert.True(Row(4).Selected);
+    }
+
     [Fact]
     public void FindSelectsTheNextMatchAndReplaceChangesOneOrAll()
     {
