@@ -294,6 +294,22 @@ public class GridTests
         Assert.InRange(name.Width, name.TextWidth, name.TextWidth + TColumn.WidthMultiplier + 1);
     }
 
+    /// <summary>The column images are shared by every grid: a grid that closes leaves them to the others.</summary>
+    [Fact]
+    public void AClosedGridLeavesTheSharedColumnImagesToTheOthers()
+    {
+        STaskSheet other = new STaskSheet();
+        other.View = file.Views["Task Sheet"];
+        other.Fill(file, "Task Sheet");
+        GridControl mine = grid;
+        grid = other.gridControl;
+        grid.Size = mine.Size;
+        Paint();
+        ((IDisposable)grid).Dispose();
+        grid = mine;
+        Paint();
+    }
+
     [Fact]
     public void CellsAreCopiedCutPastedAndFilledDownByTheFillHandle()
     {
