@@ -751,7 +751,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Sheet
                 {
                     if (PRow.Visible)
                     {
-                        if ((PRow.Tag as Task).ID == mID)
+                        if (PRow.Tag is Task && (PRow.Tag as Task).ID == mID)
                         {
                             gridControl.KeyControl = false;
                             gridControl.SelectRow(PRow, true);

@@ -525,7 +525,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Sheet
             {
                 if (row.Visible)
                 {
-                    if ((row.Tag as MPPPCL.Mpp.Resource).ID == mID)
+                    if (row.Tag is MPPPCL.Mpp.Resource && (row.Tag as MPPPCL.Mpp.Resource).ID == mID)
                     {
                         gridControl.KeyControl = false;
                         gridControl.SelectRow(row, true);
