@@ -228,6 +228,24 @@ public class GridTests
     }
 
     [Fact]
+    public void RightClickBelowTheEmptyRowsIsIgnored()
+    {
+        sheet.Size = grid.Size = new Size(700, 2000);
+        Paint();
+        TCell focused = grid.FocusedCell;
+        grid.OnMouseDown(new MouseEventArgs(MouseButtons.Right, 1, grid.GetColumnStart(Column(kMPP_Field.Name).ColumnIndex) + 20, 1990, 0));
+        Assert.Same(focused, grid.FocusedCell);
+    }
+
+    [Fact]
+    public void CtrlInsertInsertsNoRow()
+    {
+        Click(Cell(2, kMPP_Field.Name));
+        Key(Keys.Insert, control: true);
+        Assert.Equal(new[] { "Phase", "Draft", "Review", "Ship" }, Names());
+    }
+
+    [Fact]
     public void FindSelectsTheNextMatchAndReplaceChangesOneOrAll()
     {
         ScreenControl.FindTasks_Status.FindWhat = "VIEW";
