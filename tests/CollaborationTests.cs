@@ -106,5 +106,26 @@ namespace Tests
             m.Start(file, "Ann", "site", 300);
             WaitFor(chart, () => dialogs.Shown && dialogs.MainText == file.Lang.ValueForKey("kCollaborate_CantConnectToServerCheckInternet"));
         }
+
+        [Fact]
+        public void RefreshKeepsFocusOnTheLastEmptyRowWhenTasksAreRemoved()
+        {
+            Global.lang = new Lang();
+            MPPFile file = new MPPFile();
+            foreach (string name in new[] { "Dig", "Pour" })
+                file.AddTaskAtEnd().SetField((int)kMPP_Field.Name, name, true);
+            Host.Open(file);
+            DrawShape.ScreenGantt.CreateGraphicsPath = () => new GraphicsPath();
+            CollaborativeGanttChart chart = new CollaborativeGanttChart();
+            Global.app.activeView = chart;
+            chart.View = file.Views["Gantt Chart"];
+            chart.Fill(file, "Gantt Chart");
+            chart.InvokeOnMainThread = action => action();
+            TRowsCollection empty = chart.gridControl.TRowsEmpty;
+            chart.gridControl.FocusedCell = empty[empty.Count - 1].Cells[1];
+            chart.View.DeleteTasks(new Velvario.MPPPCL.Support.Collections.ArrayList { file.GetTaskById(2) });
+            chart.CollaborativeRefresh();
+            Assert.Same(empty[empty.Count - 1], chart.gridControl.FocusedCell.PRow);
+        }
     }
 }
