@@ -496,7 +496,7 @@ namespace AlveTra.GridControl
             TextStyleEx style = null;
             if (SelectedRows.Count > 1)
             {
-                // Enumerate the target styles, exclude any null entries - based on CC-5557
+                // Enumerate the target styles, exclude any null entries
                 var styles = from t in SelectedRows.Cast<TRow>()
                              where t != null && (t.Tag) != null
                              select mView.GetItemTextStyle(t.Tag, (int)GridColumnFields.Name) into ts
@@ -515,7 +515,7 @@ namespace AlveTra.GridControl
             }
             else if (SelectedCells.Count > 1)
             {
-                // Enumerate the target styles, exclude any null entries - based on CC-5557
+                // Enumerate the target styles, exclude any null entries
                 var styles = from t in SelectedCells.Cast<TCell>()
                              where t != null && (t.Tag) != null
                              select mView.GetItemTextStyle(t.Tag, (t.PColumn.FieldType)) into ts
@@ -632,7 +632,6 @@ namespace AlveTra.GridControl
                     originalStyle.SetStyle((bool)style.isStyleUnset);
                     foreach (TRow r in SelectedRows)
                     {
-                        // CC-7712
                         // Keep the value of the style - only if isStyleUnset is false
                         // Grab the existing - based on actual value if isStyleUnset is true
                         if (originalStyle.isStyleUnset)
