@@ -659,7 +659,7 @@ namespace AlveTra.Screens
                 Rectangle restoreClip = e.Graphics.Clip;
                 e.Graphics.SetClip(clipRect);
                 e.HasMorePages = false;
-                if (this.PageSettings.PrintColumns && PrintData.Stage == 1)
+                if (this.PageSettings.PrintColumns && PrintData.Stage == (int)(ScreenControl.EPrintStage.GANTT))
                     PrintData.Stage = (int)(ScreenControl.EPrintStage.USEFULL_DATA);
 
                 bool toContinue = false;
@@ -961,7 +961,7 @@ namespace AlveTra.Screens
                     }
                 } while (toContinue);
                 if ((PrintData.PrintPreview && e.HasMorePages == false && PrintData.Stage != (int)(ScreenControl.EPrintStage.BLANK)) &&
-                   (PrintData.TotalPages % PrintData.PageColumns) != 0 && PrintData.PageRows > 8)
+                   (PrintData.TotalPages % PrintData.PageColumns) != 0 && PrintData.PageRows > AditionalPrintData.MAX_PRINTPREVIEW_PAGEROWS)
                 {
                     PrintData.Stage = (int)(ScreenControl.EPrintStage.BLANK);
                     e.HasMorePages = true;

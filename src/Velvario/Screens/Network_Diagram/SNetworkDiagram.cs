@@ -632,11 +632,11 @@ namespace Velvario.HPV_Solo.Screens.Network_Diagram
 						networkDiagram.Draw(e.Graphics, networkDiagram.Zoom);
 					    break;
 						
-					case 1000: //Legend Page
+					case AditionalPrintData.LEGEND_PAGE: //Legend Page
 						PrintLegendPage(null, e);
 					    break;
 						
-					case 1002: //Fix for a bug in printing on a column that is not full.
+					case AditionalPrintData.BLANK_PAGE: //Fix for a bug in printing on a column that is not full.
 						e.HasMorePages = (PrintData.TotalPages % PrintData.PageColumns) != 0;
 					    break;
 				}
@@ -649,7 +649,7 @@ namespace Velvario.HPV_Solo.Screens.Network_Diagram
 					e.HasMorePages = (PrintData.PageRow * printArea.Height < PrintData.SizeInPixels.Height || PrintData.PageColumn * printArea.Width < PrintData.SizeInPixels.Width);
 					if (e.HasMorePages == false && PageSettings.PrintLegend == LegendType.Legend_Pages)
 					{
-						PrintData.Stage = 1000;
+						PrintData.Stage = AditionalPrintData.LEGEND_PAGE;
 						e.HasMorePages = true;
 					}
 				}
@@ -661,9 +661,9 @@ namespace Velvario.HPV_Solo.Screens.Network_Diagram
 					}
 				}
 				
-				if (PrintData.PrintPreview && (e.HasMorePages == false) && (PrintData.Stage != 1002) && ((PrintData.TotalPages % PrintData.PageColumns) != 0) && PrintData.PageRows > 8)
+				if (PrintData.PrintPreview && (e.HasMorePages == false) && (PrintData.Stage != AditionalPrintData.BLANK_PAGE) && ((PrintData.TotalPages % PrintData.PageColumns) != 0) && PrintData.PageRows > AditionalPrintData.MAX_PRINTPREVIEW_PAGEROWS)
 				{
-					PrintData.Stage = 1002;
+					PrintData.Stage = AditionalPrintData.BLANK_PAGE;
 					e.HasMorePages = true;
 				}
 				

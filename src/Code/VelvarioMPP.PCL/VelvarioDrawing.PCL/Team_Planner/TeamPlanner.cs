@@ -1129,11 +1129,11 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
                                             if (PrintData.View.PageSettings.PrintLegend == Velvario.MPPPCL.Mpp.LegendType.SeparatePage_OnlyOnFirstPage)
                                             {
                                                 e.HasMorePages = true;
-                                                PrintData.Stage = 1000;
+                                                PrintData.Stage = AditionalPrintData.LEGEND_PAGE;
                                             }
                                             else if (PageSettings.PrintNotes && PrintData.Notes.Count > 0)
                                             {
-                                                PrintData.Stage = 1001;
+                                                PrintData.Stage = AditionalPrintData.NOTES_PAGE;
                                                 e.HasMorePages = true;
                                             }
                                             else
@@ -1156,19 +1156,19 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
                                 repeat = false;
                             }
                             break;
-                        case 1000:
+                        case AditionalPrintData.LEGEND_PAGE:
                             this.PrintLegendPage(sender, e);
                             if (PageSettings.PrintNotes && PrintData.Notes.Count > 0)
                             {
                                 e.HasMorePages = PageSettings.PrintNotes;
-                                PrintData.Stage = 1001;
+                                PrintData.Stage = AditionalPrintData.NOTES_PAGE;
                             }
                             else
                             {
                                 e.HasMorePages = false;
                             }
                             break;
-                        case 1001:
+                        case AditionalPrintData.NOTES_PAGE:
                             {
                                 try
                                 {
@@ -1181,7 +1181,7 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
                             }
                             break;
 
-                        case 1002: // Blank page to accomplish print all columns
+                        case AditionalPrintData.BLANK_PAGE: // Blank page to accomplish print all columns
                             {
                                 e.HasMorePages = PrintData.TotalPages % PrintData.PageColumns == 0 ? false : true;
                                 break;
@@ -1190,9 +1190,9 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
                 }
                 while (repeat);
 
-                if (PrintData.PrintPreview && e.HasMorePages == false && PrintData.Stage != 1002 && PrintData.TotalPages % PrintData.PageColumns != 0 && PrintData.PageRows > 8)
+                if (PrintData.PrintPreview && e.HasMorePages == false && PrintData.Stage != AditionalPrintData.BLANK_PAGE && PrintData.TotalPages % PrintData.PageColumns != 0 && PrintData.PageRows > AditionalPrintData.MAX_PRINTPREVIEW_PAGEROWS)
                 {
-                    PrintData.Stage = 1002;
+                    PrintData.Stage = AditionalPrintData.BLANK_PAGE;
                     e.HasMorePages = true;
                 }
 
