@@ -129,68 +129,68 @@ namespace AlveTra.Gantt_Chart
             {
                 this.mView = Global.app.activeView.View;
             }
-            float num = ((xZoom / 100F) < 1F) ? ((float)xZoom / 100F) : 1F;
-            DateTime dateTime = mStartDate;
-            DateTime dateTime2 = GanttUnit.SetStartCount(this.MEarliestStart, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleYearStartMonth, this.mTimescale.WeekStart, this.mTimescale.MiddleTier.Count);
-            DateTime dateTime3 = GanttUnit.SetStartCount(this.MEarliestStart, this.mTimescale.TopTier.Units, this.mTimescale.MiddleYearStartMonth, this.mTimescale.WeekStart, this.mTimescale.TopTier.Count);
-            int num2 = GanttUnit.UnitsDifCount(dateTime2, mStartDate, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleTier.Count);
-            dateTime2 = GanttUnit.AddUnit(dateTime2, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleTier.Count * num2);
-            num2 = GanttUnit.UnitsDifCount(dateTime3, mStartDate, this.mTimescale.TopTier.Units, this.mTimescale.TopTier.Count);
-            dateTime3 = GanttUnit.AddUnit(dateTime3, this.mTimescale.TopTier.Units, this.mTimescale.TopTier.Count * num2);
-            DateTime dateTime4 = GanttUnit.AddUnit(dateTime, this.mTimescale.BottomTier.Units, this.mTimescale.BottomTier.Count);
-            DateTime dateTime5 = GanttUnit.AddUnit(dateTime2, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleTier.Count);
-            DateTime dateTime6 = GanttUnit.AddUnit(dateTime3, this.mTimescale.TopTier.Units, this.mTimescale.TopTier.Count);
+            float lineWidth = ((xZoom / 100F) < 1F) ? ((float)xZoom / 100F) : 1F;
+            DateTime unitStart = mStartDate;
+            DateTime middleTierStart = GanttUnit.SetStartCount(this.MEarliestStart, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleYearStartMonth, this.mTimescale.WeekStart, this.mTimescale.MiddleTier.Count);
+            DateTime topTierStart = GanttUnit.SetStartCount(this.MEarliestStart, this.mTimescale.TopTier.Units, this.mTimescale.MiddleYearStartMonth, this.mTimescale.WeekStart, this.mTimescale.TopTier.Count);
+            int tierUnitsBefore = GanttUnit.UnitsDifCount(middleTierStart, mStartDate, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleTier.Count);
+            middleTierStart = GanttUnit.AddUnit(middleTierStart, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleTier.Count * tierUnitsBefore);
+            tierUnitsBefore = GanttUnit.UnitsDifCount(topTierStart, mStartDate, this.mTimescale.TopTier.Units, this.mTimescale.TopTier.Count);
+            topTierStart = GanttUnit.AddUnit(topTierStart, this.mTimescale.TopTier.Units, this.mTimescale.TopTier.Count * tierUnitsBefore);
+            DateTime unitEnd = GanttUnit.AddUnit(unitStart, this.mTimescale.BottomTier.Units, this.mTimescale.BottomTier.Count);
+            DateTime middleTierEnd = GanttUnit.AddUnit(middleTierStart, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleTier.Count);
+            DateTime topTierEnd = GanttUnit.AddUnit(topTierStart, this.mTimescale.TopTier.Units, this.mTimescale.TopTier.Count);
             float unitSize = GanttUnit.GetUnitSize(this.mTimescale, this.mDatePattern, xZoom, mUnitSize != -1, mUnitSize);
-            long ticks = dateTime.Ticks;
-            DateTime tempDate = GanttUnit.AddUnit(dateTime, this.mTimescale.BottomTier.Units, this.mTimescale.BottomTier.Count * -1);
-            double num3 = ticks - tempDate.Ticks;
+            long ticks = unitStart.Ticks;
+            DateTime tempDate = GanttUnit.AddUnit(unitStart, this.mTimescale.BottomTier.Units, this.mTimescale.BottomTier.Count * -1);
+            double unitTicks = ticks - tempDate.Ticks;
             float num5;
-            float num4 = num5 = 0F;
-            float num7 = num5 - (int)((double)(dateTime.Ticks - dateTime2.Ticks) / num3 * unitSize);
-            float num8 = num5 - (int)((double)(dateTime.Ticks - dateTime3.Ticks) / num3 * unitSize);
+            float unitRight = num5 = 0F;
+            float middleTierX = num5 - (int)((double)(unitStart.Ticks - middleTierStart.Ticks) / unitTicks * unitSize);
+            float topTierX = num5 - (int)((double)(unitStart.Ticks - topTierStart.Ticks) / unitTicks * unitSize);
             float width = AreaSize.Width;
             float height = AreaSize.Height;
-            float num9 = width / unitSize + 1F;
-            Pen pen = new Pen(Color.Silver);
-            pen.DashPattern = new float[]
+            float unitCount = width / unitSize + 1F;
+            Pen middleTierPen = new Pen(Color.Silver);
+            middleTierPen.DashPattern = new float[]
             {
                 1F,
                 1F
             };
-            Pen pen2 = new Pen(Color.Transparent, num);
-            Pen pen4 = new Pen(Color.Transparent, num);
-            Pen pen5 = new Pen(Color.Transparent, num);
-            Pen pen6 = new Pen(Color.Transparent, num);
-            Pen pen7 = new Pen(Color.Transparent, num);
-            Pen pen8 = new Pen(Color.Transparent, num);
-            float num10 = 0F;
+            Pen bottomTierPen = new Pen(Color.Transparent, lineWidth);
+            Pen currentDatePen = new Pen(Color.Transparent, lineWidth);
+            Pen projectStartPen = new Pen(Color.Transparent, lineWidth);
+            Pen projectFinishPen = new Pen(Color.Transparent, lineWidth);
+            Pen statusDatePen = new Pen(Color.Transparent, lineWidth);
+            Pen topTierPen = new Pen(Color.Transparent, lineWidth);
+            float fractionOfUnit = 0F;
             if (Global.app.activeView.View != null)
             {
-                pen2 = ScreenGantt.GetPen(this.mView.GGridlines.BottomTierColumn.Color, this.mView.GGridlines.BottomTierColumn.Type, this.mView.GGridlines.ColorRGB);
-                pen2.Width = num;
-                pen = ScreenGantt.GetPen(this.mView.GGridlines.MiddleTierColumn.Color, this.mView.GGridlines.MiddleTierColumn.Type, this.mView.GGridlines.ColorRGB);
-                pen.Width = num;
-                pen4 = ScreenGantt.GetPen(this.mView.GGridlines.CurrentDate.Color, this.mView.GGridlines.CurrentDate.Type, this.mView.GGridlines.ColorRGB);
-                pen4.Width = num;
-                pen5 = ScreenGantt.GetPen(this.mView.GGridlines.ProjectStart.Color, this.mView.GGridlines.ProjectStart.Type, this.mView.GGridlines.ColorRGB);
-                pen5.Width = num;
-                pen6 = ScreenGantt.GetPen(this.mView.GGridlines.ProjectFinish.Color, this.mView.GGridlines.ProjectFinish.Type, this.mView.GGridlines.ColorRGB);
-                pen6.Width = num;
-                pen7 = ScreenGantt.GetPen(this.mView.GGridlines.StatusDate.Color, this.mView.GGridlines.StatusDate.Type, this.mView.GGridlines.ColorRGB);
-                pen7.Width = num;
-                pen8 = ScreenGantt.GetPen(this.mView.GGridlines.TopTierColumn.Color, this.mView.GGridlines.TopTierColumn.Type, this.mView.GGridlines.ColorRGB);
-                pen8.Width = num;
+                bottomTierPen = ScreenGantt.GetPen(this.mView.GGridlines.BottomTierColumn.Color, this.mView.GGridlines.BottomTierColumn.Type, this.mView.GGridlines.ColorRGB);
+                bottomTierPen.Width = lineWidth;
+                middleTierPen = ScreenGantt.GetPen(this.mView.GGridlines.MiddleTierColumn.Color, this.mView.GGridlines.MiddleTierColumn.Type, this.mView.GGridlines.ColorRGB);
+                middleTierPen.Width = lineWidth;
+                currentDatePen = ScreenGantt.GetPen(this.mView.GGridlines.CurrentDate.Color, this.mView.GGridlines.CurrentDate.Type, this.mView.GGridlines.ColorRGB);
+                currentDatePen.Width = lineWidth;
+                projectStartPen = ScreenGantt.GetPen(this.mView.GGridlines.ProjectStart.Color, this.mView.GGridlines.ProjectStart.Type, this.mView.GGridlines.ColorRGB);
+                projectStartPen.Width = lineWidth;
+                projectFinishPen = ScreenGantt.GetPen(this.mView.GGridlines.ProjectFinish.Color, this.mView.GGridlines.ProjectFinish.Type, this.mView.GGridlines.ColorRGB);
+                projectFinishPen.Width = lineWidth;
+                statusDatePen = ScreenGantt.GetPen(this.mView.GGridlines.StatusDate.Color, this.mView.GGridlines.StatusDate.Type, this.mView.GGridlines.ColorRGB);
+                statusDatePen.Width = lineWidth;
+                topTierPen = ScreenGantt.GetPen(this.mView.GGridlines.TopTierColumn.Color, this.mView.GGridlines.TopTierColumn.Type, this.mView.GGridlines.ColorRGB);
+                topTierPen.Width = lineWidth;
             }
             int i = 0;
-            while ((float)i < num9)
+            while ((float)i < unitCount)
             {
-                num4 += unitSize;
-                dateTime = dateTime4;
-                dateTime4 = GanttUnit.AddUnit(dateTime, this.mTimescale.BottomTier.Units, this.mTimescale.BottomTier.Count);
-                num10 = 0F;
-                if (this.mView != null && dateTime.Date <= this.mView.mFile.EarliestStart.Date && dateTime4.Date >= this.mView.mFile.EarliestStart.Date)
+                unitRight += unitSize;
+                unitStart = unitEnd;
+                unitEnd = GanttUnit.AddUnit(unitStart, this.mTimescale.BottomTier.Units, this.mTimescale.BottomTier.Count);
+                fractionOfUnit = 0F;
+                if (this.mView != null && unitStart.Date <= this.mView.mFile.EarliestStart.Date && unitEnd.Date >= this.mView.mFile.EarliestStart.Date)
                 {
-                    Pen w = pen5;
+                    Pen w = projectStartPen;
                     DateTime t;
                     if (this.mView.GLayout.RoundBars)
                     {
@@ -205,12 +205,12 @@ namespace AlveTra.Gantt_Chart
                     {
                         t = this.mView.mFile.EarliestStart;
                     }
-                    num10 = (float)(t.Ticks - dateTime.Ticks) / (float)(dateTime4.Ticks - dateTime.Ticks);
-                    g.DrawLine(w, num4 - num + mStartPoint.X + unitSize * num10, 0F + mStartPoint.Y, num4 - num + mStartPoint.X + unitSize * num10, height - num + mStartPoint.Y);
+                    fractionOfUnit = (float)(t.Ticks - unitStart.Ticks) / (float)(unitEnd.Ticks - unitStart.Ticks);
+                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
                 }
-                if (this.mView != null && dateTime.Date <= this.mView.mFile.ProjectHeader.FinishDate.Date.AddDays(1.0) && dateTime4.Date >= this.mView.mFile.ProjectHeader.FinishDate.Date.AddDays(1.0))
+                if (this.mView != null && unitStart.Date <= this.mView.mFile.ProjectHeader.FinishDate.Date.AddDays(1.0) && unitEnd.Date >= this.mView.mFile.ProjectHeader.FinishDate.Date.AddDays(1.0))
                 {
-                    Pen w = pen6;
+                    Pen w = projectFinishPen;
                     DateTime t2;
                     if (this.mView.GLayout.RoundBars)
                     {
@@ -225,43 +225,43 @@ namespace AlveTra.Gantt_Chart
                     {
                         t2 = this.mView.mFile.ProjectHeader.FinishDate;
                     }
-                    num10 = (float)(t2.Ticks - dateTime.Ticks) / (float)(dateTime4.Ticks - dateTime.Ticks);
-                    g.DrawLine(w, num4 - num + mStartPoint.X + unitSize * num10, 0F + mStartPoint.Y, num4 - num + mStartPoint.X + unitSize * num10, height - num + mStartPoint.Y);
+                    fractionOfUnit = (float)(t2.Ticks - unitStart.Ticks) / (float)(unitEnd.Ticks - unitStart.Ticks);
+                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
                 }
-                if (this.mView != null && dateTime.Date <= this.mView.mFile.ProjectHeader.StatusDate.Date.AddDays(1.0) && dateTime4.Date >= this.mView.mFile.ProjectHeader.StatusDate.Date.AddDays(1.0))
+                if (this.mView != null && unitStart.Date <= this.mView.mFile.ProjectHeader.StatusDate.Date.AddDays(1.0) && unitEnd.Date >= this.mView.mFile.ProjectHeader.StatusDate.Date.AddDays(1.0))
                 {
-                    Pen w = pen7;
+                    Pen w = statusDatePen;
                     tempDate = this.mView.mFile.ProjectHeader.StatusDate.AddDays(1.0);
-                    num10 = (float)(tempDate.Ticks - dateTime.Ticks) / (float)(dateTime4.Ticks - dateTime.Ticks);
-                    g.DrawLine(w, num4 - num + mStartPoint.X + unitSize * num10, 0F + mStartPoint.Y, num4 - num + mStartPoint.X + unitSize * num10, height - num + mStartPoint.Y);
+                    fractionOfUnit = (float)(tempDate.Ticks - unitStart.Ticks) / (float)(unitEnd.Ticks - unitStart.Ticks);
+                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
                 }
-                if (dateTime <= DateTime.Today && dateTime4 >= DateTime.Today)
+                if (unitStart <= DateTime.Today && unitEnd >= DateTime.Today)
                 {
-                    Pen w = pen4;
+                    Pen w = currentDatePen;
                     tempDate = DateTime.Today;
-                    num10 = (float)(tempDate.Ticks - dateTime.Ticks) / (float)(dateTime4.Ticks - dateTime.Ticks);
-                    g.DrawLine(w, num4 - num + mStartPoint.X + unitSize * num10, 0F + mStartPoint.Y, num4 - num + mStartPoint.X + unitSize * num10, height - num + mStartPoint.Y);
+                    fractionOfUnit = (float)(tempDate.Ticks - unitStart.Ticks) / (float)(unitEnd.Ticks - unitStart.Ticks);
+                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
                 }
-                if (dateTime5.Ticks >= dateTime4.Ticks)
+                if (middleTierEnd.Ticks >= unitEnd.Ticks)
                 {
-                    Pen w = pen2;
-                    g.DrawLine(w, num4 - num + mStartPoint.X, 0F + mStartPoint.Y, num4 - num + mStartPoint.X, height - num + mStartPoint.Y);
+                    Pen w = bottomTierPen;
+                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X, height - lineWidth + mStartPoint.Y);
                 }
-                while (dateTime5.Ticks < dateTime4.Ticks)
+                while (middleTierEnd.Ticks < unitEnd.Ticks)
                 {
-                    int num11 = (int)((double)(dateTime5.Ticks - dateTime.Ticks) / num3 * unitSize);
-                    num7 = num4 + num11;
-                    g.DrawLine(pen, num7 - num + mStartPoint.X, 0F + mStartPoint.Y, num7 - num + mStartPoint.X, height - num + mStartPoint.Y);
-                    dateTime2 = dateTime5;
-                    dateTime5 = GanttUnit.AddUnit(dateTime2, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleTier.Count);
+                    int middleTierOffset = (int)((double)(middleTierEnd.Ticks - unitStart.Ticks) / unitTicks * unitSize);
+                    middleTierX = unitRight + middleTierOffset;
+                    g.DrawLine(middleTierPen, middleTierX - lineWidth + mStartPoint.X, 0F + mStartPoint.Y, middleTierX - lineWidth + mStartPoint.X, height - lineWidth + mStartPoint.Y);
+                    middleTierStart = middleTierEnd;
+                    middleTierEnd = GanttUnit.AddUnit(middleTierStart, this.mTimescale.MiddleTier.Units, this.mTimescale.MiddleTier.Count);
                 }
-                while (dateTime6.Ticks < dateTime4.Ticks)
+                while (topTierEnd.Ticks < unitEnd.Ticks)
                 {
-                    int num12 = (int)((double)(dateTime6.Ticks - dateTime.Ticks) / num3 * unitSize);
-                    num8 = num4 + num12;
-                    g.DrawLine(pen8, num8 - num + mStartPoint.X, 0F + mStartPoint.Y, num8 - num + mStartPoint.X, height - num + mStartPoint.Y);
-                    dateTime3 = dateTime6;
-                    dateTime6 = GanttUnit.AddUnit(dateTime3, this.mTimescale.TopTier.Units, this.mTimescale.TopTier.Count);
+                    int topTierOffset = (int)((double)(topTierEnd.Ticks - unitStart.Ticks) / unitTicks * unitSize);
+                    topTierX = unitRight + topTierOffset;
+                    g.DrawLine(topTierPen, topTierX - lineWidth + mStartPoint.X, 0F + mStartPoint.Y, topTierX - lineWidth + mStartPoint.X, height - lineWidth + mStartPoint.Y);
+                    topTierStart = topTierEnd;
+                    topTierEnd = GanttUnit.AddUnit(topTierStart, this.mTimescale.TopTier.Units, this.mTimescale.TopTier.Count);
                 }
                 i++;
             }
@@ -269,7 +269,7 @@ namespace AlveTra.Gantt_Chart
 
         private void DrawProgressLinesReferences(Graphics g, PointF mStartPoint, DateTime mStartDate, int xZoom, int mUnitSize, SizeF AreaSize, SortedList Dates)
         {
-            float num = ((xZoom / 100F) < 1F) ? ((float)xZoom / 100F) : 1F;
+            float lineWidth = ((xZoom / 100F) < 1F) ? ((float)xZoom / 100F) : 1F;
             if (Global.app.IsWindowSplit)
             {
                 if (this.parentIsLowerView)
@@ -292,15 +292,15 @@ namespace AlveTra.Gantt_Chart
             foreach (object obj in Dates.Values)
             {
                 ProgressLineDataItem progressLineDataItem = (ProgressLineDataItem)obj;
-                long num2 = (progressLineDataItem.Data.Ticks - mStartDate.Ticks + 864000000000L) / 864000000000L;
-                if ((float)num2 < 0.0)
+                long daysFromStart = (progressLineDataItem.Data.Ticks - mStartDate.Ticks + 864000000000L) / 864000000000L;
+                if ((float)daysFromStart < 0.0)
                 {
                     progressLineDataItem.Visible = false;
                 }
                 else
                 {
                     progressLineDataItem.Visible = true;
-                    progressLineDataItem.Left = (float)num2 * mStep - 1.0f * num + mStartPoint.X;
+                    progressLineDataItem.Left = (float)daysFromStart * mStep - 1.0f * lineWidth + mStartPoint.X;
                 }
             }
         }
@@ -312,47 +312,47 @@ namespace AlveTra.Gantt_Chart
 
         private void DrawBack(Graphics g, PointF mStartPoint, DateTime mStartDate, bool DrawNW, int xZoom, int mUnitSize, SizeF AreaSize)
         {
-            float num = 0F;
-            DateTime dateTime = mStartDate;
-            DateTime dateTime2 = mStartDate;
+            float x = 0F;
+            DateTime unitStart = mStartDate;
+            DateTime unitEnd = mStartDate;
             Color color = Color.Black;
-            Color color2 = Color.White;
-            float num2 = ((xZoom / 100F) < 1F) ? ((float)xZoom / 100F) : 1F;
+            Color hatchBackColor = Color.White;
+            float lineWidth = ((xZoom / 100F) < 1F) ? ((float)xZoom / 100F) : 1F;
             float width = AreaSize.Width;
             float height = AreaSize.Height;
             float unitSize = GanttUnit.GetUnitSize(this.mTimescale, this.mDatePattern, xZoom, mUnitSize != -1, mUnitSize);
-            float num3 = width / unitSize + 1F;
+            float unitCount = width / unitSize + 1F;
             color = TimescaleDialog.GetColor(this.mTimescale.Color, this.mTimescale.ColorRGB);
             bool iosNW = Global.Platform == PlatformType.iOS;
             if (color.R == 247 && color.G == 247 && color.B == 247 && color.A == byte.MaxValue && iosNW)
             {
                 color = Color.FromArgb(byte.MaxValue, 243, 243, 243);
             }
-            HatchBrush hatchBrush = ScreenGantt.GetHatchBrush(this.mTimescale.Pattern, ref color, ref color2);
+            HatchBrush hatchBrush = ScreenGantt.GetHatchBrush(this.mTimescale.Pattern, ref color, ref hatchBackColor);
             MPXCalendar mpxcalendar = null;
             if (this.mTimescale != null && Global.app.mFile != null)
             {
                 mpxcalendar = Global.app.mFile.getBaseCalendarByUniqueID(this.mTimescale.Calendar);
             }
-            for (int i = 0; (float)i < num3; i++)
+            for (int i = 0; (float)i < unitCount; i++)
             {
                 if (DrawNW && this.mTimescale.Draw < 2)
                 {
-                    dateTime = dateTime2;
-                    dateTime2 = GanttUnit.AddUnit(dateTime, this.mTimescale.BottomTier.Units, this.mTimescale.BottomTier.Count);
+                    unitStart = unitEnd;
+                    unitEnd = GanttUnit.AddUnit(unitStart, this.mTimescale.BottomTier.Units, this.mTimescale.BottomTier.Count);
                     if (mpxcalendar != null)
                     {
-                        if (!mpxcalendar.isWorkingRange(dateTime, dateTime2))
+                        if (!mpxcalendar.isWorkingRange(unitStart, unitEnd))
                         {
-                            g.FillRectangle(hatchBrush, new RectangleF(num - num2 + mStartPoint.X, 0F + mStartPoint.Y, unitSize + num2, height));
+                            g.FillRectangle(hatchBrush, new RectangleF(x - lineWidth + mStartPoint.X, 0F + mStartPoint.Y, unitSize + lineWidth, height));
                         }
                     }
-                    else if (dateTime.DayOfWeek == DayOfWeek.Saturday || dateTime.DayOfWeek == DayOfWeek.Sunday)
+                    else if (unitStart.DayOfWeek == DayOfWeek.Saturday || unitStart.DayOfWeek == DayOfWeek.Sunday)
                     {
-                        g.FillRectangle(hatchBrush, new RectangleF(num - num2 + mStartPoint.X, 0F + mStartPoint.Y, unitSize + num2, height));
+                        g.FillRectangle(hatchBrush, new RectangleF(x - lineWidth + mStartPoint.X, 0F + mStartPoint.Y, unitSize + lineWidth, height));
                     }
                 }
-                num += unitSize;
+                x += unitSize;
             }
         }
     }
