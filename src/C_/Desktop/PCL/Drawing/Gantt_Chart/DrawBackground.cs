@@ -190,7 +190,6 @@ namespace AlveTra.Gantt_Chart
                 fractionOfUnit = 0F;
                 if (this.mView != null && unitStart.Date <= this.mView.mFile.EarliestStart.Date && unitEnd.Date >= this.mView.mFile.EarliestStart.Date)
                 {
-                    Pen w = projectStartPen;
                     DateTime t;
                     if (this.mView.GLayout.RoundBars)
                     {
@@ -206,11 +205,10 @@ namespace AlveTra.Gantt_Chart
                         t = this.mView.mFile.EarliestStart;
                     }
                     fractionOfUnit = (float)(t.Ticks - unitStart.Ticks) / (float)(unitEnd.Ticks - unitStart.Ticks);
-                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
+                    g.DrawLine(projectStartPen, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
                 }
                 if (this.mView != null && unitStart.Date <= this.mView.mFile.ProjectHeader.FinishDate.Date.AddDays(1.0) && unitEnd.Date >= this.mView.mFile.ProjectHeader.FinishDate.Date.AddDays(1.0))
                 {
-                    Pen w = projectFinishPen;
                     DateTime t2;
                     if (this.mView.GLayout.RoundBars)
                     {
@@ -226,26 +224,23 @@ namespace AlveTra.Gantt_Chart
                         t2 = this.mView.mFile.ProjectHeader.FinishDate;
                     }
                     fractionOfUnit = (float)(t2.Ticks - unitStart.Ticks) / (float)(unitEnd.Ticks - unitStart.Ticks);
-                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
+                    g.DrawLine(projectFinishPen, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
                 }
                 if (this.mView != null && unitStart.Date <= this.mView.mFile.ProjectHeader.StatusDate.Date.AddDays(1.0) && unitEnd.Date >= this.mView.mFile.ProjectHeader.StatusDate.Date.AddDays(1.0))
                 {
-                    Pen w = statusDatePen;
                     tempDate = this.mView.mFile.ProjectHeader.StatusDate.AddDays(1.0);
                     fractionOfUnit = (float)(tempDate.Ticks - unitStart.Ticks) / (float)(unitEnd.Ticks - unitStart.Ticks);
-                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
+                    g.DrawLine(statusDatePen, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
                 }
                 if (unitStart <= DateTime.Today && unitEnd >= DateTime.Today)
                 {
-                    Pen w = currentDatePen;
                     tempDate = DateTime.Today;
                     fractionOfUnit = (float)(tempDate.Ticks - unitStart.Ticks) / (float)(unitEnd.Ticks - unitStart.Ticks);
-                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
+                    g.DrawLine(currentDatePen, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X + unitSize * fractionOfUnit, height - lineWidth + mStartPoint.Y);
                 }
                 if (middleTierEnd.Ticks >= unitEnd.Ticks)
                 {
-                    Pen w = bottomTierPen;
-                    g.DrawLine(w, unitRight - lineWidth + mStartPoint.X, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X, height - lineWidth + mStartPoint.Y);
+                    g.DrawLine(bottomTierPen, unitRight - lineWidth + mStartPoint.X, 0F + mStartPoint.Y, unitRight - lineWidth + mStartPoint.X, height - lineWidth + mStartPoint.Y);
                 }
                 while (middleTierEnd.Ticks < unitEnd.Ticks)
                 {
