@@ -105,17 +105,17 @@ namespace AlveTra
 			int rowsAdded=0, pagesForRows=0;
 			for(int j=0; j<GridControl.TRows.Count; j++)
 			{
-				float htgf=HeightToFill;
+				float usedHeight=HeightToFill;
 				ArrayList visibleRows=new ArrayList();
-				while((htgf<PageSize.Height || visibleRows.Count==0) && j<GridControl.TRows.Count)
+				while((usedHeight<PageSize.Height || visibleRows.Count==0) && j<GridControl.TRows.Count)
 				{
 					TRow row=GridControl.TRows[j];
 					if(row.Visible)
 					{
 						float newHeight=row.Height*Zoom.Y/100.0f;
-						if(htgf + newHeight > PageSize.Height && visibleRows.Count > 0)
+						if(usedHeight + newHeight > PageSize.Height && visibleRows.Count > 0)
 							break;
-						htgf+=newHeight;
+						usedHeight+=newHeight;
 						visibleRows.Add(j);
 						if(row.Tag!=null)
 						{
@@ -155,7 +155,7 @@ namespace AlveTra
                     page.Zoom = Zoom;
                     page.TimescaleZoomX = Zoom.X; 
                     page.GridZoomX = ZommForGrid;
-                    page.UsedHeigth = htgf;
+                    page.UsedHeigth = usedHeight;
 		           
 					if(_NumberOfColumns==0)
 					{
