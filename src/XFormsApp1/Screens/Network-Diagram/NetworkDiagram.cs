@@ -217,18 +217,18 @@ namespace Velvario.HPV_Solo.Screens.Network_Diagram
 		{
 			NetworkTask NewFocusedTask = null;
 
-			bool ffaaMode = false;
+			bool sameColumnFound = false;
 			int dist = Tasks.Count;
 			foreach (NetworkTask nTask in Tasks)
 				if (nTask.Visible)
 					if (nTask.Position.Y * Direction > FocusedTask.Position.Y * Direction)
 						if (nTask.Position.X == FocusedTask.Position.X)
 						{
-							if (!ffaaMode)
+							if (!sameColumnFound)
 							{
 								NewFocusedTask = nTask;
 								dist = ManhattanDistance(nTask, FocusedTask);
-								ffaaMode = true;
+								sameColumnFound = true;
 							}
 							else if (dist > ManhattanDistance(nTask, FocusedTask))
 							{
@@ -236,7 +236,7 @@ namespace Velvario.HPV_Solo.Screens.Network_Diagram
 								dist = ManhattanDistance(nTask, FocusedTask);
 							}
 						}
-						else if (!ffaaMode)
+						else if (!sameColumnFound)
 							if (dist > ManhattanDistance(nTask, FocusedTask))
 							{
 								NewFocusedTask = nTask;
