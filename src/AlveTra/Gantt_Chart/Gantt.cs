@@ -1890,7 +1890,7 @@ namespace AlveTra.Gantt_Chart
                             }
                             if (mCollapsed[Cnt].Level == 0)
                             {
-                                int mDK = Math.Max(mView.MinRowHeight, mView.GLayout.BarHeight);
+                                int rowHeight = Math.Max(mView.MinRowHeight, mView.GLayout.BarHeight);
                                 int tr = 0;
                                 int rows = mView.BarRows;
                                 for (int i = 0; i < mView.BarRows; i++)
@@ -1902,7 +1902,7 @@ namespace AlveTra.Gantt_Chart
                                     tr = (int)((Format)Task.Styles[mView.Name]).Rows;
                                 }
                                 int mMyRows2 = tr == 0 ? Math.Max(rows, mView.Table.RowHeight) : Math.Max(rows, tr);
-                                mHeight += mMyRows2 * mDK * Zoom.Y / 100;
+                                mHeight += mMyRows2 * rowHeight * Zoom.Y / 100;
                             }
                         }
                         p.Y = startPoint.Y + Draw.Pos_V_Tml - mHeight;
