@@ -167,9 +167,9 @@ namespace AlveTra
                 StringFormat UBSFormat;
                 float cX1;
                 float cX2;
-                string Temp;
-                string Temp2;
-                string Temp3;
+                string bottomTierText;
+                string middleTierText;
+                string topTierText;
                 bool mTF = false;
                 bool mMF = false;
 
@@ -298,7 +298,7 @@ namespace AlveTra
                     //draw the Bottom Scale						
                     RUBScale.X = x2 + 2 * a + mStartPoint.X;
                     RUBScale.Width = x1 - x2 - 4 * a;
-                    Temp = mDatePattern.GetTimescaleText(mTimescale.BottomTier.Label, SStart,
+                    bottomTierText = mDatePattern.GetTimescaleText(mTimescale.BottomTier.Label, SStart,
                         (this.ShouldUseProjectStartDate() && Global.app.mFile != null) ? Global.app.mFile.ProjectHeader.StartDate : MEarliestStart, mProjectFinish);
 
                     if (mTimescale.BottomTier.TickLines == true && mTimescale.ShowBottomTier == true)
@@ -311,10 +311,10 @@ namespace AlveTra
                     {
                         if (Global.Platform == Platform.WindowsPhone || Global.Platform == Platform.IOS)
                         {
-                            g.DrawString(Temp, ft, br, new RectangleF(RUBScale.X - a, RUBScale.Y, RUBScale.Width, RUBScale.Height), UBSFormat, 0, forPrinting);
+                            g.DrawString(bottomTierText, ft, br, new RectangleF(RUBScale.X - a, RUBScale.Y, RUBScale.Width, RUBScale.Height), UBSFormat, 0, forPrinting);
                         } else
                         {
-                            g.DrawString(Temp, ft, br, RUBScale, UBSFormat, 0, false);
+                            g.DrawString(bottomTierText, ft, br, RUBScale, UBSFormat, 0, false);
                         }
                     }
                     mBTipPoint.Add(new PointF(x2, x1 - a));
@@ -334,7 +334,7 @@ namespace AlveTra
                         RUTScale.X = cX1 + 2 * a + mStartPoint.X;
                         RUTScale.Width = BTScaleX1 - cX1 - 4 * a;
 
-                        Temp3 = mDatePattern.GetTimescaleText(mTimescale.TopTier.Label, UTStart,
+                        topTierText = mDatePattern.GetTimescaleText(mTimescale.TopTier.Label, UTStart,
                             (this.ShouldUseProjectStartDate() && Global.app.mFile != null) ? Global.app.mFile.ProjectHeader.StartDate : MEarliestStart, mProjectFinish);
 
                         if (mTimescale.TopTier.TickLines == true && mTimescale.ShowTopTier == true)
@@ -344,7 +344,7 @@ namespace AlveTra
                         }
                         if (mTimescale.ShowTopTier)
                         {
-                            g.DrawString(Temp3, ft3, br3, RUTScale, UTSFormat, 0, forPrinting);
+                            g.DrawString(topTierText, ft3, br3, RUTScale, UTSFormat, 0, forPrinting);
                         }
                         mTTipPoint.Add(new PointF(cX1, BTScaleX1 - a));
                         mTTipText.Add(UTStart.ToString("d") + " - " + UTEnd.ToString("d"));
@@ -364,7 +364,7 @@ namespace AlveTra
                         RUMScale.X = cX2 + 2 * a + mStartPoint.X;
                         RUMScale.Width = BMScaleX1 - cX2 - 4 * a;
 
-                        Temp2 = mDatePattern.GetTimescaleText(mTimescale.MiddleTier.Label, UMStart,
+                        middleTierText = mDatePattern.GetTimescaleText(mTimescale.MiddleTier.Label, UMStart,
                          (ShouldUseProjectStartDate() && Global.app.mFile != null) ? Global.app.mFile.ProjectHeader.StartDate : MEarliestStart, mProjectFinish);
 
                         if (mTimescale.MiddleTier.TickLines == true && mTimescale.ShowMiddleTier == true)
@@ -375,7 +375,7 @@ namespace AlveTra
 
                         if (mTimescale.ShowMiddleTier == true)
                         {
-                            g.DrawString(Temp2, ft2, br2, RUMScale, UMSFormat, 0, forPrinting);
+                            g.DrawString(middleTierText, ft2, br2, RUMScale, UMSFormat, 0, forPrinting);
                         }
 
                         mMTipPoint.Add(new PointF(cX2, BMScaleX1 - a));
@@ -398,7 +398,7 @@ namespace AlveTra
                     RUTScale.X = cX1 + 2 * a + mStartPoint.X;
                     RUTScale.Width = BTScaleX1 - cX1 - 4 * a;
 
-                    Temp3 = mDatePattern.GetTimescaleText(mTimescale.TopTier.Label, UTStart,
+                    topTierText = mDatePattern.GetTimescaleText(mTimescale.TopTier.Label, UTStart,
                         (ShouldUseProjectStartDate() && Global.app.mFile != null) ? Global.app.mFile.ProjectHeader.StartDate : MEarliestStart, mProjectFinish);
 
                     if (mTimescale.TopTier.TickLines == true && mTimescale.ShowTopTier == true)
@@ -408,7 +408,7 @@ namespace AlveTra
                     }
                     if (mTimescale.ShowTopTier)
                     {
-                        g.DrawString(Temp3, ft3, br3, RUTScale, UTSFormat, 0, forPrinting);
+                        g.DrawString(topTierText, ft3, br3, RUTScale, UTSFormat, 0, forPrinting);
                     }
                     mTTipPoint.Add(new PointF(cX1, BTScaleX1 - a));
                     mTTipText.Add(UTStart.ToString("d") + " - " + UTEnd.ToString("d"));
@@ -424,7 +424,7 @@ namespace AlveTra
                     RUMScale.X = cX2 + 2 * a + mStartPoint.X;
                     RUMScale.Width = BMScaleX1 - cX2 - 4 * a;
 
-                    Temp2 = mDatePattern.GetTimescaleText(mTimescale.MiddleTier.Label, UMStart, MEarliestStart, mProjectFinish);
+                    middleTierText = mDatePattern.GetTimescaleText(mTimescale.MiddleTier.Label, UMStart, MEarliestStart, mProjectFinish);
 
                     if (mTimescale.MiddleTier.TickLines == true && mTimescale.ShowMiddleTier == true)
                     {
@@ -433,7 +433,7 @@ namespace AlveTra
                     }
                     if (mTimescale.ShowMiddleTier == true)
                     {
-                        g.DrawString(Temp2, ft2, br2, RUMScale, UMSFormat, 0, forPrinting);
+                        g.DrawString(middleTierText, ft2, br2, RUMScale, UMSFormat, 0, forPrinting);
                     }
                     mMTipPoint.Add(new PointF(cX2, BMScaleX1 - a));
                     mMTipText.Add(UMStart.ToString("d") + " - " + UMEnd.ToString("d"));
