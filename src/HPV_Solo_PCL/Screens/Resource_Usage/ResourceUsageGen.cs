@@ -611,7 +611,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
                     RUInfoCol = new TaskUsageInfoCollection();
 
                     YOffset = 2 * unit.height;
-                    int num1;
+                    int removedCount;
                     int i2;
                     for (int i = 0; i <= Screen.AllResources.Count; i++)
                     {
@@ -737,37 +737,37 @@ namespace Velvario.HPV_Solo.Screens.Resource_Usage
                         }
                     }
 
-                    num1 = 0;
+                    removedCount = 0;
                     int oldTasks = RUInfoCol.Count;
                     if ((this.workComplete || this.workIncomplete))
                     {
                         int x = 0;
                         while ((x < oldTasks))
                         {
-                            if (!(RUInfoCol[(x - num1)].objUsage is MPPPCL.Mpp.Resource))
+                            if (!(RUInfoCol[(x - removedCount)].objUsage is MPPPCL.Mpp.Resource))
                             {
-                                Task task = ((Task)(RUInfoCol[(x - num1)].objUsage));
+                                Task task = ((Task)(RUInfoCol[(x - removedCount)].objUsage));
                                 if ((workComplete && task.RemainingWork.Work > 0)
                                     || (workIncomplete && task.RemainingWork.Work == 0))
                                 {
 
-                                    RUInfoCol.RemoveAt((x - num1));
-                                    num1++;
+                                    RUInfoCol.RemoveAt((x - removedCount));
+                                    removedCount++;
                                 }
                             }
                             x++;
                         }
 
                         oldTasks = (RUInfoCol.Count - 1);
-                        num1 = 0;
+                        removedCount = 0;
                         x = 0;
                         while ((x < oldTasks))
                         {
-                            if (((RUInfoCol[(x - num1)].objUsage is MPPPCL.Mpp.Resource)
-                                        && (RUInfoCol[((x - num1) + 1)].objUsage is MPPPCL.Mpp.Resource)))
+                            if (((RUInfoCol[(x - removedCount)].objUsage is MPPPCL.Mpp.Resource)
+                                        && (RUInfoCol[((x - removedCount) + 1)].objUsage is MPPPCL.Mpp.Resource)))
                             {
-                                RUInfoCol.RemoveAt((x - num1));
-                                num1++;
+                                RUInfoCol.RemoveAt((x - removedCount));
+                                removedCount++;
                             }
                             x++;
                         }
