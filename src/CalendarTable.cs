@@ -579,7 +579,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
                 FinishDate = finishDate.AddDays(-1 * (int)finishDate.DayOfWeek + 6);
             }
             CurrentDate = StartDate;
-            TotalRows = (int)(finishDate.Subtract(StartDate).Days / 7) + 1;
+            TotalRows = finishDate.Subtract(StartDate).Days / 7 + 1;
         }
 
         public int GetRowsCount()
@@ -590,7 +590,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
         public void SetDate(DateTime date)
         {
             CurrentDate = date;
-            CurrentRow = (int)(date.Subtract(StartDate).Days / 7);
+            CurrentRow = date.Subtract(StartDate).Days / 7;
         }
 
         public DateTime GetDate() => CurrentDate;
@@ -607,7 +607,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
             NavigationSelectedDay = selectedDay;
 
             var navigationRowIndex = CurrentRow;
-            var selectedDayRowIndex = (int)(selectedDay.Subtract(StartDate).Days / 7) + (selectedDay < StartDate ? -1 : 0);
+            var selectedDayRowIndex = selectedDay.Subtract(StartDate).Days / 7 + (selectedDay < StartDate ? -1 : 0);
 
             var selectedDayIsInThePast = selectedDayRowIndex < 0;
             var currentCtrlIsInThePast = navigationRowIndex < 0;
@@ -627,7 +627,7 @@ namespace Velvario.HPV_Solo.Screens.Calendar
             }
             else
             {
-                CurrentRow = (int)(selectedDay.Subtract(StartDate).Days / 7) + (selectedDay < StartDate ? -1 : 0);
+                CurrentRow = selectedDay.Subtract(StartDate).Days / 7 + (selectedDay < StartDate ? -1 : 0);
             }
 
             SelectedDay = selectedDay;

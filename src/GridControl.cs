@@ -629,7 +629,7 @@ namespace AlveTra.GridControl
                 if (SelectedRows.Count > 0)
                 {
                     var originalStyle = new TextStyleEx(style);
-                    originalStyle.SetStyle((bool)style.isStyleUnset);
+                    originalStyle.SetStyle(style.isStyleUnset);
                     foreach (TRow r in SelectedRows)
                     {
                         // Keep the value of the style - only if isStyleUnset is false
@@ -647,7 +647,7 @@ namespace AlveTra.GridControl
                 else if (!SelectedCells.IsEmpty)
                 {
                     var originalStyle = new TextStyleEx(style);
-                    originalStyle.SetStyle((bool)style.isStyleUnset);
+                    originalStyle.SetStyle(style.isStyleUnset);
                     foreach (TCell c in SelectedCells)
                     {
                         if (originalStyle.isStyleUnset)
@@ -881,7 +881,7 @@ namespace AlveTra.GridControl
             {
                 if (index < TRows.Count)
                 {
-                    r = (TRow)TRows[index++];
+                    r = TRows[index++];
                 }
                 else
                 {

@@ -733,7 +733,7 @@ namespace AlveTra.GridControl
             {
                 if (IsEditable() && EditControl == null)
                 {
-                    ShowEditControl(FocusedCell, (char) e.KeyChar);
+                    ShowEditControl(FocusedCell, e.KeyChar);
                 }
                 else
                 {

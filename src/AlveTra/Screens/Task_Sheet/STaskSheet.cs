@@ -497,7 +497,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Sheet
                 Task task = (Task)this.gridControl.FocusedCell.PRow.Tag;
                 if (!task.IsNull && !task.IsGroup)
                 {
-                    if (task.Recurring == null || task.IsNull || (bool)!task.Recurring)
+                    if (task.Recurring == null || task.IsNull || !task.Recurring)
                         ShowTaskInfo?.Invoke(task);
                     else
                         ShowRecurringTaskInfo?.Invoke(task, false);

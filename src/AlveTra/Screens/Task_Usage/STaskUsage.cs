@@ -499,7 +499,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Usage
             else
             {
                 //Search upward 
-                for (int i = (int)System.Math.Min(grid.TRows.Count - 1, FindTasks_status.Index - 1); i >= 0; i--)
+                for (int i = System.Math.Min(grid.TRows.Count - 1, FindTasks_status.Index - 1); i >= 0; i--)
                 {
                     TRow row = grid.TRows[i];
                     if (row.Visible == false)

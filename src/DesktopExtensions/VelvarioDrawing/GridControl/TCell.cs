@@ -136,7 +136,7 @@ namespace AlveTra.GridControl
                 if (UseIndent)
                 {
                     if (PRow.IndentName)
-                        indent = (int)PRow.Indent;
+                        indent = PRow.Indent;
                     else
                         indent = TRow.IndentStep;
                     if (!PRow.ShowOutlineSymbols)

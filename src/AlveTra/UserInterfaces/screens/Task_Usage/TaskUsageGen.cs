@@ -530,7 +530,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Usage
                     if (mList[i].objUsage is Task && ((Task)mCurrent.objUsage).ParentItem[Global.app.activeView.View.Name] ==
                             (Task)mList[i].objUsage)
                     {
-                        return (TaskUsageInfo)mList[i];
+                        return mList[i];
                     }
                 }
             }
@@ -792,7 +792,7 @@ namespace Velvario.HPV_Solo.Screens.Task_Usage
 
             for (int i = 0; i < TUInfoCol.Count; i++)
             {
-                TaskUsageInfo current = (TaskUsageInfo)TUInfoCol[i];
+                TaskUsageInfo current = TUInfoCol[i];
                 TaskUsageInfo prev = stopItems.Count > 0 ?
                                     (TaskUsageInfo)stopItems[stopItems.Count - 1]
                                     : null;

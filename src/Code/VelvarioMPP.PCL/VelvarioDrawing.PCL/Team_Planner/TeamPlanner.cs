@@ -1014,7 +1014,7 @@ namespace Velvario.HPV_Solo.Screens.Team_Planner
                                                 last_i = i;
                                                 if (PrintColumnsNeedDivideInMoreThanOnePage && tcell.PRow.Tag is Task)
                                                 {
-                                                    Task t = (Task)(tcell.PRow.Tag as Task);
+                                                    Task t = tcell.PRow.Tag as Task;
                                                     if (t.Notes != null && t.Notes != "" && !PrintData.Notes.Contains(t))
                                                     {
                                                         PrintData.Notes.Add(t);

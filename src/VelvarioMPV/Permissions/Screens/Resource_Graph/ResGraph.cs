@@ -190,7 +190,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Graph
                         }
                         else
                         {
-                            int scale = (int)(100 * (int)(peak / 100));
+                            int scale = 100 * (int)(peak / 100);
                             lines.count = (int)(peak * 8 / scale);
                             if (lines.count != (peak * 8 / scale))
                                 lines.count++;
@@ -227,7 +227,7 @@ namespace Velvario.HPV_Solo.Screens.Resource_Graph
                         }
                         else
                         {
-                            int scale = (int)(100 * (int)(peak / 10));
+                            int scale = 100 * (int)(peak / 10);
                             lines.count = (int)(peak * 100 / scale);
                             if (lines.count != (peak * 100 / scale))
                                 lines.count++;
