@@ -209,9 +209,7 @@ namespace AlveTra.PMO.TeamMembersPlanner
                 return false;
             }
 
-            bool isCurrent = projectInfo.GUID == currentProjectGuid;
-
-            return isCurrent;
+            return projectInfo.GUID == currentProjectGuid;
         }
 
         private static bool IsWithing(float p, int lower, int higher)
