@@ -144,10 +144,9 @@ namespace AlveTra.Gantt_Chart
             long ticks = unitStart.Ticks;
             DateTime tempDate = GanttUnit.AddUnit(unitStart, this.mTimescale.BottomTier.Units, this.mTimescale.BottomTier.Count * -1);
             double unitTicks = ticks - tempDate.Ticks;
-            float num5;
-            float unitRight = num5 = 0F;
-            float middleTierX = num5 - (int)((double)(unitStart.Ticks - middleTierStart.Ticks) / unitTicks * unitSize);
-            float topTierX = num5 - (int)((double)(unitStart.Ticks - topTierStart.Ticks) / unitTicks * unitSize);
+            float unitRight = 0F;
+            float middleTierX = unitRight - (int)((double)(unitStart.Ticks - middleTierStart.Ticks) / unitTicks * unitSize);
+            float topTierX = unitRight - (int)((double)(unitStart.Ticks - topTierStart.Ticks) / unitTicks * unitSize);
             float width = AreaSize.Width;
             float height = AreaSize.Height;
             float unitCount = width / unitSize + 1F;
@@ -194,11 +193,7 @@ namespace AlveTra.Gantt_Chart
                     if (this.mView.GLayout.RoundBars)
                     {
                         DateTime earliestStart = this.mView.mFile.EarliestStart;
-                        int year = earliestStart.Year;
-                        earliestStart = this.mView.mFile.EarliestStart;
-                        int month = earliestStart.Month;
-                        earliestStart = this.mView.mFile.EarliestStart;
-                        t = new DateTime(year, month, earliestStart.Day, 0, 0, 0);
+                        t = new DateTime(earliestStart.Year, earliestStart.Month, earliestStart.Day, 0, 0, 0);
                     }
                     else
                     {
@@ -213,11 +208,7 @@ namespace AlveTra.Gantt_Chart
                     if (this.mView.GLayout.RoundBars)
                     {
                         DateTime finishDate = this.mView.mFile.ProjectHeader.FinishDate;
-                        int year = finishDate.Year;
-                        finishDate = this.mView.mFile.ProjectHeader.FinishDate;
-                        int month = finishDate.Month;
-                        finishDate = this.mView.mFile.ProjectHeader.FinishDate;
-                        t2 = new DateTime(year, month, finishDate.Day, 0, 0, 0).AddDays(1.0);
+                        t2 = new DateTime(finishDate.Year, finishDate.Month, finishDate.Day, 0, 0, 0).AddDays(1.0);
                     }
                     else
                     {
