@@ -133,16 +133,8 @@ namespace Tests
             }
             TeamWorkSchedule.Instance = team;
             TeamSchedulingAppInterop.ProjectFile = () => file;
-            Host.Open(file);
             var planner = new AlveTra.PMO.TeamMembersPlanner.TeamMembersPlannerControl { Editable = true };
-            var view = new AlveTra.PMO.TeamMembersPlanner.STeamMembersPlanner(new AlveTra.GridControl.GridControl(), planner, null);
-            Global.app.activeView = Global.app.upperView = view;
-            view.View = file.Views["Team Members Planner"];
-            view.GridControl.ScreenControlParent = view;
-            view.GridControl.Parent = new Panel { Name = "panelGrid" };
-            view.GridControl.Bounds = new Rectangle(0, 0, 300, 200);
-            planner.Bounds = new Rectangle(0, 0, 600, 200);
-            view.Fill(file, "Team Members Planner");
+            var view = MembersView(file, planner);
             bool repaint = true;
             view.OnInvalidate = () => repaint = true;
             for (int pass = 0; repaint && pass < 3; pass++)
@@ -187,20 +179,28 @@ namespace Tests
             TeamWorkSchedule team = new TeamWorkSchedule();
             team.TeamCalendar.Assignments.Add(new AssignmentInfo { Id = "Z", TeamTaskId = "Z", Email = "bob@team.example", StartDate = Monday, FinishDate = Monday.AddHours(9) });
             TeamWorkSchedule.Instance = team;
-            Host.Open(file);
             var planner = new AlveTra.PMO.TeamMembersPlanner.TeamMembersPlannerControl();
-            var view = new AlveTra.PMO.TeamMembersPlanner.STeamMembersPlanner(new AlveTra.GridControl.GridControl(), planner, null);
-            Global.app.activeView = Global.app.upperView = view;
-            view.View = file.Views["Team Members Planner"];
-            view.GridControl.ScreenControlParent = view;
-            view.GridControl.Parent = new Panel { Name = "panelGrid" };
-            planner.Bounds = new Rectangle(0, 0, 600, 200);
-            view.Fill(file, "Team Members Planner");
+            var view = MembersView(file, planner);
             planner.SelectedAssignment = view.Items.Single().Assignments[0];
             using (Graphics g = Measurement.Graphics.FromImage(new Bitmap(600, 200)))
                 planner.Draw(g);
             Assert.NotNull(planner.SelectedAssignment.DrawingInfo);
             TeamWorkSchedule.Instance = null;
+        }
+
+        /// <summary>Opens the file and fills a team members planner view over the planner, its grid 300 and its chart 600 pixels wide.</summary>
+        static AlveTra.PMO.TeamMembersPlanner.STeamMembersPlanner MembersView(MPPFile file, AlveTra.PMO.TeamMembersPlanner.TeamMembersPlannerControl planner)
+        {
+            Host.Open(file);
+            var view = new AlveTra.PMO.TeamMembersPlanner.STeamMembersPlanner(new AlveTra.GridControl.GridControl(), planner, null);
+            Global.app.activeView = Global.app.upperView = view;
+            view.View = file.Views["Team Members Planner"];
+            view.GridControl.ScreenControlParent = view;
+            view.GridControl.Parent = new Panel { Name = "panelGrid" };
+            view.GridControl.Bounds = new Rectangle(0, 0, 300, 200);
+            planner.Bounds = new Rectangle(0, 0, 600, 200);
+            view.Fill(file, "Team Members Planner");
+            return view;
         }
     }
 }
