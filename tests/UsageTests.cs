@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using AlveTra;
 using AlveTra.Gantt_Chart;
 using AlveTra.PseudoDrawing;
@@ -124,6 +125,27 @@ namespace Tests
             resources.mppTree.TRows[0].Expanded = false;
             resources.GoToID(null, 3);
             Assert.Equal(2, resources.vScrollBar.Value);
+        }
+
+        /// <summary>Replace all in a usage view changes the matching task or resource rows; the assignment rows under them, which show
+        /// the other side's name, hold no field to replace and are left as they are.</summary>
+        [Fact]
+        public void ReplaceInAUsageViewChangesTheItemRowsAndLeavesTheAssignmentRows()
+        {
+            MPPFile file = Project();
+            ScreenControl.FindTasks_Status.FindWhat = "b";
+            ScreenControl.FindTasks_Status.ReplaceWith = "R";
+            SResourceUsage resources = new SResourceUsage();
+            Paint(resources, file, "Resource Usage", resources.panelResUsage, resources.panelHeader);
+            resources.FindTasks_status.FieldType = (int)kMPP_Field.ResourceName;
+            resources.mppTree.FocusedCell = resources.mppTree.TRows[2].Cells[1];
+            Assert.Equal(0, resources.ReplaceWith());
+            Assert.Equal(1, resources.ReplaceAllWith());
+            Assert.Equal("Rob", file.GetAllResources().Cast<Resource>().Last().Name);
+            STaskUsage tasks = new STaskUsage();
+            Paint(tasks, file, "Task Usage", tasks.panelTaskUsage, tasks.panelHeader);
+            Assert.Equal(1, tasks.ReplaceAllWith());
+            Assert.Equal(new[] { "A", "R" }, file.AllTasks.Cast<Task>().Skip(1).Select(t => t.Name));
         }
     }
 }

@@ -1734,7 +1734,7 @@ namespace AlveTra.Screens
                 {
                     toPreserveTag = FocusedRow.Tag2;
                 }
-                if (this.FindTasks_DoesThisTaskMatches(toPreserveTag, View.ItemsType))
+                if (!(toPreserveTag is ResourceAssignment) && this.FindTasks_DoesThisTaskMatches(toPreserveTag, View.ItemsType))
                 {
                     string text = String.Empty;
                     if (toPreserveTag is Task)
@@ -1815,7 +1815,7 @@ namespace AlveTra.Screens
                         {
                             toPreserveTag = row.Tag2;
                         }
-                        if (this.FindTasks_DoesThisTaskMatches(toPreserveTag, View.ItemsType))
+                        if (!(toPreserveTag is ResourceAssignment) && this.FindTasks_DoesThisTaskMatches(toPreserveTag, View.ItemsType))
                         {
                             string text = String.Empty;
                             if (toPreserveTag is Task)
