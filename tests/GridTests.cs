@@ -328,6 +328,15 @@ public class GridTests
         Paint();
     }
 
+    /// <summary>A grid with no view assigned prints its cells with the default grid lines.</summary>
+    [Fact]
+    public void AGridWithNoViewPrintsItsRows()
+    {
+        grid.mView = null;
+        using (Graphics g = Measurement.Graphics.FromImage(new Bitmap(700, 200)))
+            Assert.True(grid.Print(g, new PointF(0, 0), new Point(100, 100), new Velvario.MPPPCL.Support.Collections.ArrayList { 0, 1 }, new Velvario.MPPPCL.Support.Collections.ArrayList { 1, 2 }).Height > 2 * Row(1).Height);
+    }
+
     [Fact]
     public void CellsAreCopiedCutPastedAndFilledDownByTheFillHandle()
     {

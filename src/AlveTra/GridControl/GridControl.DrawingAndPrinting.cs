@@ -492,10 +492,13 @@ namespace AlveTra.GridControl
                                 mView.GGridlines.SheetColumns.Type, mView.GGridlines.ColorRGB);
                         }
                     }
-                    gridLinesSTitleColor = ScreenGantt.GetPen(mView.GGridlines.TitleHorizontal.Color,
-                        mView.GGridlines.TitleHorizontal.Type, mView.GGridlines.ColorRGB);
-                    gridLinesVTitleColor = ScreenGantt.GetPen(mView.GGridlines.TitleVertical.Color,
-                        mView.GGridlines.TitleVertical.Type, mView.GGridlines.ColorRGB);
+                    if (mView != null)
+                    {
+                        gridLinesSTitleColor = ScreenGantt.GetPen(mView.GGridlines.TitleHorizontal.Color,
+                            mView.GGridlines.TitleHorizontal.Type, mView.GGridlines.ColorRGB);
+                        gridLinesVTitleColor = ScreenGantt.GetPen(mView.GGridlines.TitleVertical.Color,
+                            mView.GGridlines.TitleVertical.Type, mView.GGridlines.ColorRGB);
+                    }
 
                     tCell.Draw(g, currX, currY, true, Zoom.X, Zoom.Y, gridColumnLinesColor, gridLinesColor, true,
                         true, gridLinesSTitleColor, gridLinesVTitleColor);
