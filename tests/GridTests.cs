@@ -328,6 +328,25 @@ public class GridTests
         Paint();
     }
 
+    /// <summary>A link typed as a Hyperlink cell's text is the one opened: when it runs a file, the warning names it and a No keeps it shut,
+    /// however safe the task's stored address is.</summary>
+    [Fact]
+    public void ALinkInACellsTextIsCheckedAndNamedBeforeItIsOpened()
+    {
+        Table table = sheet.View.Table;
+        table.Columns.Insert(2, new Column(table, (int)kMPP_Field.Hyperlink, 10, 3));
+        T(2).SetField((int)kMPP_Field.Hyperlink, "file:///C:/tools/setup.bat", false);
+        T(2).HyperlinkHref = "https://example.com/spec";
+        sheet.Fill(file, "Task Sheet");
+        Paint();
+        string followed = null;
+        grid.OnFollowLink = link => followed = link;
+        grid.ShowYesNoMessageBox = (text, caption) => (message = text) == null;
+        Click(Cell(2, kMPP_Field.Hyperlink));
+        Assert.Contains("setup.bat", message);
+        Assert.Null(followed);
+    }
+
     /// <summary>A grid with no view assigned prints its cells with the default grid lines.</summary>
     [Fact]
     public void AGridWithNoViewPrintsItsRows()

@@ -253,10 +253,10 @@ namespace AlveTra.GridControl
                                                         hypRef = TRows[rowNum].Cells[colNum].Text;
                                                     }
 
-                                                    if (t.isHyperlinkHrefDangerous)
+                                                    if (Task.IsHrefDangerous(hypRef))
                                                     {
                                                         bool? b = ShowYesNoMessageBox?.Invoke(
-                                                            msgHyperlinkWarning.Replace("$URL$", t.HyperlinkHref),
+                                                            msgHyperlinkWarning.Replace("$URL$", hypRef),
                                                             Global.ProductName);
 
                                                         if (b.HasValue && b.Value)
@@ -283,10 +283,10 @@ namespace AlveTra.GridControl
                                                         hypRef = TRows[rowNum].Cells[colNum].Text;
                                                     }
 
-                                                    if (r.isHyperlinkHrefDangerous)
+                                                    if (Task.IsHrefDangerous(hypRef))
                                                     {
                                                         bool? b = ShowYesNoMessageBox?.Invoke(
-                                                            msgHyperlinkWarning.Replace("$URL$", r.HyperlinkHref),
+                                                            msgHyperlinkWarning.Replace("$URL$", hypRef),
                                                             Global.ProductName);
 
                                                         if (b.HasValue && b.Value)

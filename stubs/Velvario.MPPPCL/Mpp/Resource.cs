@@ -43,7 +43,6 @@ namespace Velvario.MPPPCL.Mpp
         }
 
         public string NotesText { get { return Notes; } }
-        public bool isHyperlinkHrefDangerous { get { return new Task(ParentFile) { HyperlinkHref = HyperlinkHref }.isHyperlinkHrefDangerous; } }
         public bool IsMaterial() { return Type.ResourceType == MPPResourceTypeEnum.Material; }
         public bool IsWork() { return Type.ResourceType == MPPResourceTypeEnum.Work; }
         public Resource GetPublicResource() { return this; }

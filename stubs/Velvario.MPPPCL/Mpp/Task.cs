@@ -153,9 +153,11 @@ namespace Velvario.MPPPCL.Mpp
         public DateTime ScheduledStart { get { return Start; } }
         public DateTime ScheduledFinish { get { return Finish; } }
         public string NotesText { get { return Notes; } }
-        public bool isHyperlinkHrefDangerous
+        /// <summary>Whether following the address may run something on this machine (a local file, a program, a script).</summary>
+        public static bool IsHrefDangerous(string href)
         {
-            get { string h = (HyperlinkHref ?? "").Trim().ToLowerInvariant(); return h.StartsWith("file:") || h.EndsWith(".exe") || h.EndsWith(".bat") || h.StartsWith("javascript:"); }
+            string h = (href ?? "").Trim().ToLowerInvariant();
+            return h.StartsWith("file:") || h.EndsWith(".exe") || h.EndsWith(".bat") || h.StartsWith("javascript:");
         }
 
         /// <summary>Whether a bar style applies: the task has every "show" bit of BarStyleGanttChart and none of the "hide" bits.</summary>
