@@ -113,6 +113,15 @@ namespace Tests
             Paint(chart);
             Assert.Equal(0, a.DrawHeight);
             Assert.True(c.DrawHeight > 0);
+            // with S collapsed and the chart scrolled two rows, D is the first row shown: a click on it finds D
+            Task d = chart.View.InsertTask(4);
+            d.SetField(14, "D", true);
+            chart.RefreshScreen(true);
+            chart.CollapseAll();
+            chart.ScrollVTo(2);
+            Paint(chart);
+            Gantt bars = chart.ganttControl.gantt;
+            Assert.Same(d, bars.AllTasks[bars.RowIndexForYPosition(d.DrawOffset.Y + 1, 200)]);
         }
 
         [Fact]

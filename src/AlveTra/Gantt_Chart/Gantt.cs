@@ -1329,12 +1329,12 @@ namespace AlveTra.Gantt_Chart
             }
             int yP = 0;
             int realY = 0;
-            for (int i = startRow; i < this.mCollapsed.Length && yP < VisibleHeightPixels; i++)
+            for (int i = 0; i < this.mCollapsed.Length && yP < VisibleHeightPixels; i++)
             {
                 if (mCollapsed[i].Level == 0)
                 {
                     realY++;
-                    if (i >= startRow)
+                    if (mCollapsed[i].Index >= startRow)
                     {
                         Task t = (Task)AllTasks[i];
                         int numRowsForBar = 0;
