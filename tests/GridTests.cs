@@ -129,6 +129,23 @@ public class GridTests
         Assert.Equal("Tue 1/9/24", Cell(4, kMPP_Field.Start).Text);
     }
 
+    /// <summary>When the host's setter of a task field fails, the grid says why and the edit ends.</summary>
+    [Fact]
+    public void AFailedEditIsReportedAndEnds()
+    {
+        TCell.TaskSetField = (task, field, text, done) => throw new InvalidOperationException("The project is read-only.");
+        try
+        {
+            Type(Cell(2, kMPP_Field.Duration), "5d");
+        }
+        finally
+        {
+            TCell.TaskSetField = null;
+        }
+        Assert.Equal("The project is read-only.", message);
+        Assert.Null(editText);
+    }
+
     [Fact]
     public void RowsAreInsertedDeletedIndentedOutdentedLinkedAndUnlinked()
     {

@@ -2132,9 +2132,12 @@ namespace AlveTra.GridControl
             catch (MPPPredecessorsException e1)
             {
                 mppFile?.ShowPredecessorsExceptionMessageForTasks?.Invoke(e1.GetPredecessorExceptionMessage(mppFile.Lang));
+                callback?.Invoke();
             }
-            catch (Exception)
+            catch (Exception e1)
             {
+                PColumn.ParentGrid.ShowMessageBox?.Invoke(e1.Message, Global.ProductName);
+                callback?.Invoke();
             }
         }
 
