@@ -215,6 +215,13 @@ namespace Tests
             Assert.Equal((uint)Color.Red.ToArgb(), PixelAt(bitmap, chart, new Point((int)item.Left, 120)));
             float day = chart.ganttControl.gantt.Step;
             Assert.Equal((uint)Color.Green.ToArgb(), PixelAt(bitmap, chart, new Point((int)(14 * day) + 20, 100)));
+            // scrolled past two shown rows (S, with A and B collapsed under it, and C), the box moves up by those two rows
+            chart.View.InsertTask(4).SetField(14, "D", true);
+            chart.RefreshScreen(true);
+            chart.CollapseAll();
+            chart.ScrollVTo(2);
+            int rowHeight = Math.Max(view.MinRowHeight, view.GLayout.BarHeight);
+            Assert.Equal((uint)Color.Green.ToArgb(), PixelAt(Paint(chart), chart, new Point((int)(14 * day) + 20, 100 - 2 * rowHeight)));
         }
 
         [Fact]

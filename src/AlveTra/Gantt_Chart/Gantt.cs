@@ -1884,7 +1884,7 @@ namespace AlveTra.Gantt_Chart
                         foreach (Task Task in AllTasks)
                         {
                             Cnt++;
-                            if (Cnt == startTask)
+                            if (mCollapsed[Cnt].Index >= startTask)
                             {
                                 break;
                             }
