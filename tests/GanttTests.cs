@@ -84,6 +84,17 @@ namespace Tests
             return (uint)GraphicsTests.Pixels(bitmap).GetPixel(chart.ganttControl.Left + inPanel.X, chart.ganttControl.Top + chart.ganttControl.panelTasks.Top + inPanel.Y);
         }
 
+        /// <summary>Adds a task D after C, collapses S and scrolls past the two rows shown above D (S and C).</summary>
+        static Task AddDCollapseAndScrollTwoRows(SGanttChart chart)
+        {
+            Task d = chart.View.InsertTask(4);
+            d.SetField(14, "D", true);
+            chart.RefreshScreen(true);
+            chart.CollapseAll();
+            chart.ScrollVTo(2);
+            return d;
+        }
+
         [Fact]
         public void ChartDrawsEachRowsBarBesideItAndCollapsingASummaryHidesItsBars()
         {
@@ -114,11 +125,7 @@ namespace Tests
             Assert.Equal(0, a.DrawHeight);
             Assert.True(c.DrawHeight > 0);
             // with S collapsed and the chart scrolled two rows, D is the first row shown: a click on it finds D
-            Task d = chart.View.InsertTask(4);
-            d.SetField(14, "D", true);
-            chart.RefreshScreen(true);
-            chart.CollapseAll();
-            chart.ScrollVTo(2);
+            Task d = AddDCollapseAndScrollTwoRows(chart);
             Paint(chart);
             Gantt bars = chart.ganttControl.gantt;
             Assert.Same(d, bars.AllTasks[bars.RowIndexForYPosition(d.DrawOffset.Y + 1, 200)]);
@@ -216,10 +223,7 @@ namespace Tests
             float day = chart.ganttControl.gantt.Step;
             Assert.Equal((uint)Color.Green.ToArgb(), PixelAt(bitmap, chart, new Point((int)(14 * day) + 20, 100)));
             // scrolled past two shown rows (S, with A and B collapsed under it, and C), the box moves up by those two rows
-            chart.View.InsertTask(4).SetField(14, "D", true);
-            chart.RefreshScreen(true);
-            chart.CollapseAll();
-            chart.ScrollVTo(2);
+            AddDCollapseAndScrollTwoRows(chart);
             int rowHeight = Math.Max(view.MinRowHeight, view.GLayout.BarHeight);
             Assert.Equal((uint)Color.Green.ToArgb(), PixelAt(Paint(chart), chart, new Point((int)(14 * day) + 20, 100 - 2 * rowHeight)));
         }
